@@ -1,0 +1,10 @@
+namespace TaldaRio
+{
+    public class ChatWidgetContainer : WidgetContainer
+    {
+        public override int GetContainerSortingOrder()
+        {
+            return 10;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TaldaRio
+{
+    public class CommonShouterBankFromBundle : ShouterBankFromBundle<CommonShouterBankFromBundle>
+    {
+        public CommonShouterBankFromBundle(ShouterBankBundle bundle) : base (bundle)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace TaldaRio
+{
+    public abstract class CommonShouterBankFromResources : ShouterBankFromResources
+    {
+        protected CommonShouterBankFromResources()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TaldaRio
+{
+    public class LoginSceneLoader : EntryScene
+    {
+
+    }
+}

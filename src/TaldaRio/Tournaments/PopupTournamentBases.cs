@@ -1,0 +1,7 @@
+namespace TaldaRio.Tournaments
+{
+	public class PopupTournamentBases : PopupGeneric
+	{
+
+	}
+}
