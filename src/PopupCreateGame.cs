@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Sfs2X.Entities.Data;
 using TaldaRio;
+using TaldaRio.Extensions;
 using VelteVio = TaldaRio.PersistentSingleton<PriroVio.VelteVioController, TaldaRio.ShowInHierarchy>;
 using Locales = TaldaRio.Singleton<TaldaRio.Locales, TaldaRio.SingletonNoFeatures>;
 
@@ -921,7 +922,7 @@ public class PopupCreateGame : Popup
     private void OpenNotEnoughCoins()
     {
         OpenPopup<PopupSystem>(p => p.Init(Locales.Instance.Get("PopupSystem.ErrorMessage.2"), 
-                                           PopupSystem.ButtonsSet.Ok,
+                                           PopupSystem.CustomType.SimpleMessage,
                                            null,
                                            false,
                                            null,

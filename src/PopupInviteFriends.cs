@@ -119,7 +119,7 @@ public class PopupInviteFriends : Popup
             Closable = false;
         }
 
-        if(PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType != LoginType.Anonymous) {
+        if(PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType != TalsavikConnection.LoginType.Anonymous) {
             GameObject friendsBox = GetChildGameObject("FriendsBox");
             if(friendsBox) {
                 friendsBox.SetActive(false);
@@ -146,12 +146,12 @@ public class PopupInviteFriends : Popup
 
         AdjustTitleLable(true); // Paramater: center Yes/No
 
-        if(PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == LoginType.Anonymous) {
+        if(PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Anonymous) {
             GetChildLabel("LabelFacebook").text = Locales.GetInstance().Get("PopupInviteFriends.LoadingFriends");
             
             PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.GetInstance().FBController.ListInvitableFriends(result => {
                 try {
-                    var jsonResult = string.IsNullOrEmpty(result.Error) ? (string.IsNullOrEmpty(result.RawResult) ? null : MiniJSON.Json.Deserialize(result.RawResult) as Dictionary<string, object>) : null;
+                    var jsonResult = string.IsNullOrEmpty(result.Error) ? (string.IsNullOrEmpty(result.RawResult) ? null : TaldaRio.FacebookSDK.MiniJSON.Json.Deserialize(result.RawResult) as Dictionary<string, object>) : null;
                     var friends = jsonResult != null ? jsonResult["data"] as List<object> : null;
                     if (friends == null) {
                         this.GetChildLabel("LabelFacebook").Map(

@@ -3,7 +3,7 @@ using System.Linq;
 using TaldaRio;
 using TaldaRio.Extensions;
 using UnityEngine;
-using TaldaRio.Interpolator;
+using static TaldaRio.Interpolator;
 
 public class PopupWOFEndgame : PopupEndGameBase
 {

@@ -1,11 +1,7 @@
-using Game.Tools;
-using Json;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.UI.UITypes;
 using System;
-using System.Ext;
-using Game.Iap;
 using UnityEngine;
 using Random = System.Random;
 

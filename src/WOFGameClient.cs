@@ -309,26 +309,26 @@ public class WOFGameClient : GameClient
 
 	public static bool GetGameFlag(string key, bool defaultValue)
 	{
-		return GameController.GetGlobalFlag(key, defaultValue, "wof_properties", (Scene) null);
+		return GameController.GetGlobalFlag(key, defaultValue, "wof_properties", (Hashtable) null);
 	}
 
 	public static int GetGameInt(string key, int defaultValue)
 	{
-		return GameController.GetGlobalInt(key, defaultValue, "wof_properties", (Scene) null);
+		return GameController.GetGlobalInt(key, defaultValue, "wof_properties", (Hashtable) null);
 	}
 
 	public static float GetGameFloat(string key, float defaultValue)
 	{
-		return GameController.GetGlobalFloat(key, defaultValue, "wof_properties", (Scene) null);
+		return GameController.GetGlobalFloat(key, defaultValue, "wof_properties", (Hashtable) null);
 	}
 
-	public static Hashtable GetGameDict(string key, Hashtable defaultValue)
+	public static Hashtable GetGameDict(string key, Hashtable defaultValue = null)
 	{
-		return GameController.GetGlobalDict(key, defaultValue, "wof_properties", (Scene) null);
+		return GameController.GetGlobalDict(key, defaultValue, "wof_properties", (Hashtable) null);
 	}
 
 	public static ArrayList GetGameArray(string key, ArrayList defaultValue)
 	{
-		return GameController.GetGlobalArray(key, defaultValue, "wof_properties", (Scene) null);
+		return GameController.GetGlobalArray(key, defaultValue, "wof_properties", (Hashtable) null);
 	}
 }

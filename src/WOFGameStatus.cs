@@ -26,7 +26,7 @@ public WOFPlayerStatus PlayerStatus
 {
     get
     {
-        var gameScene = GameController.Instance.CurrentScene as WOFGameScene;
+        var gameScene = TaldaRio.GameController.Instance.CurrentScene as WOFGameScene;
         if ((bool)gameScene && gameScene.PlayerPosition >= 0 && gameScene.PlayerPosition < PlayerStatusList.Count)
         {
             return PlayerStatusList[gameScene.PlayerPosition];

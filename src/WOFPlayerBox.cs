@@ -207,7 +207,7 @@ public class WOFPlayerBox : WidgetSmallPlayerBox
         var showAna = new NodeActionParallel(
             new NodeActionFadeIn(ShowAnimDuration),
             new NodeActionMoveTo(ShowAnimDuration, virtualStart.position + new Vector3(0f, Math.Sign(virtualStart.position.y - transform.position.y) * GetShowingAttribs() * AnimPadding, 0f), true, new Interpolator.BounceOut()));
-        container.RunAction(showAna, null);
+        container.RunAction(showAna);
         UpdatTurnColor();
     }
 
@@ -217,7 +217,7 @@ public class WOFPlayerBox : WidgetSmallPlayerBox
         container.StopAllActions();
         var hideAna = new NodeActionSequence(new NodeActionDelay(StaleAnimDuration).OnFinish((a) => hidingMap[container.name] = AnimState.Hiding),
             new NodeActionParallel(new NodeActionFadeOut(HideAnimDuration), new NodeActionMoveTo(HideAnimDuration, Vector2.zero)));
-        container.RunAction(hideAna.OnFinish((a) => container.SetActive(false)), null);
+        container.RunAction(hideAna.OnFinish((a) => container.SetActive(false)));
         UpdatTurnColor();
     }
 

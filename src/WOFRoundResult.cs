@@ -6,7 +6,7 @@ public class WOFRoundResult : SFSObjectWrapper<WOFRoundResult>
   public WOFRoundResult(object obj) : base(obj){}
 
   public List<WOFPlayerResult> PlayerResults { get; set; }
-  public int Points { get { return GetInt("points"); } }
+  public int Points { get { return GetInt("points", 0); } }
 
   public override void UpdateObject()
   {

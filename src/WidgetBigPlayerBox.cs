@@ -1,7 +1,6 @@
 using UnityEngine;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.PS.DataProviders.DBDataProvider;
 
 public class WidgetBigPlayerBox : WidgetTimerPlayerBox
 {	

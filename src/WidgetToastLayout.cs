@@ -42,7 +42,7 @@ public class WidgetToastLayout
 		{
 			shareButton.OnTouched = _ =>
 			{
-				if (GameController.Instance.Connection.CurrentLoginType == Connection.LoginType.Facebook)
+				if (GameController.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook)
 				{
 					FacebookController.PostFeedWithoutCustomPopup(achievement.Title, achievement.Description);
 				}

@@ -4,7 +4,6 @@ using TaldaRio.UI;
 using TaldaRio.Extensions;
 using TaldaRio.UI.UITypes;
 using TaldaRio.UI.Nodes.Actions;
-using TaldaRio.XUHeroes;
 using TaldaRio.Analytics;
 
 namespace TaldaRio {

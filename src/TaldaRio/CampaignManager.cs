@@ -82,6 +82,10 @@ namespace TaldaRio
             AFTER_BUY_CANCEL = 27,
             AFTER_BUY_ERROR = 28,
             DISCOUNT_CODE = 29,
+            NESTED_STORE_COINS = 31,
+            NESTED_STORE_CREDITS = 32,
+            NESTED_STORE_COINS_LEAVE = 33,
+            NESTED_STORE_CREDITS_LEAVE = 34,
             NONE = 30
         }
 

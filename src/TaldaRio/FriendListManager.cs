@@ -8,6 +8,7 @@ using TaldaRio.UI.Friends;
 using TaldaRio.Model.Friend;
 using TaldaRio.Model.Match;
 using Game = TaldaRio.Model.Match.Game;
+using UserNotifcation = TaldaRio.Model.Friend.UserFriendRequest;
 
 namespace TaldaRio
 {

@@ -17,6 +17,7 @@ using Sfs2X.Logging;
 using TaldaRio.Tournaments;
 using TaldaRio.UI.UITypes;
 using PriroVio;
+using TaldaRio.Extensions;
 
 namespace TaldaRio
 {

@@ -12,7 +12,7 @@ namespace TaldaRio
     {
         public int Id
         {
-            get { return GetInt("id"); }
+            get { return GetInt("id", 0); }
         }
 
         public string Name { get; private set; }

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Lanrilin.Digital.Coroutines;
-using Lanrilin.Digital.Coroutines.Unity;
 using TaldaRio.Extensions;
 using TalsaVikParser;
 using UnityEngine;

@@ -35,7 +35,7 @@ namespace TaldaRio
 
             CacheCreateGameConfigItems();
 
-            gameClient.RequestHaveRewardAction("social.dailyGift");
+            gameClient.RequestHaveRewardAction("social.dailyGift", 1);
 
             if (GetChildGameObject("NewLobbyWidget") != null)
             {

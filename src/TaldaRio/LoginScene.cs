@@ -113,7 +113,7 @@ namespace TaldaRio
         {
             ShowDialog("PopupError.GenericTitle", "PopupGeneric.Exit", delegate(PopupGeneric.ResultCode code)
             {
-                if (code == PopupGeneric.ResultCode.Ok)
+                if (code == PopupGeneric.ResultCode.Accept)
                 {
                     Application.Quit();
                 }
@@ -339,7 +339,7 @@ namespace TaldaRio
             loginButtons.SetActive(!loading);
             if (!loading)
             {
-                PersistentSingleton<PriroVio.VelteVioController, ShowInHierarchy>.Instance.PushController.CreateEndPoint();
+                PersistentSingleton<PriroVio.VelteVioController, ShowInHierarchy>.Instance.PushController.CreateEndPoint(false);
             }
         }
 

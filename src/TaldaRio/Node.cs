@@ -1076,6 +1076,7 @@ namespace TaldaRio
 				if (popup != null)
 				{
 					popup.Position = position;
+					popup.Tag = popupTag;
 					popup.OnVisibilityChanged = (p, visible) =>
 					{
 						if (OnPopupVisibilityChanged != null)

@@ -1440,7 +1440,7 @@ namespace TaldaRio {
 
 		public bool CheckFacebookLoginOrError(string localKey = "PopupSystem.FacebookLoginReminder", System.Action<bool> onAccept = null) {
 			//this version requests if the type is not facebook
-			if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType != GameConnection.LoginType.FACEBOOK) {
+			if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType != TalsavikConnection.LoginType.Facebook) {
 				ClosePopup<PopupSystem>("FacebookLoginReminer");
 				OpenPopup<PopupSystem>((p) => p.Init(Singleton<Locales, SingletonNoFeatures>.GetInstance().Get(localKey),
 					PopupSystem.CustomType.FacebookLoginReminer,

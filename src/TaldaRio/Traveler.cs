@@ -387,7 +387,7 @@ namespace TaldaRio
 
             Node node   = loadingDim.AddComponent<Node>();
             NodeAction act  = new NodeActionFadeIn(style.FadeTime, null);
-            node.RunAction(act.OnFinish(a => onFinished()), null);
+            node.RunAction(act.OnFinish(a => onFinished()));
         }
 
         public void HideLoadingDim(Action onFinished = null)
@@ -406,7 +406,7 @@ namespace TaldaRio
                                                                                   {
                                                                                       if (onFinished != null)
                                                                                           onFinished();
-                                                                                  }), null);
+                                                                                  }));
             } else if (onFinished != null)
                 onFinished();
         }

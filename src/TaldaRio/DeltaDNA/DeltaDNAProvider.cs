@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using deltaDNA;
 using TaldaRio.Analytics;
 using System;
-using CommonLog;
 
 namespace TaldaRio.DeltaDNA {
 	public class DeltaDNAProvider : AnalyticProvider<DeltaDNAProvider> {

@@ -1,0 +1,6 @@
+/// <summary>
+/// Notice of received coins.
+/// </summary>
+public class PopupCoinsAdded : PopupCurrencyAdded
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Notice of received credits.
+/// </summary>
+public class PopupCreditsAdded : PopupCurrencyAdded
+{
+}

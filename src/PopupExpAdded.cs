@@ -1,0 +1,6 @@
+/// <summary>
+/// Notice of received experience.
+/// </summary>
+public class PopupExpAdded : PopupCurrencyAdded
+{
+}

@@ -1,0 +1,7 @@
+namespace TaldaRio.Analytics {
+	public interface IAnalyticProvider {
+		void RegisterEvent(AnalyticsEvent analyticsEvent);
+		void RegisterUIEvent(UIAnalyticsEvent uiAnalyticsEvent);
+		void RegisterSpecialOfferEvent(SpecialOfferEvent specialOfferEvent);
+	}
+}

@@ -1,0 +1,12 @@
+namespace TaldaRio.Events
+{
+    public class AppLifeCyclePauseEvent : IEvent
+    {
+        public bool PauseStatus { get; private set; }
+
+        public AppLifeCyclePauseEvent(bool pauseStatus)
+        {
+            PauseStatus = pauseStatus;
+        }
+    }
+}

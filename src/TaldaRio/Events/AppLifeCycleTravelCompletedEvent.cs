@@ -1,0 +1,7 @@
+namespace TaldaRio.Events
+{
+    public class AppLifeCycleTravelCompletedEvent : AppLifeCycleTravelEvent
+    {
+        public AppLifeCycleTravelCompletedEvent(string oldScene, string newScene) : base(oldScene, newScene) { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TaldaRio.Events
+{
+    public class AppLifeCycleTravelNewSceneLoadedEvent : AppLifeCycleTravelEvent
+    {
+        public AppLifeCycleTravelNewSceneLoadedEvent(string oldScene, string newScene) : base(oldScene, newScene) { }
+    }
+}

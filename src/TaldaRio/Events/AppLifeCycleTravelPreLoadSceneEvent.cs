@@ -1,0 +1,7 @@
+namespace TaldaRio.Events
+{
+    public class AppLifeCycleTravelPreLoadSceneEvent : AppLifeCycleTravelEvent
+    {
+        public AppLifeCycleTravelPreLoadSceneEvent(string oldScene, string newScene) : base(oldScene, newScene) { }
+    }
+}

@@ -1,0 +1,12 @@
+namespace TaldaRio.Events
+{
+    public class PopupOpenedEvent : IEvent
+    {
+        public string PopupName { get; private set; }
+
+        public PopupOpenedEvent(string popupName)
+        {
+            PopupName = popupName;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TaldaRio.Events
+{
+    public class StoreControllerInitializedEvent : IEvent
+    {
+    }
+}

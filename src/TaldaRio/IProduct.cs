@@ -1,0 +1,12 @@
+namespace TaldaRio
+{
+    public interface IProduct
+    {
+    }
+
+    public interface IProduct<TPaymentSystem, TProduct> : IProduct
+        where TPaymentSystem : IPaymentSystem<TPaymentSystem, TProduct>
+        where TProduct : IProduct<TPaymentSystem, TProduct>
+    {
+    }
+}

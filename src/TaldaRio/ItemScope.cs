@@ -1,0 +1,9 @@
+namespace TaldaRio
+{
+    public enum ItemScope
+    {
+        Global,
+        Lobby,
+        Game
+    }
+}

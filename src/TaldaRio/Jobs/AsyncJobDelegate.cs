@@ -1,0 +1,4 @@
+namespace TaldaRio.Jobs
+{
+    public delegate void AsyncJobDelegate();
+}

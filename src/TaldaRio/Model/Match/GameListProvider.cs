@@ -1,0 +1,6 @@
+namespace TaldaRio.Model.Match
+{
+    public class GameListProvider : ListProvider<Game>
+    {
+    }
+}

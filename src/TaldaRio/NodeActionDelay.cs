@@ -1,0 +1,9 @@
+namespace TaldaRio
+{
+	public class NodeActionDelay : NodeAction
+	{
+		public NodeActionDelay(float seconds) : base(seconds)
+		{
+		}
+	}
+}

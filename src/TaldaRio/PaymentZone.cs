@@ -1,0 +1,12 @@
+namespace TaldaRio
+{
+    public enum PaymentZone
+    {
+        NONE,
+        TICKET_RECOVER,
+        Coins,
+        Credits,
+        XP,
+        Cash
+    }
+}

@@ -1,0 +1,8 @@
+namespace TaldaRio.Settings
+{
+    public enum SyncSettingsState
+    {
+        SaveOnly,
+        LoadAndSave
+    }
+}

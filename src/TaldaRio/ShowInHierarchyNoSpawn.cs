@@ -1,0 +1,9 @@
+namespace TaldaRio
+{
+    /// <summary>
+    /// Singleton spawn option: never spawned, the instance must come with a scene or prefab.
+    /// </summary>
+    public class ShowInHierarchyNoSpawn
+    {
+    }
+}

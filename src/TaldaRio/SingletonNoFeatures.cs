@@ -1,0 +1,9 @@
+namespace TaldaRio
+{
+    /// <summary>
+    /// Singleton feature option: no update callbacks.
+    /// </summary>
+    public class SingletonNoFeatures
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TaldaRio.UI.UITypes
+{
+	public interface IAnimationManager
+	{
+	}
+}

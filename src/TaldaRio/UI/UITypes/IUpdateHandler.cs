@@ -1,0 +1,10 @@
+namespace TaldaRio.UI.UITypes
+{
+	public interface IUpdateHandler
+	{
+		void HandleUpdate();
+		void HandleLateUpdate();
+		int GetUpdateOrder();
+		bool CanUpdate();
+	}
+}

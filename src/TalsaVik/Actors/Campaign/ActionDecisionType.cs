@@ -1,0 +1,8 @@
+namespace TalsaVik.Actors.Campaign
+{
+    public enum ActionDecisionType
+    {
+        ACCEPT,
+        REJECT
+    }
+}

@@ -1,0 +1,176 @@
+// Stand-in for the game's servers: the data file (users, global properties, phrases, wheel, store packs and items...).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Sfs2X.Entities.Data;
+
+namespace GameServer
+{
+    public class Account
+    {
+        public long TalsavikId { get; set; }
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public string Nickname { get; set; }
+        public string Email { get; set; }
+        public string Token { get; set; }
+        public string FacebookToken { get; set; }
+        public string AccountKitCode { get; set; }
+        public string GooglePlusCode { get; set; }
+        public string Gender { get; set; }
+        public string Country { get; set; } = "ES";
+        public bool Admin { get; set; }
+        public bool Banned { get; set; }
+        public bool Validated { get; set; } = true;
+        public bool New { get; set; }
+        public long Coins { get; set; }
+        public int Credits { get; set; }
+        public long Points { get; set; }
+        public long WeekPoints { get; set; }
+        public int GamesPlayed { get; set; }
+        public int GamesWon { get; set; }
+
+        // Runtime state, not in the data file.
+        internal long Version;
+        internal readonly List<InventoryEntry> Inventory = new List<InventoryEntry>();
+        internal readonly List<ISFSObject> Gifts = new List<ISFSObject>();
+        internal int Level => (int)(1 + Points / GameData.PointsPerLevel);
+    }
+
+    internal class InventoryEntry
+    {
+        public long Id;
+        public ISFSObject Item;
+        public int Uses;
+    }
+
+    public class Phrase
+    {
+        public string Topic { get; set; }
+        public string Hint { get; set; }
+        public string Text { get; set; }
+    }
+
+    public class Alphabet
+    {
+        public string[] Consonants { get; set; }
+        public string[] Vowels { get; set; }
+    }
+
+    public class GameRules
+    {
+        public int Players { get; set; } = 3;
+        public int WaitingSeconds { get; set; } = 15;
+        public int Rounds { get; set; } = 1;
+        public int VowelPrice { get; set; } = 250;
+        public int PanelPrice { get; set; }
+        public int PanelPenalty { get; set; }
+        public int SuperStrengthCoins { get; set; } = 100;
+        public int NextRoundMilliseconds { get; set; } = 8000;
+        public int NextTurnSeconds { get; set; } = 4;
+        public long WinnerCoins { get; set; } = 500;
+        public long WinnerPoints { get; set; } = 300;
+        public long PlayerPoints { get; set; } = 100;
+    }
+
+    public class GameData
+    {
+        public const long PointsPerLevel = 1000;
+
+        public string Zone { get; set; } = "WheelOfFortune";
+        public int MaxUsers { get; set; } = 1000;
+        public int MinGameVersion { get; set; }
+        public bool Maintenance { get; set; }
+        public string MaintenanceMessage { get; set; }
+        public long InitialCoins { get; set; } = 5000;
+        public int InitialCredits { get; set; } = 10;
+        public List<Account> Users { get; set; } = new List<Account>();
+        public Dictionary<string, JsonElement> GlobalProperties { get; set; } = new Dictionary<string, JsonElement>();
+        public GameRules Game { get; set; } = new GameRules();
+        public Dictionary<string, Alphabet> Alphabets { get; set; } = new Dictionary<string, Alphabet>();
+        public Dictionary<string, List<Phrase>> Phrases { get; set; } = new Dictionary<string, List<Phrase>>();
+        public JsonElement Wheel { get; set; }
+        public JsonElement Items { get; set; }
+        public JsonElement Packs { get; set; }
+        public JsonElement Ranges { get; set; }
+        public JsonElement Campaigns { get; set; }
+
+        public static GameData Load(string path)
+        {
+            var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, ReadCommentHandling = JsonCommentHandling.Skip };
+            return JsonSerializer.Deserialize<GameData>(File.ReadAllText(path), options);
+        }
+
+        // Keys whose wire type is not the one a plain JSON value gives (integers are INT, decimals DOUBLE).
+        private static readonly Dictionary<string, SFSDataType> WireTypes = new Dictionary<string, SFSDataType>
+        {
+            { "maxGames", SFSDataType.LONG }, { "duration", SFSDataType.LONG }, { "di", SFSDataType.LONG },
+            { "currencyType", SFSDataType.BYTE }, { "ts", SFSDataType.BYTE }, { "z", SFSDataType.BYTE },
+            { "discount", SFSDataType.SHORT }, { "multiplierf", SFSDataType.FLOAT }
+        };
+
+        // Converts a plain JSON value of the data file to a typed SFS value.
+        public static SFSDataWrapper ToWire(JsonElement value, string key = null)
+        {
+            if (key != null && WireTypes.TryGetValue(key, out var type))
+            {
+                switch (type)
+                {
+                    case SFSDataType.LONG: return new SFSDataWrapper(type, value.GetInt64());
+                    case SFSDataType.BYTE: return new SFSDataWrapper(type, value.GetByte());
+                    case SFSDataType.SHORT: return new SFSDataWrapper(type, value.GetInt16());
+                    case SFSDataType.FLOAT: return new SFSDataWrapper(type, value.GetSingle());
+                }
+            }
+            switch (value.ValueKind)
+            {
+                case JsonValueKind.True:
+                case JsonValueKind.False:
+                    return new SFSDataWrapper(SFSDataType.BOOL, value.GetBoolean());
+                case JsonValueKind.Number:
+                    if (value.TryGetInt32(out int number))
+                        return new SFSDataWrapper(SFSDataType.INT, number);
+                    if (value.TryGetInt64(out long big))
+                        return new SFSDataWrapper(SFSDataType.LONG, big);
+                    return new SFSDataWrapper(SFSDataType.DOUBLE, value.GetDouble());
+                case JsonValueKind.String:
+                    return new SFSDataWrapper(SFSDataType.UTF_STRING, value.GetString());
+                case JsonValueKind.Object:
+                    return new SFSDataWrapper(SFSDataType.SFS_OBJECT, ToObject(value));
+                case JsonValueKind.Array:
+                    var items = value.EnumerateArray().ToList();
+                    if (items.Count > 0 && items.All(item => item.ValueKind == JsonValueKind.String))
+                        return new SFSDataWrapper(SFSDataType.UTF_STRING_ARRAY, items.Select(item => item.GetString()).ToArray());
+                    if (items.Count > 0 && items.All(item => item.ValueKind == JsonValueKind.Number))
+                        return new SFSDataWrapper(SFSDataType.INT_ARRAY, items.Select(item => item.GetInt32()).ToArray());
+                    var array = new SFSArray();
+                    foreach (var item in items)
+                        array.Add(ToWire(item));
+                    return new SFSDataWrapper(SFSDataType.SFS_ARRAY, array);
+                default:
+                    return new SFSDataWrapper(SFSDataType.NULL, null);
+            }
+        }
+
+        public static SFSObject ToObject(JsonElement value)
+        {
+            var obj = new SFSObject();
+            foreach (var property in value.EnumerateObject())
+                obj.Put(property.Name, ToWire(property.Value, property.Name));
+            return obj;
+        }
+
+        public static List<ISFSObject> ToObjects(JsonElement array) =>
+            array.ValueKind == JsonValueKind.Array ? array.EnumerateArray().Select(item => (ISFSObject)ToObject(item)).ToList() : new List<ISFSObject>();
+
+        public static SFSArray ToArray(IEnumerable<ISFSObject> objects)
+        {
+            var array = new SFSArray();
+            foreach (var obj in objects)
+                array.AddSFSObject(obj);
+            return array;
+        }
+    }
+}

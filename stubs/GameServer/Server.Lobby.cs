@@ -1,0 +1,163 @@
+// Stand-in for the game's servers: lobby requests (ping, time, player data, users, chat, campaigns, rankings, tournaments).
+using System;
+using System.Linq;
+using Sfs2X.Entities.Data;
+
+namespace GameServer
+{
+    public partial class Server
+    {
+        private void RegisterLobbyHandlers()
+        {
+            handlers["lobby.ping"] = (user, p, room) =>
+            {
+                var pong = new SFSObject();
+                pong.PutInt("u", users.Count);
+                pong.PutInt("r", rooms.Count(r => r.IsGame && r.Game != null));
+                pong.PutInt("cg", user.Account.Gifts.Count);
+                SendExtension(user, "lobby.pong", pong);
+            };
+            handlers["lobby.timeserver"] = (user, p, room) =>
+            {
+                var time = new SFSObject();
+                time.PutLong("t", Now);
+                SendExtension(user, "lobby.timeserver", time);
+            };
+            handlers["lobby.userVariables"] = (user, p, room) => SendAccount(user, p, "lobby.userVariables");
+            handlers["lobby.basicVariables"] = (user, p, room) => SendAccount(user, p, "lobby.basicVariables");
+            handlers["lobby.profile"] = (user, p, room) => SendAccount(user, p, "lobby.profile");
+            handlers["lobby.listRanges"] = (user, p, room) => SendExtension(user, "lobby.listRanges", Section(Data.Ranges, "loyalty", "status"));
+            handlers["lobby.listUsers"] = (user, p, room) =>
+            {
+                var list = new SFSArray();
+                foreach (var other in users.Where(u => u != user))
+                {
+                    var row = new SFSArray();
+                    row.AddLong(other.Account.TalsavikId);
+                    row.AddUtfString(other.Account.Nickname);
+                    row.AddInt(other.Id);
+                    row.AddUtfString(other.Account.Country);
+                    row.AddBool(true);
+                    row.AddUtfString("");
+                    row.AddLong(other.Account.Coins);
+                    row.AddInt(other.Account.Credits);
+                    row.AddInt(other.Account.Level);
+                    list.AddSFSArray(row);
+                }
+                var answer = new SFSObject();
+                answer.PutSFSArray("ud", list);
+                SendExtension(user, "lobby.listUsers", answer);
+            };
+            handlers["lobby.message"] = (user, p, room) =>
+            {
+                var message = new SFSObject();
+                message.PutUtfString("m", p.GetUtfString("m"));
+                message.PutUtfString("l", p.ContainsKey("l") ? p.GetUtfString("l") : "");
+                message.PutUtfString("n", user.Account.Nickname);
+                message.PutLong("id", user.Account.TalsavikId);
+                var receivers = p.ContainsKey("id") ? users.Where(u => u.Account.TalsavikId == p.GetLong("id") || u == user) : users.Where(u => u.Session.Groups.Contains("chats"));
+                foreach (var receiver in receivers.ToList())
+                    SendExtension(receiver, "lobby.message", message);
+            };
+            handlers["lobby.changeNickname"] = (user, p, room) =>
+            {
+                var nickname = p.GetUtfString("nickname");
+                bool valid = !string.IsNullOrWhiteSpace(nickname) && Data.Users.All(a => a == user.Account || a.Nickname != nickname);
+                if (valid && !p.GetBool("test"))
+                    user.Account.Nickname = nickname;
+                var answer = new SFSObject();
+                answer.PutBool("valid", valid);
+                answer.PutUtfString("nickname", nickname);
+                SendExtension(user, "lobby.changeNickname", answer);
+            };
+            foreach (var ignored in new[] { "lobby.clientready", "lobby.admin", "lobby.report", "lobby.resendValidationMail0", "lobby.action",
+                "lobby.haveRewardAction", "lobby.achievedAchievements", "lobby.dailybonus", "lobby.collectbonus", "campaign.showed" })
+                handlers[ignored] = (user, p, room) => { };
+
+            handlers["campaign.list"] = (user, p, room) => SendExtension(user, "campaign.list", Section(Data.Campaigns, "c", "a", "pk"));
+            handlers["campaign.grantFastPromo"] = (user, p, room) =>
+            {
+                var answer = new SFSObject();
+                answer.PutUtfString("status", "INVALID");
+                SendExtension(user, "campaign.grantFastPromo", answer);
+            };
+
+            handlers["ranking.rankingstatus"] = (user, p, room) =>
+            {
+                var answer = new SFSObject();
+                answer.PutSFSArray("rt", Ranking());
+                var today = DateTime.UtcNow.Date;
+                answer.PutLong("nr", new DateTimeOffset(today.AddDays(7 - ((int)today.DayOfWeek + 6) % 7)).ToUnixTimeMilliseconds());
+                SendExtension(user, "ranking.rankingstatus", answer);
+            };
+            handlers["ranking.ranking"] = (user, p, room) =>
+            {
+                var answer = new SFSObject();
+                answer.PutSFSArray("r", Ranking());
+                SendExtension(user, "ranking.ranking", answer);
+            };
+
+            // No tournament is running.
+            handlers["tournament.info"] = (user, p, room) => SendExtension(user, "tournament.info", new SFSObject());
+            handlers["tournament.next"] = (user, p, room) => SendExtension(user, "tournament.next", Flags("joined", "playing", "winner", "free"));
+            handlers["tournament.join"] = (user, p, room) => SendExtension(user, "tournament.join", Flags("joined", "playing"));
+        }
+
+        // The variables of the account asked for by id (TalsavikId), or of the sender.
+        private void SendAccount(User user, ISFSObject p, string command)
+        {
+            var account = p.ContainsKey("id") ? Data.Users.FirstOrDefault(a => a.TalsavikId == p.GetLong("id")) : user.Account;
+            if (account == null)
+                return;
+            if (command == "lobby.userVariables")
+                SendUserVariables(user, account, user.Room);
+            else
+            {
+                var answer = new SFSObject();
+                answer.PutLong("id", account.TalsavikId);
+                answer.PutUtfString("realName", account.Nickname);
+                answer.PutUtfString("co", account.Country);
+                answer.PutLong("cl", account.Coins);
+                answer.PutInt("cr", account.Credits);
+                answer.PutLongArray("p", new[] { account.Points, account.Level, account.Points % GameData.PointsPerLevel * 100 / GameData.PointsPerLevel, account.WeekPoints });
+                answer.PutIntArray("g", new[] { account.GamesPlayed, account.GamesWon });
+                SendExtension(user, command, answer);
+            }
+        }
+
+        // Week ranking rows {pos, id, n (nickname), p (week points)}, best first.
+        private SFSArray Ranking()
+        {
+            var rows = new SFSArray();
+            int position = 1;
+            foreach (var account in Data.Users.OrderByDescending(a => a.WeekPoints))
+            {
+                var row = new SFSObject();
+                row.PutInt("pos", position++);
+                row.PutLong("id", account.TalsavikId);
+                row.PutUtfString("n", account.Nickname);
+                row.PutLong("p", account.WeekPoints);
+                rows.AddSFSObject(row);
+            }
+            return rows;
+        }
+
+        // The named arrays of a data file section, each present (empty when the data file has none).
+        private static SFSObject Section(System.Text.Json.JsonElement section, params string[] keys)
+        {
+            var answer = new SFSObject();
+            foreach (var key in keys)
+                answer.PutSFSArray(key, GameData.ToArray(section.ValueKind == System.Text.Json.JsonValueKind.Object && section.TryGetProperty(key, out var array)
+                    ? GameData.ToObjects(array) : Enumerable.Empty<ISFSObject>()));
+            return answer;
+        }
+
+        private static SFSObject Flags(params string[] keys)
+        {
+            var answer = new SFSObject();
+            foreach (var key in keys)
+                answer.PutBool(key, false);
+            return answer;
+        }
+    }
+}

@@ -1,0 +1,130 @@
+// Stand-in for UniWebView 2 (onevcat), a Unity webview plugin: a plain webview that keeps its URL, insets (margins),
+// settings and visibility and loads nothing visible; a load completes, as a blank page, on the next frame. It raises
+// messages, keys and close requests only when something calls it with one: no page runs in it.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UniWebViewEdgeInsets
+{
+    public int top;
+    public int left;
+    public int bottom;
+    public int right;
+
+    public UniWebViewEdgeInsets(int aTop, int aLeft, int aBottom, int aRight)
+    {
+        top = aTop;
+        left = aLeft;
+        bottom = aBottom;
+        right = aRight;
+    }
+}
+
+public struct UniWebViewMessage
+{
+    public string rawMessage;
+    public string scheme;
+    public string path;
+    public Dictionary<string, string> args;
+}
+
+public static class UniWebViewHelper
+{
+    public static int screenWidth => Screen.width;
+    public static int screenHeight => Screen.height;
+}
+
+public class UniWebView : MonoBehaviour
+{
+    public delegate void LoadCompleteDelegate(UniWebView webView, bool success, string errorMessage);
+    public delegate void ReceivedMessageDelegate(UniWebView webView, UniWebViewMessage message);
+    public delegate void EvalJavaScriptFinishedDelegate(UniWebView webView, string result);
+    public delegate bool WebViewShouldCloseDelegate(UniWebView webView);
+    public delegate void ReceivedKeyCodeDelegate(UniWebView webView, int keyCode);
+
+    public event LoadCompleteDelegate OnLoadComplete;
+    public event ReceivedMessageDelegate OnReceivedMessage;
+    public event EvalJavaScriptFinishedDelegate OnEvalJavaScriptFinished;
+    public event WebViewShouldCloseDelegate OnWebViewShouldClose;
+    public event ReceivedKeyCodeDelegate OnReceivedKeyCode;
+
+    public string url;
+    public UniWebViewEdgeInsets insets = new UniWebViewEdgeInsets(0, 0, 0, 0);
+    public bool autoShowWhenLoadComplete;
+    public bool backButtonEnable = true;
+    public bool bouncesEnable;
+    public bool immersiveMode = true;
+    public bool openLinksInExternalBrowser;
+
+    public bool IsShowing { get; private set; }
+    public Color BackgroundColor { get; private set; } = Color.white;
+    public bool ShowSpinnerWhenLoading { get; private set; } = true;
+    public bool UseWideViewPort { get; private set; }
+
+    private bool loading;
+
+    public void Load(string aUrl)
+    {
+        url = aUrl;
+        loading = true;
+    }
+
+    public void LoadHTMLString(string htmlString, string baseUrl)
+    {
+        Load(baseUrl);
+    }
+
+    public void Stop()
+    {
+        loading = false;
+    }
+
+    public void Show()
+    {
+        IsShowing = true;
+    }
+
+    public void Hide()
+    {
+        IsShowing = false;
+    }
+
+    // No page runs: scripts give an empty result.
+    public void EvaluatingJavaScript(string javaScript)
+    {
+        OnEvalJavaScriptFinished?.Invoke(this, string.Empty);
+    }
+
+    public void CleanCookie(string key = null)
+    {
+    }
+
+    public void SetBackgroundColor(Color color)
+    {
+        BackgroundColor = color;
+    }
+
+    public void SetShowSpinnerWhenLoading(bool show)
+    {
+        ShowSpinnerWhenLoading = show;
+    }
+
+    public void SetUseWideViewPort(bool use)
+    {
+        UseWideViewPort = use;
+    }
+
+    private void Update()
+    {
+        if (!loading)
+        {
+            return;
+        }
+        loading = false;
+        if (autoShowWhenLoadComplete)
+        {
+            Show();
+        }
+        OnLoadComplete?.Invoke(this, true, null);
+    }
+}

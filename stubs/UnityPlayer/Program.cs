@@ -1,0 +1,65 @@
+// Stand-in for the Unity player's executable: runs the game about 30 frames a second and reads typed commands.
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Threading;
+using UnityEngine;
+
+namespace UnityPlayer
+{
+	public static class Program
+	{
+		const string Usage = "commands: tap NAME|A/B, type TEXT, back, wait SECONDS, show, quit";
+
+		public static int Main(string[] args)
+		{
+			string dataPath = null;
+			for (int i = 0; i + 1 < args.Length; i++)
+				if (args[i] == "--data")
+					dataPath = args[i + 1];
+			var player = new Player(dataPath);
+			var commands = new BlockingCollection<string>();
+			new Thread(() =>
+			{
+				string line;
+				while ((line = Console.ReadLine()) != null)
+					commands.Add(line);
+				commands.Add("quit");
+			}) { IsBackground = true }.Start();
+			Console.WriteLine(Usage);
+			player.Start();
+			while (!Application.QuitRequested)
+			{
+				player.Frame();
+				string command;
+				if (commands.TryTake(out command) && !Run(player, command.Trim()))
+					break;
+			}
+			Application.Quit();
+			PlayerLoop.RunFrame();
+			return 0;
+		}
+
+		static bool Run(Player player, string command)
+		{
+			int space = command.IndexOf(' ');
+			string verb = space < 0 ? command : command.Substring(0, space);
+			string argument = space < 0 ? "" : command.Substring(space + 1);
+			switch (verb)
+			{
+				case "": break;
+				case "tap":
+					if (!player.Tap(argument))
+						Console.WriteLine("> no active object " + argument);
+					break;
+				case "type": player.Type(argument); break;
+				case "back": player.Back(); break;
+				case "wait": player.Wait(float.Parse(argument, CultureInfo.InvariantCulture)); break;
+				case "show": Console.Write(player.Show()); break;
+				case "quit": return false;
+				default: Console.WriteLine("> " + Usage); break;
+			}
+			return true;
+		}
+	}
+}
