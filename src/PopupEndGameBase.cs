@@ -23,6 +23,14 @@ public class PopupEndGameBase : Popup
 		GetChildLabel("LabelBag").Map(label => label.text = bag.ToStringLocale());
 	}
 
+	/// <summary>
+	/// Experience shown for a player: the points the game gave (pl) go to the winners.
+	/// </summary>
+	protected static long GetPoints(bool winner, long pl, long bet, int numPlayers)
+	{
+		return winner ? pl : 0;
+	}
+
 	protected void ExitGame()
 	{
 		gameClient.RequestExitRoom(true);

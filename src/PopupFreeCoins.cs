@@ -11,7 +11,7 @@ public class PopupFreeCoins : Popup
 		GetChildButton("ButtonClose").OnTouched = _ => Close();
 		GetChildButton("ButtonVideo").OnTouched = _ =>
 		{
-			PersistentSingleton<AdController, ShowInHierarchy>.Instance.ConditionallyPlayAd("freecoins", false, ok => { });
+			PersistentSingleton<AdController, ShowInHierarchy>.Instance.ConditionallyPlayAd("freecoins", true, ok => { });
 			Close();
 		};
 		GetChildButton("ButtonInvite").OnTouched = _ =>

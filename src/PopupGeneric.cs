@@ -29,7 +29,8 @@ public class PopupGeneric : Popup
 	{
 		Accept,
 		Cancel,
-		Close
+		Close,
+		Ok = Accept // the answer of the accept button, as the dialogs' callers test it
 	}
 
 	public TaldaRio.Button buttonAccept;

@@ -259,7 +259,7 @@ public abstract class SFSObjectWrapper<T> where T : SFSObjectWrapper<T>
 
     public override int GetHashCode()
     {
-        return wrapped == null ? 0 : wrapped.GetHashCode();
+        return wrapped is ISFSObject ? GetDump().GetHashCode() : wrapped == null ? 0 : wrapped.GetHashCode();
     }
 
     public override string ToString()

@@ -1,6 +1,5 @@
 using TaldaRio;
 using TaldaRio.UI.UITypes;
-using TaldaRio.UI.Popups;
 using UnityEngine;
 
 public class WOFMysteryPrizeWidget : TaldaRio.Node

@@ -1,5 +1,4 @@
 using TaldaRio;
-using TaldaRio.Extensions;
 using UnityEngine;
 
 /// A compact player box: avatar ("Avatar"), points ("LabelNumPoints") and the pot marker ("SpritePot")

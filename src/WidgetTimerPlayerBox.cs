@@ -1,5 +1,4 @@
 using TaldaRio;
-using TaldaRio.Extensions;
 
 /// A player box that counts down the seconds left in the turn on its "LabelTimer" while its countdown runs
 public class WidgetTimerPlayerBox : WidgetPlayerBox

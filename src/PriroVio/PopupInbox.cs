@@ -347,7 +347,7 @@ namespace PriroVio
     private void DeleteAll()
     {
       ShowDialog("Delete all messages", "Do you really want to delete all messages? This action can not be undone.", (res) => {
-          if (res == PopupGeneric.ResultCode.Accept)
+          if (res == PopupGeneric.ResultCode.Ok)
           {
             VelteVioController.Instance.InboxController.RemoveAllMessages();
           }

@@ -10,8 +10,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Wizard;
-using Wizard.Widget;
 
 namespace TaldaRio {
 	public class BaseLobbyScene : Scene {

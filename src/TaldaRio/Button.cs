@@ -3,7 +3,6 @@ using UnityEngine;
 using TaldaRio.UI;
 using TaldaRio.Extensions;
 using TaldaRio.UI.UITypes;
-using TaldaRio.UI.Nodes.Actions;
 using TaldaRio.Analytics;
 
 namespace TaldaRio {

@@ -8,7 +8,7 @@ using TaldaRio.Extensions;
 using TaldaRio.FacebookSDK;
 using TaldaRio.Model.Campaign;
 using UnityEngine;
-using static Scene;
+using static TaldaRio.Scene;
 
 namespace TaldaRio
 {

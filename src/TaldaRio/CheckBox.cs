@@ -1,5 +1,3 @@
-using TaldaRio.UI.UITypes;
-
 namespace TaldaRio
 {
 	/// A toggle button: a touch flips it, then OnTouched is sent. Its child "Check" shows while it is checked.

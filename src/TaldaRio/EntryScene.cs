@@ -1,7 +1,8 @@
 namespace TaldaRio
 {
 	/// <summary>
-	/// Boot scene: it holds the persistent services of the game and, once started, travels to the login scene.
+	/// Boot scene: it holds the persistent services of the game, loads the global properties, finishes the client's
+	/// initial setup (initial bundle configuration, game modes) and travels to the login scene.
 	/// </summary>
 	public class EntryScene : Scene
 	{
@@ -18,6 +19,13 @@ namespace TaldaRio
 		protected override void OnStart()
 		{
 			base.OnStart();
+			GameController.Instance.Connection.TryRequestGlobalProperties(FinishInitialSetup, FinishInitialSetup, false);
+		}
+
+		private void FinishInitialSetup()
+		{
+			gameClient.OnInitialBundleDownloaded(GameClient.GetMasterBundle(GameClient.BUNDLE_INITIAL_MASTER_BUNDLE_NAME));
+			gameClient.OnInitialSetupFinished();
 			var loginSceneName = ProjectSettings.GetInstance().SceneSettings.LoginSceneName;
 			TravelToScene(string.IsNullOrEmpty(loginSceneName) ? "LoginScene" : loginSceneName);
 		}

@@ -397,7 +397,7 @@ namespace TaldaRio
         private static void PopUpLimitFriends()
         {
             string message = Locales.GetInstance().Get("PopupError.FriendsLimit");
-            GameController.GetCurrentScene().Map(currentScene => { currentScene.ShowErrorMessage(message); });
+            GameController.GetCurrentScene().Map(currentScene => { currentScene.ShowErrorMessage(message, PopupError.FeedbackType.Error); });
         }
 
 		#region handling friend requests

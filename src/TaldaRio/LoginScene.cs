@@ -113,7 +113,7 @@ namespace TaldaRio
         {
             ShowDialog("PopupError.GenericTitle", "PopupGeneric.Exit", delegate(PopupGeneric.ResultCode code)
             {
-                if (code == PopupGeneric.ResultCode.Accept)
+                if (code == PopupGeneric.ResultCode.Ok)
                 {
                     Application.Quit();
                 }

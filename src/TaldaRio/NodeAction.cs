@@ -52,7 +52,7 @@ namespace TaldaRio
 			}
 		}
 
-		public virtual void Update(float dt)
+		public virtual void Update(float deltaSeconds)
 		{
 			if (HasFinished)
 			{
@@ -63,7 +63,7 @@ namespace TaldaRio
 				Stop(true);
 				return;
 			}
-			elapsed += dt;
+			elapsed += deltaSeconds;
 			var t = duration > 0f ? Mathf.Clamp01(elapsed / duration) : 1f;
 			Apply(Interpolator != null ? Interpolator.Apply(t) : t);
 			if (t >= 1f)

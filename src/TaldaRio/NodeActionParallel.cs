@@ -23,7 +23,7 @@ namespace TaldaRio
 			}
 		}
 
-		public override void Update(float dt)
+		public override void Update(float deltaSeconds)
 		{
 			if (HasFinished)
 			{
@@ -32,7 +32,7 @@ namespace TaldaRio
 			var finished = true;
 			foreach (var action in actions)
 			{
-				action.Update(dt);
+				action.Update(deltaSeconds);
 				finished &= action.HasFinished;
 			}
 			if (finished)

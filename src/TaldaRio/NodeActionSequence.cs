@@ -30,7 +30,7 @@ namespace TaldaRio
 			}
 		}
 
-		public override void Update(float dt)
+		public override void Update(float deltaSeconds)
 		{
 			if (HasFinished)
 			{
@@ -38,12 +38,12 @@ namespace TaldaRio
 			}
 			while (current < actions.Length)
 			{
-				actions[current].Update(dt);
+				actions[current].Update(deltaSeconds);
 				if (!actions[current].HasFinished)
 				{
 					return;
 				}
-				dt = 0f;
+				deltaSeconds = 0f;
 				current++;
 				RunCurrent();
 			}

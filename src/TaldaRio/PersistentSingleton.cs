@@ -26,6 +26,11 @@ namespace TaldaRio
         /// </summary>
         public event Action OnSingletonDestroyed;
 
+        /// <summary>
+        /// True once the application quits or this object is destroyed: no new work should start.
+        /// </summary>
+        protected bool IsDead { get; private set; }
+
         protected void Awake()
         {
             if (instance != null && instance != this)
@@ -53,6 +58,7 @@ namespace TaldaRio
 
         protected void OnDestroy()
         {
+            IsDead = true;
             if (instance != this)
                 return;
 
@@ -70,6 +76,7 @@ namespace TaldaRio
 
         protected void OnApplicationQuit()
         {
+            IsDead = true;
             OnAppQuit();
         }
 

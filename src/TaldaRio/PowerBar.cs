@@ -22,13 +22,13 @@ namespace TaldaRio
 				EndTransform = endTransform;
 			}
 
-			public override void Update(float dt)
+			public override void Update(float deltaSeconds)
 			{
 				if (HasFinished || GameObject == null || EndTransform == null)
 				{
 					return;
 				}
-				elapsed += dt;
+				elapsed += deltaSeconds;
 				var phase = duration > 0f ? elapsed / duration % 2f : 0f;
 				Power = phase <= 1f ? phase : 2f - phase;
 				GameObject.transform.localPosition = LerpUnclamped(start, EndTransform.localPosition, Power);

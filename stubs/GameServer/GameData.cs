@@ -36,6 +36,11 @@ namespace GameServer
         internal long Version;
         internal readonly List<InventoryEntry> Inventory = new List<InventoryEntry>();
         internal readonly List<ISFSObject> Gifts = new List<ISFSObject>();
+        internal readonly Dictionary<long, Server.Friendship> Friends = new Dictionary<long, Server.Friendship>();
+        internal readonly Dictionary<long, long> BannedFriends = new Dictionary<long, long>();
+        internal long LastLogin;
+        internal readonly Dictionary<string, (DateTime Day, int Times)> RewardedActions = new Dictionary<string, (DateTime, int)>();
+        internal readonly HashSet<int> AcceptedCampaigns = new HashSet<int>();
         internal int Level => (int)(1 + Points / GameData.PointsPerLevel);
     }
 
@@ -59,6 +64,14 @@ namespace GameServer
         public string[] Vowels { get; set; }
     }
 
+    // The reward of a lobby action (lobby.action, lobby.haveRewardAction): a gift of the benefit per usage, up to
+    // TimesPerDay usages a (UTC) day.
+    public class RewardAction
+    {
+        public int TimesPerDay { get; set; } = 1;
+        public JsonElement Benefit { get; set; }
+    }
+
     public class GameRules
     {
         public int Players { get; set; } = 3;
@@ -70,6 +83,7 @@ namespace GameServer
         public int SuperStrengthCoins { get; set; } = 100;
         public int NextRoundMilliseconds { get; set; } = 8000;
         public int NextTurnSeconds { get; set; } = 4;
+        public int TurnSeconds { get; set; } = 30;
         public long WinnerCoins { get; set; } = 500;
         public long WinnerPoints { get; set; } = 300;
         public long PlayerPoints { get; set; } = 100;
@@ -96,6 +110,8 @@ namespace GameServer
         public JsonElement Packs { get; set; }
         public JsonElement Ranges { get; set; }
         public JsonElement Campaigns { get; set; }
+        public JsonElement MysteryPrizes { get; set; }
+        public Dictionary<string, RewardAction> RewardActions { get; set; } = new Dictionary<string, RewardAction>();
 
         public static GameData Load(string path)
         {
@@ -106,13 +122,13 @@ namespace GameServer
         // Keys whose wire type is not the one a plain JSON value gives (integers are INT, decimals DOUBLE).
         private static readonly Dictionary<string, SFSDataType> WireTypes = new Dictionary<string, SFSDataType>
         {
-            { "maxGames", SFSDataType.LONG }, { "duration", SFSDataType.LONG }, { "di", SFSDataType.LONG },
+            { "maxGames", SFSDataType.LONG }, { "duration", SFSDataType.LONG }, { "di", SFSDataType.LONG }, { "df", SFSDataType.LONG },
             { "currencyType", SFSDataType.BYTE }, { "ts", SFSDataType.BYTE }, { "z", SFSDataType.BYTE },
             { "discount", SFSDataType.SHORT }, { "multiplierf", SFSDataType.FLOAT }
         };
 
         // Converts a plain JSON value of the data file to a typed SFS value.
-        public static SFSDataWrapper ToWire(JsonElement value, string key = null)
+        internal static SFSDataWrapper ToWire(JsonElement value, string key = null)
         {
             if (key != null && WireTypes.TryGetValue(key, out var type))
             {
@@ -154,7 +170,7 @@ namespace GameServer
             }
         }
 
-        public static SFSObject ToObject(JsonElement value)
+        internal static SFSObject ToObject(JsonElement value)
         {
             var obj = new SFSObject();
             foreach (var property in value.EnumerateObject())
@@ -162,10 +178,10 @@ namespace GameServer
             return obj;
         }
 
-        public static List<ISFSObject> ToObjects(JsonElement array) =>
+        internal static List<ISFSObject> ToObjects(JsonElement array) =>
             array.ValueKind == JsonValueKind.Array ? array.EnumerateArray().Select(item => (ISFSObject)ToObject(item)).ToList() : new List<ISFSObject>();
 
-        public static SFSArray ToArray(IEnumerable<ISFSObject> objects)
+        internal static SFSArray ToArray(IEnumerable<ISFSObject> objects)
         {
             var array = new SFSArray();
             foreach (var obj in objects)

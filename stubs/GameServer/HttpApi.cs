@@ -5,8 +5,8 @@
 // and an error is {"errorCode":int,"errorMessage"} with the TalsavikCredentials.ErrorCode numbers (1 InvalidToken,
 // 4 Maintenance, 5 UserCreationError, 7 InvalidUserPassword, 9 RepeatedEmail, 10 InvalidRegistrationData).
 //
-// GET  /api/platform/properties/{game}/{env}            global properties: [{"code","value":"<JSON text>"}], one per code
-//                                                       of the data file's globalProperties (global_properties, wof_properties...)
+// GET  /api/platform/properties/{game}/{env}            global properties: {"properties":[{"code","value":"<JSON text>"}]},
+//                                                       one per code of the data file's globalProperties
 // GET  /api/platform/configuration/{game}/{env}         {"host","port","zone"}, or error 4 while in maintenance
 // GET  /api/platform/maintenance/{game}/{env}           {"maintenance":bool,"message"}
 // GET  /api/platform/status/{game}/{env}?talsavikToken= credentials of the saved token, or error 1
@@ -14,11 +14,13 @@
 // POST /api/platform/register/{game}/{env}              form email, username, password, gender: credentials of the new
 //                                                       account, or error 9 (email or username taken) / 10 (a field missing)
 // GET  /facebook/game/token/{fbToken}/{expiry}/         credentials of the account with that Facebook token (created on
-//                                                       first use); the same for /accountkit/game/code/{code}/ and
-//                                                       /gplus/game/code/{code}/ (accountKitCode, googlePlusCode)
+//                                                       first use; with talsavikToken=, the token is linked to that account);
+//                                                       the same for /accountkit/game/code/{code}/ (username=, gender= name a
+//                                                       new account) and /gplus/game/code/{code}/ (accountKitCode, googlePlusCode)
 // POST /api/amazonSNS/createEndPoint                    form idUser?, idDevice, deviceToken...: {"success":true,"endPointArn","uid"}
 // GET  /api/user/match/{game}/{env}/link                {"url"} of a match link
-// GET  /api/friends/..., /api/match/...                 {"values":[],"totalAmount":0} (nobody has friends here)
+// /api/user/... ?talsavikToken= (HTTP 401 for an unknown token): the friends API of Server.Friends.cs, PUT and DELETE sent as
+//                                                       POST with the header X-HTTP-Method-Override
 // GET  /api/store/skus/{game}/{env}                     {"values":[]} (no store SKUs: billing answers unpaid)
 // GET  /api/campaigns/...                               {"values":[]} (no campaigns v2)
 // POST /api/{paymentEndpoint}/{game}/                   payment validation, always refused: {"consume":false,"error"}
@@ -82,7 +84,8 @@ namespace GameServer
             try
             {
                 var path = request.Url.AbsolutePath.TrimEnd('/');
-                var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+                var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
+                var method = request.Headers["X-HTTP-Method-Override"] ?? request.HttpMethod;
                 var query = request.QueryString;
                 var form = request.HttpMethod == "POST" ? HttpUtility.ParseQueryString(new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd()) : query;
                 if (path.StartsWith("/graphicsResources/") || path.StartsWith("/static/") || path.EndsWith(".png") || path.EndsWith(".jpg"))
@@ -94,11 +97,11 @@ namespace GameServer
                 }
                 object answer;
                 lock (gate)
-                    answer = Route(segments, query, form);
-                if (answer == null)
+                    answer = Route(method, segments, query, form);
+                if (answer == null || answer is HttpStatusCode)
                 {
-                    response.StatusCode = 404;
-                    answer = new { error = "Not found: " + path };
+                    response.StatusCode = answer == null ? 404 : (int)answer;
+                    answer = new { error = (answer == null ? "Not found" : answer.ToString()) + ": " + path };
                 }
                 var body = JsonSerializer.SerializeToUtf8Bytes(answer);
                 response.ContentType = "application/json";
@@ -112,17 +115,17 @@ namespace GameServer
             response.Close();
         }
 
-        private object Route(string[] segments, System.Collections.Specialized.NameValueCollection query, System.Collections.Specialized.NameValueCollection form)
+        private object Route(string method, string[] segments, System.Collections.Specialized.NameValueCollection query, System.Collections.Specialized.NameValueCollection form)
         {
             string At(int index) => index < segments.Length ? segments[index] : null;
             switch (At(0))
             {
                 case "facebook":
-                    return Credentials(ExternalAccount(a => a.FacebookToken, (a, token) => a.FacebookToken = token, At(3)), query["environment"]);
+                    return Credentials(ExternalAccount(a => a.FacebookToken, (a, token) => a.FacebookToken = token, At(3), query), query["environment"]);
                 case "accountkit":
-                    return Credentials(ExternalAccount(a => a.AccountKitCode, (a, code) => a.AccountKitCode = code, At(3)), query["environment"]);
+                    return Credentials(ExternalAccount(a => a.AccountKitCode, (a, code) => a.AccountKitCode = code, At(3), query), query["environment"]);
                 case "gplus":
-                    return Credentials(ExternalAccount(a => a.GooglePlusCode, (a, code) => a.GooglePlusCode = code, At(3)), query["environment"]);
+                    return Credentials(ExternalAccount(a => a.GooglePlusCode, (a, code) => a.GooglePlusCode = code, At(3), query), query["environment"]);
                 case "api":
                     break;
                 default:
@@ -134,11 +137,14 @@ namespace GameServer
                     switch (At(2))
                     {
                         case "properties":
-                            return Data.GlobalProperties.Select(property => new Dictionary<string, string>
+                            return new Dictionary<string, object>
                             {
-                                { "code", property.Key },
-                                { "value", property.Value.GetRawText().Replace("{httpBase}", "http://127.0.0.1:" + HttpPort) }
-                            }).ToList();
+                                { "properties", Data.GlobalProperties.Select(property => new Dictionary<string, string>
+                                {
+                                    { "code", property.Key },
+                                    { "value", property.Value.GetRawText().Replace("{httpBase}", "http://127.0.0.1:" + HttpPort) }
+                                }).ToList() }
+                            };
                         case "configuration":
                             return Data.Maintenance ? Error(Maintenance, Data.MaintenanceMessage) : new Dictionary<string, object> { { "host", "127.0.0.1" }, { "port", SocketPort }, { "zone", Data.Zone } };
                         case "maintenance":
@@ -156,10 +162,12 @@ namespace GameServer
                 case "amazonSNS":
                     return new Dictionary<string, object> { { "success", true }, { "endPointArn", "arn:standin:sns:" + form["idDevice"] }, { "uid", form["idUser"] ?? form["idDevice"] } };
                 case "user":
-                    return new Dictionary<string, object> { { "url", "http://127.0.0.1:" + HttpPort + "/match/" + Guid.NewGuid().ToString("N") } };
-                case "friends":
-                case "match":
-                    return new Dictionary<string, object> { { "values", new object[0] }, { "totalAmount", 0 } };
+                    var player = Data.Users.FirstOrDefault(a => a.Token != null && a.Token == query["talsavikToken"]);
+                    if (player == null)
+                        return HttpStatusCode.Unauthorized;
+                    if (At(2) == "match" && At(5) == "link")
+                        return new Dictionary<string, object> { { "url", "http://127.0.0.1:" + HttpPort + "/match/" + Guid.NewGuid().ToString("N") } };
+                    return FriendsApi(player, method, segments.Skip(2).ToArray(), query);
                 case "store":
                 case "campaigns":
                     return new Dictionary<string, object> { { "values", new object[0] } };
@@ -183,16 +191,27 @@ namespace GameServer
             return Credentials(account, form["environment"]);
         }
 
-        // The account a sign-in service's token or code belongs to; a new one the first time the token is seen.
-        private Account ExternalAccount(Func<Account, string> key, Action<Account, string> setKey, string token)
+        // The account a sign-in service's token or code belongs to: the account of talsavikToken= links it; otherwise a new
+        // account (named by username=, else playerN) the first time the token is seen.
+        private Account ExternalAccount(Func<Account, string> key, Action<Account, string> setKey, string token, System.Collections.Specialized.NameValueCollection query)
         {
             if (string.IsNullOrEmpty(token))
                 return null;
+            var linked = query["talsavikToken"] == null ? null : Data.Users.FirstOrDefault(a => a.Token == query["talsavikToken"]);
             var account = Data.Users.FirstOrDefault(a => key(a) == token);
+            if (linked != null)
+            {
+                if (account != null)
+                    setKey(account, null);
+                setKey(linked, token);
+                return linked;
+            }
             if (account == null)
             {
-                account = NewAccount("player" + (Data.Users.Count + 1));
+                var name = query["username"];
+                account = NewAccount(string.IsNullOrEmpty(name) || Data.Users.Any(a => a.Username == name || a.Nickname == name) ? "player" + (Data.Users.Count + 1) : name);
                 account.Password = Guid.NewGuid().ToString("N");
+                account.Gender = query["gender"];
                 setKey(account, token);
             }
             return account;

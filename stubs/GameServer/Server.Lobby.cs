@@ -1,4 +1,5 @@
-// Stand-in for the game's servers: lobby requests (ping, time, player data, users, chat, campaigns, rankings, tournaments).
+// Stand-in for the game's servers: lobby requests (ping, time, player data, users, chat, reward actions, campaigns v1,
+// rankings, tournaments).
 using System;
 using System.Linq;
 using Sfs2X.Entities.Data;
@@ -70,11 +71,27 @@ namespace GameServer
                 answer.PutUtfString("nickname", nickname);
                 SendExtension(user, "lobby.changeNickname", answer);
             };
-            foreach (var ignored in new[] { "lobby.clientready", "lobby.admin", "lobby.report", "lobby.resendValidationMail0", "lobby.action",
-                "lobby.haveRewardAction", "lobby.achievedAchievements", "lobby.dailybonus", "lobby.collectbonus", "campaign.showed" })
+            // The client has no listener for the answers of these: nothing is sent back.
+            foreach (var ignored in new[] { "lobby.clientready", "lobby.admin", "lobby.report", "lobby.resendValidationMail0",
+                "lobby.achievedAchievements", "lobby.dailybonus", "lobby.collectbonus" })
                 handlers[ignored] = (user, p, room) => { };
+            handlers["lobby.action"] = (user, p, room) => RewardAction(user.Account, p.GetUtfString("d"), p.ContainsKey("u") ? p.GetInt("u") : 1);
+            handlers["lobby.haveRewardAction"] = handlers["lobby.action"];
 
-            handlers["campaign.list"] = (user, p, room) => SendExtension(user, "campaign.list", Section(Data.Campaigns, "c", "a", "pk"));
+            // Campaigns v1: those of the data file still running (df, end time in ms, absent or later than now) that the player
+            // has not accepted.
+            handlers["campaign.list"] = (user, p, room) =>
+            {
+                var list = Section(Data.Campaigns, "c", "a", "pk");
+                list.PutSFSArray("c", GameData.ToArray(list.GetSFSArray("c").Cast<ISFSObject>()
+                    .Where(c => (!c.ContainsKey("df") || c.GetLong("df") > Now) && !user.Account.AcceptedCampaigns.Contains(c.GetInt("id")))));
+                SendExtension(user, "campaign.list", list);
+            };
+            handlers["campaign.showed"] = (user, p, room) =>
+            {
+                if (p.GetBool("a"))
+                    user.Account.AcceptedCampaigns.Add(p.GetInt("ad"));
+            };
             handlers["campaign.grantFastPromo"] = (user, p, room) =>
             {
                 var answer = new SFSObject();
@@ -101,6 +118,20 @@ namespace GameServer
             handlers["tournament.info"] = (user, p, room) => SendExtension(user, "tournament.info", new SFSObject());
             handlers["tournament.next"] = (user, p, room) => SendExtension(user, "tournament.next", Flags("joined", "playing", "winner", "free"));
             handlers["tournament.join"] = (user, p, room) => SendExtension(user, "tournament.join", Flags("joined", "playing"));
+        }
+
+        // A lobby action done usages times: the data file's reward for it, as a "give.action" gift, within the day's limit.
+        private void RewardAction(Account account, string action, int usages)
+        {
+            if (!Data.RewardActions.TryGetValue(action, out var reward))
+                return;
+            var today = DateTime.UtcNow.Date;
+            int times = account.RewardedActions.TryGetValue(action, out var done) && done.Day == today ? done.Times : 0;
+            int rewarded = Math.Min(usages, reward.TimesPerDay - times);
+            if (rewarded <= 0)
+                return;
+            account.RewardedActions[action] = (today, times + rewarded);
+            Give(account, "give.action", GameData.ToObject(reward.Benefit), rewarded);
         }
 
         // The variables of the account asked for by id (TalsavikId), or of the sender.

@@ -84,7 +84,6 @@ namespace GameServer
                 }
             };
             handlers["game.partner"] = (user, p, room) => { };
-            handlers["game.manualAbsent"] = (user, p, room) => { };
         }
 
         private RoomSettings ReadSettings(User user, ISFSObject p, bool created)
@@ -131,6 +130,7 @@ namespace GameServer
             r.PutUtfString("lang", settings.Lang);
             r.PutUtfString("roomName", room.Name);
             room.Vars.PutSFSObject("r", r);
+            room.Vars.PutInt("timeTurn", Data.Game.TurnSeconds);
             JoinGame(user, room, "room.new");
             foreach (var invitee in users.Where(u => invitees.Contains(u.Account.Nickname)))
             {

@@ -8,7 +8,7 @@ namespace GameServer
     public partial class Server
     {
         private const int ErrorNotEnoughCurrency = 3, ErrorUnknownItem = 4;
-        private long nextInventoryId = 1;
+        private long nextInventoryId = 1, nextGiftId = 1;
 
         private void RegisterStoreHandlers()
         {
@@ -127,13 +127,31 @@ namespace GameServer
                 if (p.GetBool("a") && gift.ContainsKey("b"))
                 {
                     var benefit = gift.GetSFSObject("b");
+                    int amount = benefit.ContainsKey("int") ? benefit.GetInt("int") * gift.GetInt("ag") : 0;
                     if (benefit.GetUtfString("de") == "lobby.coins")
-                        user.Account.Coins += benefit.GetInt("int");
+                        user.Account.Coins += amount;
                     else if (benefit.GetUtfString("de") == "lobby.credits")
-                        user.Account.Credits += benefit.GetInt("int");
+                        user.Account.Credits += amount;
+                    else if (benefit.GetUtfString("de") == "lobby.points")
+                        user.Account.Points += amount;
                     SendOwnVariables(user, "GIFT");
                 }
             };
+        }
+
+        // A pending gift of the benefit, amount times, for the player to accept (store.gifts, counted by lobby.pong cg);
+        // it expires in a week.
+        internal void Give(Account account, string reason, ISFSObject benefit, int amount = 1)
+        {
+            var gift = new SFSObject();
+            gift.PutLong("id", nextGiftId++);
+            gift.PutUtfString("r", reason);
+            gift.PutUtfString("m", "");
+            gift.PutInt("ag", amount);
+            gift.PutBool("rq", false);
+            gift.PutLong("d", Now + 7 * 24 * 3600 * 1000L);
+            gift.PutSFSObject("b", benefit);
+            account.Gifts.Add(gift);
         }
 
         // Uses up one owned item of the equipment type; false when the player has none left.

@@ -203,9 +203,9 @@ namespace GameServer
             var vars = UserVariables(user);
             session.Send(Message("userVars", "user", user.Id, "vars", vars));
             SendUserVariables(user, account, null);
-            var friends = new SFSObject();
-            friends.PutSFSArray("f", new SFSArray());
-            SendExtension(user, "lobby.listfriends", friends);
+            account.LastLogin = Now;
+            SendFriendsList(user);
+            TellFriends(user, true);
         }
 
         private void Logout(User user)
@@ -215,6 +215,7 @@ namespace GameServer
             lobby.Users.Remove(user);
             users.Remove(user);
             user.Session.User = null;
+            TellFriends(user, false);
         }
 
         // ----- rooms -----

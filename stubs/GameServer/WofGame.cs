@@ -1,6 +1,10 @@
 // Stand-in for the game's servers: one Wheel of Fortune game in a room, driven by the wheel.* requests and told to the
 // players through the room variables step, wheelOfFortunePersistent, mysteryPrize, roundResults and wheelOfFortuneStatus
 // (always in that order in one update) and the extension response "w" at the end of each round.
+// Each round hides a mystery prize (a benefit of the data file's mysteryPrizes) under a letter tile; the player whose letter
+// turns that tile wins it as a "wof.mysteryprize" gift. The server keeps its own turn clock: a player who lets timeTurn
+// (plus NextTurnSeconds) go by without a move is made absent, and an absent player's turns are passed by the server
+// (autoMove) after NextTurnSeconds, until the player says it is back (game.manualAbsent false).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -26,6 +30,7 @@ namespace GameServer
             handlers["wheel.nextTurn"] = (user, p, room) => Play(user, p, room, game => game.NextTurn(p, false));
             handlers["wheel.superWild"] = (user, p, room) => Play(user, p, room, game => game.SuperWild(p));
             handlers["timeTurnEnd"] = (user, p, room) => Play(user, p, room, game => game.NextTurn(p, true));
+            handlers["game.manualAbsent"] = (user, p, room) => room?.Game?.SetAbsent(user, p.GetBool("manualAbsent"));
             handlers["wheel.admin"] = (user, p, room) =>
             {
                 if (user.Account.Admin && room?.Game != null && p.GetUtfString("message") == "solution")
@@ -80,7 +85,10 @@ namespace GameServer
             private ISFSObject lastSpin, prize, lastCharResult, lastParameters;
             private string[] lastSolution = new string[0];
             private string lastChar = "", lastValidChar = "";
-            private Timer timer;
+            private Timer timer, turnTimer;
+            private Cell mysteryCell;
+            private ISFSObject mystery;
+            private bool mysteryChanged;
 
             public WofGame(Server server, Room room)
             {
@@ -129,10 +137,16 @@ namespace GameServer
                 persistent.PutBool("endTurnOnFailRepeatedChar", true);
                 persistent.PutBool("resolveOnLastSpin", false);
                 persistent.PutSFSArray("wheel", GameData.ToArray(wheel));
-                var mystery = new SFSObject();
-                mystery.PutInt("positionX", -1);
-                mystery.PutInt("positionY", -1);
-                Publish(persistent, mystery);
+                var prizes = GameData.ToObjects(server.Data.MysteryPrizes);
+                var letters = cells.Where(cell => !cell.Revealed).ToList();
+                mysteryCell = prizes.Count > 0 ? letters[server.random.Next(letters.Count)] : null;
+                mystery = new SFSObject();
+                mystery.PutInt("positionX", mysteryCell?.Column ?? -1);
+                mystery.PutInt("positionY", mysteryCell?.Row ?? -1);
+                if (mysteryCell != null)
+                    mystery.PutSFSObject("benefit", prizes[server.random.Next(prizes.Count)]);
+                mysteryChanged = true;
+                Publish(persistent);
             }
 
             public bool Spin(ISFSObject p)
@@ -316,7 +330,49 @@ namespace GameServer
 
             public string[] Solution() => cells.Select(cell => cell.Plain).ToArray();
 
-            public void Dispose() => timer?.Dispose();
+            public void SetAbsent(User user, bool absent)
+            {
+                var player = players.FirstOrDefault(candidate => candidate.User == user);
+                if (player == null || Ended)
+                    return;
+                player.Absent = absent;
+                var answer = new SFSObject();
+                answer.PutBool("manualAbsent", absent);
+                server.SendExtension(user, "game.manualAbsent", answer, room);
+                if (state != State.Finish)
+                    StartTurnClock();
+            }
+
+            public void Dispose()
+            {
+                timer?.Dispose();
+                turnTimer?.Dispose();
+            }
+
+            // Passes the turn of a player who is absent or let the turn time go by; an absent player hears it is absent.
+            private void StartTurnClock()
+            {
+                turnTimer?.Dispose();
+                turnTimer = null;
+                var player = players[turn];
+                if ((!player.Absent && rules.TurnSeconds <= 0) || players.All(candidate => candidate.Absent || candidate.Left))
+                    return;
+                int step = Step;
+                turnTimer = new Timer(_ =>
+                {
+                    lock (server.gate)
+                    {
+                        if (Ended || Step != step || state == State.Finish || !server.rooms.Contains(room))
+                            return;
+                        if (!player.Absent)
+                            SetAbsent(player.User, true);
+                        lastParameters = new SFSObject();
+                        lastParameters.PutUtfString(RequestId, "timeTurnEnd");
+                        PassTurn();
+                        Publish();
+                    }
+                }, null, (player.Absent ? rules.NextTurnSeconds : rules.TurnSeconds + rules.NextTurnSeconds) * 1000, Timeout.Infinite);
+            }
 
             private void PassTurn()
             {
@@ -393,6 +449,15 @@ namespace GameServer
                 {
                     cell.Revealed = true;
                     found++;
+                    if (cell == mysteryCell)
+                    {
+                        server.Give(players[turn].User.Account, "wof.mysteryprize", mystery.GetSFSObject("benefit"));
+                        mysteryCell = null;
+                        mystery = new SFSObject();
+                        mystery.PutInt("positionX", -1);
+                        mystery.PutInt("positionY", -1);
+                        mysteryChanged = true;
+                    }
                 }
                 return found;
             }
@@ -473,16 +538,18 @@ namespace GameServer
 
             private readonly List<KeyValuePair<User, ISFSObject>> pendingRoundEnd = new List<KeyValuePair<User, ISFSObject>>();
 
-            // One room-variable update: step, then the round's persistent data and mystery prize when given, then the status.
-            private void Publish(ISFSObject persistent = null, ISFSObject mystery = null)
+            // One room-variable update: step, then the round's persistent data when given, the mystery prize when it changed,
+            // then the status; autoMove tells the server plays the turn of the absent player in turn.
+            private void Publish(ISFSObject persistent = null)
             {
                 var vars = new SFSObject();
                 vars.PutInt("step", ++Step);
                 if (persistent != null)
                     vars.PutSFSObject("wheelOfFortunePersistent", persistent);
-                if (mystery != null)
+                if (mysteryChanged)
                     vars.PutSFSObject("mysteryPrize", mystery);
-                vars.PutBool("autoMove", false);
+                mysteryChanged = false;
+                vars.PutBool("autoMove", state != State.Finish && players[turn].Absent);
                 vars.PutSFSArray("roundResults", roundResults);
                 vars.PutSFSObject("wheelOfFortuneStatus", Status());
                 server.SetRoomVariables(room, vars);
@@ -493,6 +560,10 @@ namespace GameServer
                         server.SendOwnVariables(user);
                 }
                 pendingRoundEnd.Clear();
+                if (!Ended && state != State.Finish)
+                    StartTurnClock();
+                else
+                    turnTimer?.Dispose();
             }
 
             private SFSObject Status()
@@ -597,7 +668,7 @@ namespace GameServer
             {
                 public User User;
                 public int Points, Wilds, PointsBeforeBankrupt, ConsecutiveSpins, Total;
-                public bool SuperWild, Left;
+                public bool SuperWild, Left, Absent;
             }
 
             private class Cell

@@ -1,6 +1,6 @@
 // Stand-in for UniWebView 2 (onevcat), a Unity webview plugin: a plain webview that keeps its URL, insets (margins),
-// settings and visibility and loads nothing visible; a load completes, as a blank page, on the next frame. It raises
-// messages, keys and close requests only when something calls it with one: no page runs in it.
+// flags and visibility and loads nothing visible; a load completes, as a blank page, on the next frame.
+// Scripts the game evaluates answer empty; no page runs, so it raises no page messages, keys or close requests.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -57,9 +57,6 @@ public class UniWebView : MonoBehaviour
     public bool openLinksInExternalBrowser;
 
     public bool IsShowing { get; private set; }
-    public Color BackgroundColor { get; private set; } = Color.white;
-    public bool ShowSpinnerWhenLoading { get; private set; } = true;
-    public bool UseWideViewPort { get; private set; }
 
     private bool loading;
 
@@ -95,23 +92,21 @@ public class UniWebView : MonoBehaviour
         OnEvalJavaScriptFinished?.Invoke(this, string.Empty);
     }
 
+    // Nothing is drawn or stored: no cookies, background, spinner or viewport to keep.
     public void CleanCookie(string key = null)
     {
     }
 
     public void SetBackgroundColor(Color color)
     {
-        BackgroundColor = color;
     }
 
     public void SetShowSpinnerWhenLoading(bool show)
     {
-        ShowSpinnerWhenLoading = show;
     }
 
     public void SetUseWideViewPort(bool use)
     {
-        UseWideViewPort = use;
     }
 
     private void Update()

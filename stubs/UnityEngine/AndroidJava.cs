@@ -39,6 +39,11 @@ namespace UnityEngine
 				throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);
 			return default(T);
 		}
+
+		public void Call(string methodName, params object[] args)
+		{
+			Call<object>(methodName, args);
+		}
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject

@@ -93,4 +93,8 @@ namespace UnityEngine
 
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 	}
+
+	public class RectTransform : Transform
+	{
+	}
 }

@@ -24,13 +24,14 @@ namespace TaldaRio.Settings
 
         public void LoadLocalSettings()
         {
-            settings = Prefs.Get(USER_SETTINGS_PREF, new Hashtable(), false);
+            settings = Prefs.Get(USER_SETTINGS_PREF, new Hashtable(), false) ?? new Hashtable();
         }
 
+        /// <summary>
+        /// Saves the settings (SaveOnly: nothing is read back).
+        /// </summary>
         public void SyncSettings(SyncSettingsState state, Action<bool> onFinished)
         {
-            if (state == SyncSettingsState.LoadAndSave)
-                LoadLocalSettings();
             Prefs.Set(USER_SETTINGS_PREF, Values, false, true);
             PSLog.L(CommonLogCategories.UserSettings)(PSLog.Format("User settings saved: {0}", state));
             if (onFinished != null)

@@ -2,7 +2,6 @@ namespace TaldaRio.Settings
 {
     public enum SyncSettingsState
     {
-        SaveOnly,
-        LoadAndSave
+        SaveOnly
     }
 }

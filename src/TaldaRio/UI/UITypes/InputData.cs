@@ -13,7 +13,7 @@ namespace TaldaRio.UI.UITypes
 
 		public override string ToString()
 		{
-			return string.Format("pos:{0} held:{1} down:{2} up:{3}", TouchPos, IsHeld, IsDown, IsUp);
+			return string.Format("position:{0} held:{1} down:{2} up:{3}", TouchPos, IsHeld, IsDown, IsUp);
 		}
 	}
 }

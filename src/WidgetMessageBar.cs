@@ -1,0 +1,58 @@
+using System;
+using PriroVio;
+using TaldaRio;
+
+/// One inbox row: title ("LabelTitle"), text ("LabelMessage") and the unread mark ("SpriteUnread").
+/// Tapping it views the message and processes it (a gift is collected).
+public class WidgetMessageBar : Button
+{
+	public Action<WidgetMessageBar> OnMessageViewed;
+
+	private InboxController.InboxMessage message;
+
+	protected override void OnAwake()
+	{
+		base.OnAwake();
+		OnTouched += button => ViewMessage();
+	}
+
+	public void SetMessage(InboxController.InboxMessage inboxMessage)
+	{
+		message = inboxMessage;
+		message.MsgWidget = this;
+		GetChildLabel("LabelTitle").Map(label => label.text = message.MessageData.GetTitle());
+		GetChildLabel("LabelMessage").Map(label => label.text = message.MessageData.GetMessage());
+		UpdateUnread();
+	}
+
+	public void UpdateUnread()
+	{
+		GetChildSprite("SpriteUnread").Map(sprite => sprite.SetActive(message != null && message.Unread));
+	}
+
+	private void ViewMessage()
+	{
+		if (message == null)
+		{
+			return;
+		}
+		message.ViewMessage();
+		if (message.MessageData.CanBeProcessed())
+		{
+			message.ProcessMessage();
+		}
+		if (OnMessageViewed != null)
+		{
+			OnMessageViewed(this);
+		}
+	}
+
+	protected override void OnDie()
+	{
+		if (message != null && message.MsgWidget == this)
+		{
+			message.MsgWidget = null;
+		}
+		base.OnDie();
+	}
+}
