@@ -137,6 +137,10 @@ public class GameScene : BaseGameScene
 	private void OnUserExitRoom(ServerCommand command)
 	{
 		var user = (User)command.SmartFoxEvent.Params["user"];
+		if (user.IsItMe)
+		{
+			return;
+		}
 		for (var seat = 0; seat < PlayerList.Count; seat++)
 		{
 			if (PlayerList[seat].PlayerId == user.Id)
