@@ -269,6 +269,11 @@ namespace TaldaRio
                 return;
             }
 
+            if (receipt == null)
+            {
+                return;
+            }
+
             PlatformPayments.GenericProduct product = new PlatformPayments.GenericProduct(receipt.PendingProduct.definition.id);
             StoreController.StorePurchaseCallback callback;
             if (this.registeredCallbacks.TryGetValue(product, out callback))

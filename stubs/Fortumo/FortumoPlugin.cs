@@ -13,9 +13,10 @@ namespace Fortumo
             Initialized = true;
         }
 
+        // Fortumo's payment screen covers the game meanwhile: its answer comes two frames later.
         public static void Pay(string productName, Action<bool> onPaid)
         {
-            onPaid(false);
+            UnityEngine.PlayerLoop.pendingLoads.Enqueue(() => UnityEngine.PlayerLoop.pendingLoads.Enqueue(() => onPaid(false)));
         }
     }
 }

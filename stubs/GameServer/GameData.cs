@@ -23,6 +23,7 @@ namespace GameServer
         public string Country { get; set; } = "ES";
         public bool Admin { get; set; }
         public bool Banned { get; set; }
+        public bool ShowPubli { get; set; }
         public bool Validated { get; set; } = true;
         public bool New { get; set; }
         public long Coins { get; set; }

@@ -15,13 +15,14 @@
 //                                                       account, or error 9 (email or username taken) / 10 (a field missing)
 // GET  /facebook/game/token/{fbToken}/{expiry}/         credentials of the account with that Facebook token (created on
 //                                                       first use; with talsavikToken=, the token is linked to that account);
-//                                                       the same for /accountkit/game/code/{code}/ (username=, gender= name a
-//                                                       new account) and /gplus/game/code/{code}/ (accountKitCode, googlePlusCode)
+//                                                       the same for /accountkit/game/code/{code}/ (the code of an e-mail is
+//                                                       "accountkit-code:<e-mail>"; username=, gender= name a new account) and
+//                                                       /gplus/game/code/{code}/ (accountKitCode, googlePlusCode)
 // POST /api/amazonSNS/createEndPoint                    form idUser?, idDevice, deviceToken...: {"success":true,"endPointArn","uid"}
 // GET  /api/user/match/{game}/{env}/link                {"url"} of a match link
 // /api/user/... ?talsavikToken= (HTTP 401 for an unknown token): the friends API of Server.Friends.cs, PUT and DELETE sent as
 //                                                       POST with the header X-HTTP-Method-Override
-// GET  /api/store/skus/{game}/{env}                     {"values":[]} (no store SKUs: billing answers unpaid)
+// GET  /api/store/skus/{game}/{env}                     {"values":[{"sku","type":"Consumable"}]}: the packs' paymentUids
 // GET  /api/campaigns/...                               {"values":[]} (no campaigns v2)
 // POST /api/{paymentEndpoint}/{game}/                   payment validation, always refused: {"consume":false,"error"}
 // GET  /graphicsResources/..., /static/..., *.png/*.jpg a blank 1x1 PNG (image/png)
@@ -123,7 +124,7 @@ namespace GameServer
                 case "facebook":
                     return Credentials(ExternalAccount(a => a.FacebookToken, (a, token) => a.FacebookToken = token, At(3), query), query["environment"]);
                 case "accountkit":
-                    return Credentials(ExternalAccount(a => a.AccountKitCode, (a, code) => a.AccountKitCode = code, At(3), query), query["environment"]);
+                    return Credentials(ExternalAccount(a => a.AccountKitCode ?? "accountkit-code:" + a.Email, (a, code) => a.AccountKitCode = code, At(3), query), query["environment"]);
                 case "gplus":
                     return Credentials(ExternalAccount(a => a.GooglePlusCode, (a, code) => a.GooglePlusCode = code, At(3), query), query["environment"]);
                 case "api":
@@ -169,6 +170,8 @@ namespace GameServer
                         return new Dictionary<string, object> { { "url", "http://127.0.0.1:" + HttpPort + "/match/" + Guid.NewGuid().ToString("N") } };
                     return FriendsApi(player, method, segments.Skip(2).ToArray(), query);
                 case "store":
+                    return new Dictionary<string, object> { { "values", Packs().Where(pack => pack.ContainsKey("paymentUid"))
+                        .Select(pack => new Dictionary<string, string> { { "sku", pack.GetUtfString("paymentUid") }, { "type", "Consumable" } }).ToList() } };
                 case "campaigns":
                     return new Dictionary<string, object> { { "values", new object[0] } };
                 default:
@@ -244,7 +247,7 @@ namespace GameServer
             {
                 { "talsavikToken", account.Token }, { "username", account.Username }, { "password", account.Password }, { "authType", "0" },
                 { "idUser", account.TalsavikId }, { "idVideoGame", 1 }, { "environment", environment ?? "" },
-                { "showPubli", false }, { "showRewards", false }, { "showOfferwalls", false },
+                { "showPubli", account.ShowPubli }, { "showRewards", false }, { "showOfferwalls", true },
                 { "host", "127.0.0.1" }, { "port", SocketPort }, { "zone", Data.Zone }
             };
         }

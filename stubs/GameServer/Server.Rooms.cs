@@ -7,7 +7,8 @@ namespace GameServer
 {
     public partial class Server
     {
-        private const int ErrorRoomNotFound = 1, ErrorRoomFull = 2;
+        // PopupSystem.ErrorMessage.<id>: 1 the game is not available (gone, full or started), 2 not enough coins.
+        private const int ErrorRoomNotAvailable = 1;
 
         internal class RoomSettings
         {
@@ -47,7 +48,7 @@ namespace GameServer
                 var name = p.ContainsKey("nameRoom") ? p.GetUtfString("nameRoom") : p.GetUtfString("roomName");
                 var target = rooms.FirstOrDefault(r => r.IsGame && r.Name == name);
                 if (target == null)
-                    SendError(user, "room.guest", ErrorRoomNotFound);
+                    SendError(user, "room.guest", ErrorRoomNotAvailable);
                 else
                     Join(user, target);
             };
@@ -158,13 +159,13 @@ namespace GameServer
         {
             if (room == null)
             {
-                SendError(user, command, ErrorRoomNotFound);
+                SendError(user, command, ErrorRoomNotAvailable);
                 return;
             }
             int seat = System.Array.IndexOf(room.Settings.Seats, null);
             if (room.Game != null || seat < 0)
             {
-                SendError(user, command, ErrorRoomFull);
+                SendError(user, command, ErrorRoomNotAvailable);
                 return;
             }
             room.Settings.Seats[seat] = user;

@@ -7,7 +7,7 @@ namespace GameServer
 {
     public partial class Server
     {
-        private const int ErrorNotEnoughCurrency = 3, ErrorUnknownItem = 4;
+        private const int ErrorNotEnoughCurrency = 2, ErrorUnknownItem = 4;
         private long nextInventoryId = 1, nextGiftId = 1;
 
         private void RegisterStoreHandlers()
@@ -78,14 +78,19 @@ namespace GameServer
                 answer.PutUtfString("pm", method);
                 if (p.ContainsKey("zone"))
                     answer.PutUtfString("zone", p.GetUtfString("zone"));
-                var methodInfo = new SFSObject();
-                methodInfo.PutUtfString("uid", method);
-                var country = new SFSObject();
-                country.PutUtfString("iso", p.ContainsKey("country") ? p.GetUtfString("country") : user.Account.Country);
-                var paymentMethod = new SFSObject();
-                paymentMethod.PutSFSObject("method", methodInfo);
-                paymentMethod.PutSFSObject("country", country);
-                answer.PutSFSArray("pcmp", GameData.ToArray(new[] { paymentMethod }));
+                // The platform's store everywhere; BoaCompra (same packs, priced in "price" "currency") in Brazil only.
+                ISFSObject PaymentMethod(string uid, string iso)
+                {
+                    var methodInfo = new SFSObject();
+                    methodInfo.PutUtfString("uid", uid);
+                    var country = new SFSObject();
+                    country.PutUtfString("iso", iso);
+                    var paymentMethod = new SFSObject();
+                    paymentMethod.PutSFSObject("method", methodInfo);
+                    paymentMethod.PutSFSObject("country", country);
+                    return paymentMethod;
+                }
+                answer.PutSFSArray("pcmp", GameData.ToArray(new[] { PaymentMethod(method, p.ContainsKey("country") ? p.GetUtfString("country") : user.Account.Country), PaymentMethod("BOACOMPRA", "BR") }));
                 answer.PutSFSArray("cp", GameData.ToArray(packs));
                 SendExtension(user, "currency.packs", answer);
             };

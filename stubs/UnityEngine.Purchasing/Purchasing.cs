@@ -179,11 +179,19 @@ namespace UnityEngine.Purchasing
 
         public ProductCollection products { get; }
 
+        // The platform's purchase dialog covers the game meanwhile: its answer comes two frames later, when the game's own
+        // "purchasing" popup is up.
         public void InitiatePurchase(Product product)
         {
-            if (UnityPurchasing.StandInFailureReason.HasValue)
+            var failureReason = UnityPurchasing.StandInFailureReason;
+            PlayerLoop.pendingLoads.Enqueue(() => PlayerLoop.pendingLoads.Enqueue(() => Answer(product, failureReason)));
+        }
+
+        private void Answer(Product product, PurchaseFailureReason? failureReason)
+        {
+            if (failureReason.HasValue)
             {
-                listener.OnPurchaseFailed(product, UnityPurchasing.StandInFailureReason.Value);
+                listener.OnPurchaseFailed(product, failureReason.Value);
                 return;
             }
 

@@ -41,6 +41,15 @@ namespace UnityEngine
 		// The text arrives in inputString in the next frame ("\b" erases, "\n" confirms, as in Unity).
 		public static void TypeText(string text) => typed += text;
 
+		internal static void Reset()
+		{
+			mouseEvents.Clear();
+			keysPressed.Clear();
+			keysDown = new KeyCode[0];
+			typed = inputString = "";
+			mouseHeld = mouseDown = mouseUp = false;
+		}
+
 		internal static void BeginFrame()
 		{
 			mouseDown = mouseUp = false;

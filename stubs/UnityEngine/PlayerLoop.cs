@@ -49,6 +49,26 @@ namespace UnityEngine
 			}
 		}
 
+		// The app ends and the engine starts empty, as for a new run in the same process: OnApplicationQuit (unless sent),
+		// every object destroyed (DontDestroyOnLoad ones too, and those made while destroying), nothing queued, no input.
+		public static void Reset()
+		{
+			if (!quitSent)
+				SendToAll("OnApplicationQuit");
+			for (int pass = 0; pass < 10 && sceneObjects.Count > 0; pass++)
+				foreach (var gameObject in SceneObjects())
+					if (gameObject.transform.parent == null)
+						DestroyNow(gameObject);
+			sceneObjects.Clear();
+			scripts.Clear();
+			coroutines.Clear();
+			invocations.Clear();
+			destroyQueue.Clear();
+			pendingLoads.Clear();
+			quitSent = Application.QuitRequested = false;
+			Input.Reset();
+		}
+
 		// OnApplicationPause(paused) then OnApplicationFocus(!paused) to every script, as when the app goes to or comes from the background.
 		public static void Pause(bool paused)
 		{

@@ -84,9 +84,10 @@ namespace UnityPlayer
 			return true;
 		}
 
+		// "\n" in the text is the return key.
 		public void Type(string text)
 		{
-			Input.TypeText(text);
+			Input.TypeText(text.Replace("\\n", "\n"));
 			Frame();
 		}
 

@@ -9,7 +9,7 @@ namespace UnityPlayer
 {
 	public static class Program
 	{
-		const string Usage = "commands: tap NAME|A/B, type TEXT, back, wait SECONDS, show, quit";
+		const string Usage = "commands: tap NAME|A/B, type TEXT (\\n = return), back, wait SECONDS, show, quit";
 
 		public static int Main(string[] args)
 		{

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using TaldaRio.Events;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Friend;
 using UnityEngine;
@@ -63,6 +64,15 @@ namespace TaldaRio.UI.Friends
 			}
 			HideWidget(true);
 			ShowFriends();
+			// Each scene starts its own input stack: the button listens above every scene, without eating its input
+			EatInput = false;
+			EnableInput(true);
+			GlobalEventManager.AddListener<AppLifeCycleTravelCompletedEvent>(e => EnableInput(true));
+		}
+
+		public override int GetContainerSortingOrder()
+		{
+			return FriendListManager.CONTAINER_ODER_FRIEND_LIST;
 		}
 
 		protected override void OnDie()
@@ -114,14 +124,14 @@ namespace TaldaRio.UI.Friends
 			if (menu != null)
 			{
 				menu.GetOrAddComponent<Node>().ShowNode(true);
-				EnableInput(true);
+				EatInput = true;
 			}
 		}
 
 		/// The list changed while the menu was open: show it now
 		private void OnMenuClosed()
 		{
-			EnableInput(false);
+			EatInput = false;
 			if (FriendListDirty)
 			{
 				FriendListDirty = false;

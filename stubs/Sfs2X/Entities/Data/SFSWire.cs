@@ -10,7 +10,7 @@ using Sfs2X.Util;
 
 namespace Sfs2X.Entities.Data
 {
-    internal static class SFSWire
+    public static class SFSWire
     {
         public static string Write(ISFSObject obj)
         {
