@@ -4,7 +4,8 @@ using TaldaRio.Extensions;
 using UnityEngine;
 
 /// One option of the options menu, described by an element of the global property set metro_properties_v2:
-/// its title ("title", a locale key, in "Label"), its picture ("image") and the command it runs ("command" with "content")
+/// its title ("title", a locale key, in "Label"), its picture ("image") and the command it runs ("command" with "content"):
+/// "logout", "sound" (music and sounds on or off) or a campaign command
 public class MenuOptionWidget : Button
 {
 	public void Init(PopupMenuOptions popup, Hashtable element, int version, float offsetX)
@@ -25,8 +26,26 @@ public class MenuOptionWidget : Button
 		}
 		OnTouched = button =>
 		{
-			CampaignCommandProcessor.ProcessCommand(element.GetString("command", string.Empty), element["content"] as Hashtable, element);
 			popup.Close();
+			switch (element.GetString("command", string.Empty))
+			{
+				case "logout":
+					GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.GoToLogin | DisconnectionFlag.ClearToken);
+					break;
+				case "sound":
+					// one switch for the music and the sounds
+					var enable = !AudioManager.Instance.IsMusicEnabled();
+					Prefs.Set(AudioManager.MUSIC_ENABLED_PREF, enable);
+					Prefs.Set(AudioManager.SFX_ENABLED_PREF, enable);
+					if (CurrentShouter != null)
+					{
+						CurrentShouter.EnableMusic(enable);
+					}
+					break;
+				default:
+					CampaignCommandProcessor.ProcessCommand(element.GetString("command", string.Empty), element["content"] as Hashtable ?? new Hashtable(), element);
+					break;
+			}
 		};
 	}
 }

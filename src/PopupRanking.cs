@@ -1,3 +1,4 @@
+using System;
 using TaldaRio;
 
 /// <summary>
@@ -13,7 +14,8 @@ public class PopupRanking : Popup
 
 	public void Init(long nextRanking, Benefit nextBenefit)
 	{
-		GetChildLabel("LabelNextRanking").text = nextRanking.ToStringLocale();
+		var left = TimeSpan.FromMilliseconds(Math.Max(0L, nextRanking - gameClient.AdjustedServerTime));
+		GetChildLabel("LabelNextRanking").text = left.ToString(@"d\.hh\:mm\:ss");
 		var labelReward = GetChildLabel("LabelNextReward");
 		labelReward.SetActive(nextBenefit != null);
 		if (nextBenefit != null)

@@ -3,7 +3,7 @@ using PriroVio;
 using TaldaRio;
 
 /// One inbox row: title ("LabelTitle"), text ("LabelMessage") and the unread mark ("SpriteUnread").
-/// Tapping it views the message and processes it (a gift is collected).
+/// Tapping it views the message and processes it (a gift is collected); "ButtonDelete" deletes it (a gift is turned down).
 public class WidgetMessageBar : Button
 {
 	public Action<WidgetMessageBar> OnMessageViewed;
@@ -14,6 +14,7 @@ public class WidgetMessageBar : Button
 	{
 		base.OnAwake();
 		OnTouched += button => ViewMessage();
+		GetChildButton("ButtonDelete").Map(button => button.OnTouched = _ => DeleteMessage());
 	}
 
 	public void SetMessage(InboxController.InboxMessage inboxMessage)
@@ -45,6 +46,16 @@ public class WidgetMessageBar : Button
 		{
 			OnMessageViewed(this);
 		}
+	}
+
+	private void DeleteMessage()
+	{
+		if (message == null || !message.MessageData.CanBeDeleted())
+		{
+			return;
+		}
+		message.MessageData.OnDelete();
+		VelteVioController.Instance.InboxController.RemoveMessage(message.MessageData.GetId());
 	}
 
 	protected override void OnDie()

@@ -96,7 +96,7 @@ namespace PriroVio
       spriteLoadingSprinner = GetChildWidget<Spinner>("SpriteLoadingSprinner");
       scrollHolder = GetChildGameObject("ScrollHolder");
 
-      GameController.RegisterUpdateCallback(this);
+      GameController.RegisterUpdateCallback(this, true);
     }
 
     /// <summary>

@@ -1071,6 +1071,8 @@ namespace TaldaRio
 
 				var resource = Resources.LoadAsync(Utils.CombinePaths(root, popupName));
 				yield return resource;
+				if (!_loadingPopups.Contains(prtag))
+					yield break; // closed (ClosePopup) while loading
 
 				var popup = InstantiatePopup<T>(resource.asset, popupName);
 				if (popup != null)

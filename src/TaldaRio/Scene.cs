@@ -986,7 +986,7 @@ namespace TaldaRio {
 
 		public void OnFriendOffline(FriendExtract friend) {
 			bool isOwner = (friend.Relationship.Friend.Id == gameClient.Player.UserVariables.TalsavikId);
-			bool sameGame = friend.VideoGame.Id != gameClient.IdVideoGame;
+			bool sameGame = friend.VideoGame.Id == gameClient.IdVideoGame;
 
 			if (isOwner || !sameGame) {
 				return;

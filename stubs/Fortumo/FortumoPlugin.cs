@@ -16,7 +16,7 @@ namespace Fortumo
         // Fortumo's payment screen covers the game meanwhile: its answer comes two frames later.
         public static void Pay(string productName, Action<bool> onPaid)
         {
-            UnityEngine.PlayerLoop.pendingLoads.Enqueue(() => UnityEngine.PlayerLoop.pendingLoads.Enqueue(() => onPaid(false)));
+            UnityEngine.PlayerLoop.Later(2, () => onPaid(false));
         }
     }
 }

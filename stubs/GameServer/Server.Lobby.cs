@@ -140,20 +140,7 @@ namespace GameServer
             var account = p.ContainsKey("id") ? Data.Users.FirstOrDefault(a => a.TalsavikId == p.GetLong("id")) : user.Account;
             if (account == null)
                 return;
-            if (command == "lobby.userVariables")
-                SendUserVariables(user, account, user.Room);
-            else
-            {
-                var answer = new SFSObject();
-                answer.PutLong("id", account.TalsavikId);
-                answer.PutUtfString("realName", account.Nickname);
-                answer.PutUtfString("co", account.Country);
-                answer.PutLong("cl", account.Coins);
-                answer.PutInt("cr", account.Credits);
-                answer.PutLongArray("p", new[] { account.Points, account.Level, account.Points % GameData.PointsPerLevel * 100 / GameData.PointsPerLevel, account.WeekPoints });
-                answer.PutIntArray("g", new[] { account.GamesPlayed, account.GamesWon });
-                SendExtension(user, command, answer);
-            }
+            SendUserVariables(user, account, user.Room, command: command);
         }
 
         // Week ranking rows {pos, id, n (nickname), p (week points)}, best first.

@@ -3,11 +3,14 @@
 using System.Linq;
 using Sfs2X.Entities.Data;
 
+// The tests hand the player gifts (Give) and read what the server holds for them.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Game.Tests")]
+
 namespace GameServer
 {
     public partial class Server
     {
-        private const int ErrorNotEnoughCurrency = 2, ErrorUnknownItem = 4;
+        private const int ErrorNotEnoughCoins = 2, ErrorUnknownItem = 4, ErrorNotEnoughCredits = 15;
         private long nextInventoryId = 1, nextGiftId = 1;
 
         private void RegisterStoreHandlers()
@@ -55,13 +58,21 @@ namespace GameServer
                 var price = Price(item, credits ? "Credits" : "Coins");
                 if (!Pay(user.Account, credits, price))
                 {
-                    SendError(user, "store.buy", ErrorNotEnoughCurrency);
+                    SendError(user, "store.buy", credits ? ErrorNotEnoughCredits : ErrorNotEnoughCoins);
                     return;
                 }
                 user.Account.Inventory.Add(new InventoryEntry { Id = nextInventoryId++, Item = item });
                 var answer = new SFSObject();
                 answer.PutInt("id", item.GetInt("id"));
                 SendExtension(user, "store.buy", answer);
+                // Owned items' benefits (wof.showHint, wof.showMarkedWords) are the player's while they are in the inventory.
+                if (item.ContainsKey("benefits") && item.GetSFSArray("benefits").Size() > 0)
+                {
+                    var benefits = new SFSObject();
+                    benefits.PutSFSArray("ben", GameData.ToArray(user.Account.Inventory.Where(e => e.Item.ContainsKey("benefits"))
+                        .SelectMany(e => Enumerable.Range(0, e.Item.GetSFSArray("benefits").Size()).Select(i => e.Item.GetSFSArray("benefits").GetSFSObject(i)))));
+                    SendExtension(user, "lobby.benefits", benefits);
+                }
                 SendOwnVariables(user, "STORE_BUY");
             };
             handlers["store.use"] = (user, p, room) =>

@@ -319,8 +319,8 @@ namespace GameServer
             return vars;
         }
 
-        // lobby.userVariables of an account, with seat data when the receiver shares a game room with it.
-        private void SendUserVariables(User receiver, Account account, Room room, string economicLogType = null)
+        // lobby.userVariables (or lobby.profile) of an account, with seat data when the receiver shares a game room with it.
+        private void SendUserVariables(User receiver, Account account, Room room, string economicLogType = null, string command = "lobby.userVariables")
         {
             var player = users.FirstOrDefault(u => u.Account == account);
             var level = account.Level;
@@ -344,7 +344,7 @@ namespace GameServer
             vars.PutIntArray("g", new[] { account.GamesPlayed, account.GamesWon });
             vars.PutIntArray("status", new[] { (int)account.Points, 1, (int)(level * GameData.PointsPerLevel) });
             vars.PutIntArray("loyalty", new[] { 0, 1, 100 });
-            SendExtension(receiver, "lobby.userVariables", vars, room);
+            SendExtension(receiver, command, vars, room);
         }
 
         // Sends the player's own economy after a change.

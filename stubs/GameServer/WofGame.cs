@@ -2,9 +2,11 @@
 // players through the room variables step, wheelOfFortunePersistent, mysteryPrize, roundResults and wheelOfFortuneStatus
 // (always in that order in one update) and the extension response "w" at the end of each round.
 // Each round hides a mystery prize (a benefit of the data file's mysteryPrizes) under a letter tile; the player whose letter
-// turns that tile wins it as a "wof.mysteryprize" gift. The server keeps its own turn clock: a player who lets timeTurn
-// (plus NextTurnSeconds) go by without a move is made absent, and an absent player's turns are passed by the server
-// (autoMove) after NextTurnSeconds, until the player says it is back (game.manualAbsent false).
+// turns that tile wins it as a "wof.mysteryprize" gift, pushed at once (store.gifts). The server keeps its own turn clock:
+// a player who lets timeTurn (plus NextTurnSeconds) go by without a move is made absent, and an absent player's turns are
+// passed by the server (autoMove) after NextTurnSeconds, until the player says it is back (game.manualAbsent false).
+// A refused move is answered with "message" 5, a letter said again with "message" 4; an admin may rig the next spin
+// (wheel.admin nextPrize).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,7 +35,9 @@ namespace GameServer
             handlers["game.manualAbsent"] = (user, p, room) => room?.Game?.SetAbsent(user, p.GetBool("manualAbsent"));
             handlers["wheel.admin"] = (user, p, room) =>
             {
-                if (user.Account.Admin && room?.Game != null && p.GetUtfString("message") == "solution")
+                if (user.Account.Admin && room?.Game != null && p.GetUtfString("message") == "nextPrize")
+                    room.Game.RigNextPrize(p.GetInt("position"));
+                else if (user.Account.Admin && room?.Game != null && p.GetUtfString("message") == "solution")
                 {
                     var answer = new SFSObject();
                     answer.PutUtfString("message", "solution");
@@ -53,11 +57,7 @@ namespace GameServer
                 return;
             }
             if (!move(game))
-            {
-                var message = new SFSObject();
-                message.PutInt("id", 1);
-                SendExtension(user, "message", message, room);
-            }
+                game.Tell(user, WofGame.MessageNotNow);
         }
 
         internal class WofGame : IDisposable
@@ -68,6 +68,10 @@ namespace GameServer
             private enum Prize { Points = 1, Bankrupt, LoseTurn, Wild, Mul2, Div2, Random }
             private static readonly int[] RowWidths = { 12, 14, 14, 12 };
             private const string RequestId = "__[[REQUEST_ID]]__";
+            // Ids of the "message" response (locale WOFGame.Error<id>).
+            public const int MessageLetterUsed = 4, MessageNotNow = 5;
+            // Fast games ("turnos") give each turn one spin; then the player buys a vowel, solves or passes.
+            private const int FastSpinsPerTurn = 1;
 
             private readonly Server server;
             private readonly Room room;
@@ -89,6 +93,7 @@ namespace GameServer
             private Cell mysteryCell;
             private ISFSObject mystery;
             private bool mysteryChanged;
+            private int riggedPosition = -1;
 
             public WofGame(Server server, Room room)
             {
@@ -132,10 +137,10 @@ namespace GameServer
                 persistent.PutInt("vowelPrice", rules.VowelPrice);
                 persistent.PutInt("panelPrice", rules.PanelPrice);
                 persistent.PutInt("panelPenalty", rules.PanelPenalty);
-                persistent.PutInt("maxSpinsPerTurn", 0);
+                persistent.PutInt("maxSpinsPerTurn", room.Settings.Fast ? FastSpinsPerTurn : 0);
                 persistent.PutInt("superStrengthCoins", rules.SuperStrengthCoins);
                 persistent.PutBool("endTurnOnFailRepeatedChar", true);
-                persistent.PutBool("resolveOnLastSpin", false);
+                persistent.PutBool("resolveOnLastSpin", room.Settings.Fast);
                 persistent.PutSFSArray("wheel", GameData.ToArray(wheel));
                 var prizes = GameData.ToObjects(server.Data.MysteryPrizes);
                 var letters = cells.Where(cell => !cell.Revealed).ToList();
@@ -151,10 +156,11 @@ namespace GameServer
 
             public bool Spin(ISFSObject p)
             {
-                if (state != State.Choose)
-                    return false;
                 var player = players[turn];
-                lastSpin = prize = wheel[server.random.Next(wheel.Count)];
+                if (state != State.Choose || (room.Settings.Fast && player.ConsecutiveSpins >= FastSpinsPerTurn))
+                    return false;
+                lastSpin = prize = wheel[riggedPosition >= 0 ? riggedPosition : server.random.Next(wheel.Count)];
+                riggedPosition = -1;
                 if ((Prize)prize.GetInt("prizeType") == Prize.Random)
                 {
                     var chance = wheel.Where(slice => (Prize)slice.GetInt("prizeType") == Prize.Points || (Prize)slice.GetInt("prizeType") == Prize.Bankrupt).ToList();
@@ -211,6 +217,8 @@ namespace GameServer
                 if (state != State.ChooseConsonant || !alphabet.Consonants.Contains(letter))
                     return false;
                 Remember(p, "selectConsonant");
+                if (usedConsonants.Contains(letter))
+                    Tell(players[turn].User, MessageLetterUsed);
                 int found = usedConsonants.Contains(letter) ? 0 : Reveal(letter);
                 if (!usedConsonants.Contains(letter))
                     usedConsonants.Add(letter);
@@ -243,6 +251,8 @@ namespace GameServer
                 if (!withItem)
                     player.Points -= rules.VowelPrice;
                 Remember(p, "selectVowel");
+                if (usedVowels.Contains(letter))
+                    Tell(user, MessageLetterUsed);
                 int found = usedVowels.Contains(letter) ? 0 : Reveal(letter);
                 if (!usedVowels.Contains(letter))
                     usedVowels.Add(letter);
@@ -329,6 +339,16 @@ namespace GameServer
             }
 
             public string[] Solution() => cells.Select(cell => cell.Plain).ToArray();
+
+            // Admin cheat: the next spin stops on this slice.
+            public void RigNextPrize(int position) => riggedPosition = Math.Clamp(position, 0, wheel.Count - 1);
+
+            public void Tell(User user, int id)
+            {
+                var message = new SFSObject();
+                message.PutInt("id", id);
+                server.SendExtension(user, "message", message, room);
+            }
 
             public void SetAbsent(User user, bool absent)
             {
@@ -452,6 +472,7 @@ namespace GameServer
                     if (cell == mysteryCell)
                     {
                         server.Give(players[turn].User.Account, "wof.mysteryprize", mystery.GetSFSObject("benefit"));
+                        server.handlers["store.gifts"](players[turn].User, new SFSObject(), room);
                         mysteryCell = null;
                         mystery = new SFSObject();
                         mystery.PutInt("positionX", -1);
@@ -578,8 +599,9 @@ namespace GameServer
                 for (int row = 0; row < RowWidths.Length; row++)
                 {
                     var line = Enumerable.Repeat("¬", RowWidths[row]).ToArray();
+                    // A hidden letter's cell is empty: the client types its solve attempt into the empty cells.
                     foreach (var cell in cells.Where(cell => cell.Row == row))
-                        line[cell.Column] = cell.Display;
+                        line[cell.Column] = cell.Revealed ? cell.Display : "";
                     complex.AddUtfStringArray(line);
                 }
                 status.PutSFSArray("complexPanel", complex);

@@ -184,7 +184,7 @@ namespace UnityEngine.Purchasing
         public void InitiatePurchase(Product product)
         {
             var failureReason = UnityPurchasing.StandInFailureReason;
-            PlayerLoop.pendingLoads.Enqueue(() => PlayerLoop.pendingLoads.Enqueue(() => Answer(product, failureReason)));
+            PlayerLoop.Later(2, () => Answer(product, failureReason));
         }
 
         private void Answer(Product product, PurchaseFailureReason? failureReason)

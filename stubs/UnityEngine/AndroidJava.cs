@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: AndroidJavaClass/AndroidJavaObject, as on a device whose only Java class is Unity's player:
-// its currentActivity answers every call with the default value; any other class, field or static method is not found.
+// Stand-in for the Unity engine: AndroidJavaClass/AndroidJavaObject, as on a device whose only Java classes are Unity's player
+// and Google Play services' AdvertisingIdClient (a fixed advertising id): the currentActivity answers every call with the
+// default value; any other class, field or static method is not found.
 using System;
 
 namespace UnityEngine
@@ -12,11 +13,13 @@ namespace UnityEngine
 	public class AndroidJavaObject
 	{
 		const string UnityPlayerClass = "com.unity3d.player.UnityPlayer";
+		const string AdvertisingIdClass = "com.google.android.gms.ads.identifier.AdvertisingIdClient";
+		const string AdvertisingId = "00000000-0000-4000-8000-000000000001";
 		readonly string className;
 
 		public AndroidJavaObject(string className, params object[] args)
 		{
-			if (className != UnityPlayerClass && className != "android.app.Activity")
+			if (className != UnityPlayerClass && className != "android.app.Activity" && !className.StartsWith(AdvertisingIdClass))
 				throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
 			this.className = className;
 		}
@@ -30,6 +33,8 @@ namespace UnityEngine
 
 		public T CallStatic<T>(string methodName, params object[] args)
 		{
+			if (className == AdvertisingIdClass && methodName == "getAdvertisingIdInfo")
+				return (T)(object)new AndroidJavaObject(AdvertisingIdClass + "$Info");
 			throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);
 		}
 
@@ -37,6 +42,8 @@ namespace UnityEngine
 		{
 			if (className == UnityPlayerClass)
 				throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);
+			if (className == AdvertisingIdClass + "$Info" && methodName == "getId")
+				return (T)(object)AdvertisingId;
 			return default(T);
 		}
 

@@ -26,6 +26,20 @@ namespace UnityEngine
 			public int frame;
 		}
 
+		// Runs the action that many frames later, as an SDK answers the game: an exception in it is logged, as Unity does.
+		internal static void Later(int frames, Action action) =>
+			pendingLoads.Enqueue(frames > 1 ? () => Later(frames - 1, action) : (Action)(() =>
+			{
+				try
+				{
+					action();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}));
+
 		// One frame, in Unity's order: scene loads, Start, FixedUpdate, Update, invokes, coroutines, LateUpdate, end of frame, destroys.
 		public static void RunFrame()
 		{

@@ -7,6 +7,7 @@
 //   Scene                     the active scene's name
 //   Popup                     the popup on top (its GameObject, named "<Type>(Clone)"), or null
 //   Tap(path)                 waits until the object (name or A/B path) is active and the scene takes input, then taps it
+//                             and, for a button, until it has answered (use it rather than Player.Tap, which taps at once)
 //   LogIn(user)               from the login screen: PopupLogin, types the account's e-mail, waits for LobbyScene
 //   Restart()                 the app quits and starts again on the same device (data folder) and server
 //   Dispose()                 the app quits, the engine and the game's statics are reset, the server stops
@@ -58,11 +59,16 @@ namespace Game.Tests
 				throw new XunitException("Not reached in " + seconds + " s; the screen shows:\n" + Player.Show());
 		}
 
-		// Waits until the object is on screen and the scene takes input (not travelling), then taps it.
+		// Waits until the object is on screen and the scene takes input (not travelling, no popup closing), taps it and waits
+		// for the button to answer.
 		public void Tap(string path)
 		{
-			WaitFor(() => Player.Find(path) != null && !Traveler.IsTraveling && !WidgetContainer.InputBlocked);
+			WaitFor(() => Player.Find(path) != null && !Traveler.IsTraveling && !WidgetContainer.InputBlocked
+				&& !UnityEngine.Object.FindObjectsOfType(typeof(Popup)).Cast<Popup>().Any(popup => popup.IsClosing));
+			var button = Player.Find(path).GetComponent<TaldaRio.Button>();
 			Player.Tap(path);
+			// A button may answer once its pressed animation ends.
+			WaitFor(() => button == null || !button.TouchPending || !button.gameObject.activeInHierarchy);
 		}
 
 		// The login screen's e-mail button, PopupLogin with the account's e-mail (Account Kit signs it in), then the lobby.

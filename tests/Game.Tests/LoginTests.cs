@@ -1,26 +1,226 @@
+using Sfs2X;
+using Sfs2X.Core;
+using Sfs2X.Requests;
+using TaldaRio;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
+    // The jobs of starting and logging in (survey/jobs.md J1-J10 and the login errors of J3), played through the screen.
     public class LoginTests
     {
+        static string Text(GameSession session, string path)
+        {
+            session.WaitFor(() => session.Player.Find(path) != null);
+            return session.Player.Find(path).GetComponent<tk2dTextMesh>().text;
+        }
+
+        static string Locale(string key) => Locales.GetInstance().Get(key);
+
+        static void WaitForPopup(GameSession session, string name) => session.WaitFor(() => session.Popup != null && session.Popup.name == name + "(Clone)");
+
+        static void WaitForLobby(GameSession session) => session.WaitFor(() => Node.CurrentScene is LobbyScene && !Traveler.IsTraveling);
+
+        static void CloseError(GameSession session)
+        {
+            session.Tap("PopupError(Clone)/ButtonClose");
+            session.WaitFor(() => session.Player.Find("PopupError(Clone)") == null);
+        }
+
+        // PopupLogin: what the user types into TextFieldMail, then its ButtonLogin.
+        static void EnterLogin(GameSession session, string emailOrPhone)
+        {
+            session.Tap("LoginButtons/EmailGroup/ButtonLogin");
+            session.Tap("PopupLogin(Clone)/TextFieldMail");
+            session.Player.Type(emailOrPhone);
+            session.Tap("PopupLogin(Clone)/ButtonLogin");
+        }
+
         [Fact]
-        public void LogInWithEmailReachesTheLobby()
+        public void StartShowsTheLoginButtonsAndBackAsksToLeave()
         {
             using (var session = new GameSession())
             {
-                session.LogIn("player1");
-                Assert.Contains("LabelPlayerName: Player1", session.Player.Show());
+                session.WaitFor(() => session.Player.Find("ButtonFbLogin") != null);
+                Assert.Equal("LoginScene", session.Scene);
+                foreach (var button in new[] { "ButtonGPlusLogin", "ButtonLogin", "ButtonSignUp" })
+                    Assert.NotNull(session.Player.Find(button));
+                Assert.Null(session.Player.Find("ButtonGuestLogin"));
+                Assert.Equal(ProjectSettings.GetGameVersionLabel(), Text(session, "BuildVersionLabel"));
+
+                session.Player.Back();
+                WaitForPopup(session, "PopupGeneric");
+                Assert.Equal(Locale("PopupGeneric.Exit"), Text(session, "PopupGeneric(Clone)/LabelText"));
+                session.Tap("PopupGeneric(Clone)/ButtonAccept");
+                session.WaitFor(() => Application.QuitRequested);
             }
         }
 
         [Fact]
-        public void SecondSessionStartsClean()
+        public void EmailLoginRefusesABadEntryThenReachesTheLobbyWithTheAccount()
+        {
+            using (var session = new GameSession())
+            {
+                EnterLogin(session, "nobody");
+                WaitForPopup(session, "PopupError");
+                Assert.Equal(Locale("SignUpErrors.badLogin"), Text(session, "PopupError(Clone)/LabelText"));
+                CloseError(session);
+                session.Tap("PopupLogin(Clone)/ButtonClose");
+
+                session.LogIn("player1");
+                Assert.Equal("LobbyScene", session.Scene);
+                Assert.Equal("Player1", Text(session, "LabelPlayerName"));
+                Assert.Equal("5,000", Text(session, "LabelNumCoins"));
+                Assert.Equal("20", Text(session, "LabelNumCredits"));
+                Assert.Equal("2", Text(session, "levelStarLabel"));
+                Assert.Equal("player1@example.com", PlayerPrefs.GetString("savedEmailOrPhone"));
+            }
+        }
+
+        [Fact]
+        public void LobbyCountsPlayersAndGamesFromThePong()
         {
             using (var session = new GameSession())
             {
                 session.LogIn("player2");
-                Assert.Contains("LabelPlayerName: Player2", session.Player.Show());
+                session.WaitFor(() => session.Popup == null || session.Popup.name != "PopupLoading(Clone)");
+                GameController.Instance.Client.SendLobbyPing(); // what its InvokeRepeating does every minute
+                session.WaitFor(() => Text(session, "LabelNumPlayers") == "1");
+                Assert.Equal("0", Text(session, "LabelNumGames"));
+            }
+        }
+
+        [Fact]
+        public void SignUpChecksMailAndNameThenCreatesTheAccount()
+        {
+            using (var session = new GameSession())
+            {
+                session.Tap("LoginButtons/EmailGroup/ButtonSignUp");
+                session.Tap("PopupSignUp(Clone)/TextFieldMail");
+                session.Player.Type("not-a-mail");
+                session.Tap("PopupSignUp(Clone)/ButtonCreate");
+                WaitForPopup(session, "PopupError");
+                Assert.Equal(Locale("SignUpErrors.mail"), Text(session, "PopupError(Clone)/LabelText"));
+                CloseError(session);
+
+                session.Tap("PopupSignUp(Clone)/TextFieldMail");
+                session.Player.Type(new string('\b', 10) + "x@example.com\n"); // done: the name comes from the mail, "x"
+                session.Tap("PopupSignUp(Clone)/ButtonCreate");
+                WaitForPopup(session, "PopupError");
+                Assert.Equal(Locale("SignUpErrors.name"), Text(session, "PopupError(Clone)/LabelText"));
+                CloseError(session);
+
+                session.Tap("PopupSignUp(Clone)/TextFieldMail");
+                session.Player.Type(new string('\b', 13) + "newbie@example.com\n");
+                session.Tap("PopupSignUp(Clone)/CheckBoxMale");
+                session.Tap("PopupSignUp(Clone)/ButtonCreate");
+                WaitForLobby(session);
+                Assert.Equal("newbie", Text(session, "LabelPlayerName"));
+                var account = session.Server.Data.Users.Find(a => a.Nickname == "newbie");
+                Assert.Equal("MALE", account.Gender);
+            }
+        }
+
+        [Fact]
+        public void FacebookLoginReachesTheLobbyAndTheSessionLogsInAgainOnTheNextStart()
+        {
+            using (var session = new GameSession())
+            {
+                session.Tap("ButtonFbLogin");
+                WaitForLobby(session);
+                Assert.Equal("Player1", Text(session, "LabelPlayerName"));
+
+                session.Restart();
+                session.WaitFor(() => session.Scene == "LoginScene");
+                WaitForLobby(session);
+                Assert.Equal("Player1", Text(session, "LabelPlayerName"));
+            }
+        }
+
+        [Fact]
+        public void EmailSessionLogsInAgainOnTheNextStart()
+        {
+            using (var session = new GameSession())
+            {
+                session.LogIn("player2");
+                session.Restart();
+                session.WaitFor(() => session.Scene == "LoginScene");
+                WaitForLobby(session);
+                Assert.Equal("Player2", Text(session, "LabelPlayerName"));
+            }
+        }
+
+        [Fact]
+        public void GooglePlusLoginReachesTheLobby()
+        {
+            using (var session = new GameSession())
+            {
+                session.Tap("ButtonGPlusLogin");
+                WaitForLobby(session);
+                Assert.Equal("Player1", Text(session, "LabelPlayerName"));
+            }
+        }
+
+        [Fact]
+        public void MaintenanceOpensPopupMaintenanceAndRetryLogsIn()
+        {
+            using (var session = new GameSession())
+            {
+                session.Server.Data.Maintenance = true;
+                EnterLogin(session, "player1@example.com");
+                WaitForPopup(session, "PopupMaintenance");
+                session.Server.Data.Maintenance = false;
+                session.Tap("PopupMaintenance(Clone)/ButtonRetry");
+                WaitForLobby(session);
+            }
+        }
+
+        [Fact]
+        public void OldVersionOpensPopupUpdateVersion()
+        {
+            using (var session = new GameSession())
+            {
+                session.Server.Data.MinGameVersion = ProjectSettings.GetGameVersion() + 1;
+                EnterLogin(session, "player1@example.com");
+                WaitForPopup(session, "PopupUpdateVersion");
+                Assert.Equal("LoginScene", session.Scene);
+            }
+        }
+
+        [Fact]
+        public void BannedAccountStaysOnTheLoginScreenWithTheError()
+        {
+            using (var session = new GameSession())
+            {
+                EnterLogin(session, "banned@example.com");
+                WaitForPopup(session, "PopupError");
+                Assert.Equal(Locale("LoginScene.Banned"), Text(session, "PopupError(Clone)/LabelText"));
+                Assert.Equal("LoginScene", session.Scene);
+                Assert.DoesNotContain("PopupLoading", session.Player.Show());
+            }
+        }
+
+        [Fact]
+        public void AccountPlayingOnAnotherDeviceIsRefusedWithTheError()
+        {
+            using (var session = new GameSession())
+            {
+                var otherDevice = new SmartFox();
+                bool inLobby = false;
+                otherDevice.AddEventListener(SFSEvent.CONNECTION, e => otherDevice.Send(new LoginRequest("player1", "secret1", session.Server.Data.Zone, null)));
+                otherDevice.AddEventListener(SFSEvent.ROOM_JOIN, e => inLobby = true);
+                otherDevice.Connect("127.0.0.1", session.Server.SocketPort);
+                session.WaitFor(() =>
+                {
+                    otherDevice.ProcessEvents();
+                    return inLobby;
+                });
+
+                EnterLogin(session, "player1@example.com");
+                WaitForPopup(session, "PopupError");
+                Assert.Equal(Locale("LoginScene.AlreadyLoggedIn"), Text(session, "PopupError(Clone)/LabelText"));
+                otherDevice.Disconnect();
             }
         }
     }

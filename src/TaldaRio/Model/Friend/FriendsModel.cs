@@ -28,7 +28,7 @@ namespace TaldaRio.Model.Friend
             Relationship = SFSObjectWrapper<UserFriend>.CreateOrNull(GetObject( "relationship", new Hashtable() ));
             VideoGame = SFSObjectWrapper<VideoGame>.CreateOrNull(GetObject( "videoGame", new Hashtable() ));
             VideoGameType = SFSObjectWrapper<VideoGameType>.CreateOrNull(GetObject( "videoGameType", new Hashtable() ));
-            Server = SFSObjectWrapper<Server>.CreateOrNull(GetObject( "server", new Hashtable() ));
+            Server = SFSObjectWrapper<Server>.CreateOrNull(GetObject( "server", null ));
             LastLogin = GetLong("lastLogin", -1);
         }
 
