@@ -122,6 +122,8 @@ namespace Game.Tests
 				var stubs = typeof(tk2dTextMesh).Assembly;
 				var types = typeof(GameController).Assembly.GetTypes().Concat(stubs.GetTypes()
 					.Where(t => t.Namespace == null || !t.Namespace.StartsWith("UnityEngine") || t.Namespace.StartsWith("UnityEngine.Purchasing")));
+				// Generic singletons (Singleton<TaskRunner, ...>) keep their instance, and its queued actions, in the closed base type.
+				types = types.Concat(types.SelectMany(t => Bases(t)).Where(t => t.IsConstructedGenericType && !t.ContainsGenericParameters)).Distinct().ToList();
 				var all = new List<Saved>();
 				foreach (var type in types.Where(t => !t.ContainsGenericParameters && !t.Name.StartsWith("<")))
 					foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -133,6 +135,12 @@ namespace Game.Tests
 								: ((IEnumerable)value).Cast<object>().ToArray() });
 						}
 				return all;
+			}
+
+			static IEnumerable<Type> Bases(Type type)
+			{
+				for (var t = type.BaseType; t != null; t = t.BaseType)
+					yield return t;
 			}
 
 			static bool IsCollection(object value) => value is Array || value is IDictionary || value is IEnumerable && !(value is string) && Method(value, "Clear", 0) != null && Adder(value) != null;
