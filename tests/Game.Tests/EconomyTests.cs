@@ -52,7 +52,7 @@ namespace Game.Tests
             session.WaitFor(() => session.Player.Find("Band0/StoreBandWidget(Clone)") != null);
         }
 
-        [Fact]
+        [SessionFact]
         public void StoreShowsTheDeclinedPurchaseAndCreditsNothing()
         {
             using (var session = Lobby())
@@ -72,7 +72,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void PaidPurchaseTheServerRefusesIsKeptForVerification()
         {
             using (var session = Lobby())
@@ -96,7 +96,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void BoaCompraIsOfferedInBrazilAndOpensItsCheckout()
         {
             using (var session = Lobby(s => Account(s).Country = "BR"))
@@ -113,7 +113,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void FortumoComesBackUnpaidAndTrialPayOpensItsOfferWall()
         {
             var storeExceptions = new List<string>();
@@ -140,7 +140,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void DailyGiftIsCollectedAndTheCoinsCountUp()
         {
             using (var session = Lobby())
@@ -153,7 +153,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void PointsReceivedShowExpAddedAndTheLevelBar()
         {
             using (var session = Lobby())
@@ -186,7 +186,7 @@ namespace Game.Tests
             session.WaitFor(() => session.Player.Show().Contains("LabelNumCoins: 5,200") && session.Popup == null);
         }
 
-        [Fact]
+        [SessionFact]
         public void MysteryPrizeGiftIsAcceptedFromItsDialog()
         {
             using (var session = Lobby())
@@ -203,7 +203,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void RejectedGiftLeavesTheBalance()
         {
             using (var session = Lobby())
@@ -224,7 +224,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void AdWatchedInTheLobbyOffersTheNoAdsPack()
         {
             using (var session = Lobby(s =>
@@ -243,7 +243,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void BuyingAnItemWithoutEnoughCoinsLeadsToTheCoinsStore()
         {
             using (var session = Lobby(s => Account(s).Coins = 100))

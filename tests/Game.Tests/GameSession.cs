@@ -10,7 +10,8 @@
 //                             and, for a button, until it has answered (use it rather than Player.Tap, which taps at once)
 //   LogIn(user)               from the login screen: PopupLogin, types the account's e-mail, waits for LobbyScene
 //   Restart()                 the app quits and starts again on the same device (data folder) and server
-//   Dispose()                 the app quits, the engine and the game's statics are reset, the server stops
+//   Dispose()                 the app quits, the server stops
+// Each test runs in a load context of its own ([SessionFact]), so a session starts on the game's first statics.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -40,9 +41,9 @@ namespace Game.Tests
 			Server = new GameServer.Server(dataFile);
 			Server.Start(0, 0);
 			Player = new Player(Path.Combine(folder, "device"));
+			// Takes the game's first statics, for Restart.
 			Statics.Reset();
-			ProjectSettings.GetInstance().GameSettings.GameHost = "http://127.0.0.1:" + Server.HttpPort;
-			Player.Start();
+			Start();
 		}
 
 		public Player Player { get; }
@@ -86,13 +87,18 @@ namespace Game.Tests
 		{
 			PlayerLoop.Reset();
 			Statics.Reset();
+			Start();
+		}
+
+		void Start()
+		{
+			ProjectSettings.GetInstance().GameSettings.GameHost = "http://127.0.0.1:" + Server.HttpPort;
 			Player.Start();
 		}
 
 		public void Dispose()
 		{
 			PlayerLoop.Reset();
-			Statics.Reset();
 			Server.Stop();
 			try
 			{
@@ -103,7 +109,7 @@ namespace Game.Tests
 			}
 		}
 
-		// The static state of the game and of the SDK stand-ins, as it was before the first session: persistent singletons
+		// The static state of the game and of the SDK stand-ins, as it was before the app first started: persistent singletons
 		// go with their objects, but counters, caches, static events and SDK sessions (Facebook token...) outlive them.
 		// The engine's own state is PlayerLoop.Reset's.
 		static class Statics

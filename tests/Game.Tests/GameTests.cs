@@ -18,7 +18,7 @@ public class GameTests
 {
     const int Choose = 1, ChooseConsonant = 2, ChooseWild = 4, EndTurn = 5, Finish = 6, Resolve = 7;
 
-    [Fact]
+    [SessionFact]
     public void PlayNowSeatsThePlayerInAWaitingRoom()
     {
         using var session = new GameSession();
@@ -29,7 +29,7 @@ public class GameTests
         Assert.Contains("LabelTypeValue: Individual - English", session.Player.Show());
     }
 
-    [Fact]
+    [SessionFact]
     public void CreatedGameWaitsForPlayersAndStartsWhenTheOwnerAsks()
     {
         using var t = new Table(seat: false);
@@ -43,7 +43,7 @@ public class GameTests
         t.Until(() => t.State == Choose && t.Session.Popup?.name != "PopupWaitingUsers(Clone)");
     }
 
-    [Fact]
+    [SessionFact]
     public void GameSceneSetsTheTableForTheRound()
     {
         using var t = new Table();
@@ -55,7 +55,7 @@ public class GameTests
         Assert.Equal(8, t.Tiles().Count(tile => tile.BasicCharacter == "" && !tile.IsSolid));
     }
 
-    [Fact]
+    [SessionFact]
     public void FastGameEndsTheTurnAfterOneSpin()
     {
         using var t = new Table(seat: false);
@@ -69,7 +69,7 @@ public class GameTests
         t.Until(() => t.Shows(Say("WOFSpeaker.RivalTurnStart", "Player2")));
     }
 
-    [Fact]
+    [SessionFact]
     public void RivalsTurnPlaysOnThePlayersTable()
     {
         using var t = new Table();
@@ -82,7 +82,7 @@ public class GameTests
         t.Until(() => t.Revealed("T") > 0 && t.Shows("LabelNumPoints: 500"));
     }
 
-    [Fact]
+    [SessionFact]
     public void SpinningStopsTheWheelOnTheServersPrize()
     {
         using var t = new Table();
@@ -91,7 +91,7 @@ public class GameTests
         t.Until(() => t.Find("LetterChooser/LetterS") != null && t.Shows(Say("WOFSpeaker.ChooseConsonant", Say("WOFSpeaker.Prize.Points", 500))));
     }
 
-    [Fact]
+    [SessionFact]
     public void ConsonantRevealsItsTilesAndScores()
     {
         using var t = new Table();
@@ -102,7 +102,7 @@ public class GameTests
         t.Until(() => t.Shows("LabelNumPoints: 1,000"));
     }
 
-    [Fact]
+    [SessionFact]
     public void VowelCostsPointsAndIsRevealed()
     {
         using var t = new Table();
@@ -116,7 +116,7 @@ public class GameTests
         Assert.Equal(750, t.Points(0));
     }
 
-    [Fact]
+    [SessionFact]
     public void VowelWithoutEnoughPointsIsBoughtAsAnItem()
     {
         using var t = new Table();
@@ -129,7 +129,7 @@ public class GameTests
         Assert.Equal(credits - 1, t.Account("player1").Credits);
     }
 
-    [Fact]
+    [SessionFact]
     public void MovesOutOfRuleAreRefused()
     {
         using var t = new Table();
@@ -146,7 +146,7 @@ public class GameTests
         Assert.Empty(t.Rival.Status.GetUtfStringArray("usedVowelsPanel"));
     }
 
-    [Fact]
+    [SessionFact]
     public void WildKeepsTheTurnAfterABankrupt()
     {
         using var t = new Table("admin", prizeType: 0);
@@ -164,7 +164,7 @@ public class GameTests
         t.Until(() => t.State == Choose && t.Turn == 0 && t.Wilds(0) == 0);
     }
 
-    [Fact]
+    [SessionFact]
     public void SolvingThePanelWinsTheRound()
     {
         using var t = new Table();
@@ -195,7 +195,7 @@ public class GameTests
         t.Until(() => t.Tiles().Count(tile => tile.BasicCharacter != "" && !tile.IsSolid) == 8);
     }
 
-    [Fact]
+    [SessionFact]
     public void MysteryPrizeUnderARevealedTileIsGiven()
     {
         using var t = new Table(phrase: "Zzz Zzz", mystery: true);
@@ -208,7 +208,7 @@ public class GameTests
         t.Until(() => t.Account("player1").Coins > coins || t.Account("player1").Credits > 20);
     }
 
-    [Fact]
+    [SessionFact]
     public void SuperForceIsBoughtWithCoins()
     {
         using var t = new Table();
@@ -220,7 +220,7 @@ public class GameTests
         Assert.Equal("bar-full", t.Find("PowerBar/SpriteBackGround").GetComponent<tk2dSprite>().CurrentSprite.name);
     }
 
-    [Fact]
+    [SessionFact]
     public void HintItemShowsTheHint()
     {
         using var t = new Table();
@@ -229,7 +229,7 @@ public class GameTests
         t.Until(() => t.Shows("LabelHint: Galaxy"));
     }
 
-    [Fact]
+    [SessionFact]
     public void PalomaTellsATipForCoins()
     {
         using var t = new Table();
@@ -239,7 +239,7 @@ public class GameTests
         Assert.Equal(coins - 900, t.Account("player1").Coins);
     }
 
-    [Fact]
+    [SessionFact]
     public void AwayAndInfoButtons()
     {
         using var t = new Table();
@@ -251,7 +251,7 @@ public class GameTests
         t.Until(() => t.Session.Popup?.name == "PopupGameInfo(Clone)");
     }
 
-    [Fact]
+    [SessionFact]
     public void LoserSeesTheEndOfGameAndGoesBackToTheLobby()
     {
         using var t = new Table();
@@ -274,7 +274,7 @@ public class GameTests
         t.Until(() => t.Session.Scene == "LobbyScene");
     }
 
-    [Fact]
+    [SessionFact]
     public void AdminCheatSolvesAndTheWinnerLevelsUp()
     {
         using var t = new Table("admin", points: 9900);

@@ -37,7 +37,7 @@ namespace Game.Tests
             session.Tap("PopupLogin(Clone)/ButtonLogin");
         }
 
-        [Fact]
+        [SessionFact]
         public void StartShowsTheLoginButtonsAndBackAsksToLeave()
         {
             using (var session = new GameSession())
@@ -57,7 +57,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void EmailLoginRefusesABadEntryThenReachesTheLobbyWithTheAccount()
         {
             using (var session = new GameSession())
@@ -78,7 +78,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void LobbyCountsPlayersAndGamesFromThePong()
         {
             using (var session = new GameSession())
@@ -91,7 +91,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void SignUpChecksMailAndNameThenCreatesTheAccount()
         {
             using (var session = new GameSession())
@@ -122,7 +122,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void FacebookLoginReachesTheLobbyAndTheSessionLogsInAgainOnTheNextStart()
         {
             using (var session = new GameSession())
@@ -138,7 +138,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void EmailSessionLogsInAgainOnTheNextStart()
         {
             using (var session = new GameSession())
@@ -151,7 +151,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void GooglePlusLoginReachesTheLobby()
         {
             using (var session = new GameSession())
@@ -162,7 +162,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void MaintenanceOpensPopupMaintenanceAndRetryLogsIn()
         {
             using (var session = new GameSession())
@@ -176,7 +176,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void OldVersionOpensPopupUpdateVersion()
         {
             using (var session = new GameSession())
@@ -188,7 +188,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void BannedAccountStaysOnTheLoginScreenWithTheError()
         {
             using (var session = new GameSession())
@@ -201,7 +201,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
+        [SessionFact]
         public void AccountPlayingOnAnotherDeviceIsRefusedWithTheError()
         {
             using (var session = new GameSession())
