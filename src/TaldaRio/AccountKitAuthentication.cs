@@ -9,12 +9,7 @@ namespace TaldaRio {
         private const string TOKEN_KEY = "accountkit.talsavikToken";
 
         public static void Status (Action<bool> ready) {
-            string talsavikToken = PlayerPrefs.GetString (TOKEN_KEY, string.Empty);
-            if (string.IsNullOrEmpty (talsavikToken)) {
-                ready (false);
-            } else {
-                BaseAuthentication.TalsavikTokenStatus (talsavikToken, credentials => ready (true), error => ready (false));
-            }
+            TalsavikAuthentication.Status (TOKEN_KEY, ready);
         }
 
         public static void ClearToken () {
@@ -61,16 +56,7 @@ namespace TaldaRio {
                 });
             }
             BaseAuthentication.LogSecret (CommonLogCategories.AccountKitAuth, "Credentials", uri);
-            PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance ().Get (uri, (response) => {
-                if (response.HasError) {
-                    onError (TalsavikCredentials.Error.HTTPError (response.Error));
-                } else {
-                    TalsavikCredentials.Parse (response.Data).Match (onError, credentials => {
-                        PlayerPrefs.SetString (TOKEN_KEY, credentials.TalsavikToken);
-                        onSuccess (credentials);
-                    });
-                }
-            }, 30.0f);
+            PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance ().Get (uri, response => TalsavikAuthentication.Answer (TOKEN_KEY, response, onSuccess, onError), 30.0f);
         }
     }
 }

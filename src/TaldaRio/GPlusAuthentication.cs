@@ -7,12 +7,7 @@ namespace TaldaRio {
         private const string TOKEN_KEY = "gplus.talsavikToken";
 
         public static void Status (Action<bool> ready) {
-            string talsavikToken = PlayerPrefs.GetString (TOKEN_KEY, string.Empty);
-            if (string.IsNullOrEmpty (talsavikToken)) {
-                ready (false);
-            } else {
-                BaseAuthentication.TalsavikTokenStatus (talsavikToken, credentials => ready (true), error => ready (false));
-            }
+            TalsavikAuthentication.Status (TOKEN_KEY, ready);
         }
 
         public static void Disconnect () {
@@ -37,16 +32,7 @@ namespace TaldaRio {
                 string uri = string.Format ("{0}/gplus/game/code/{1}/", uriBase, Uri.EscapeDataString (user.AuthCode));
                 uri = BaseAuthentication.ExtraParams.AddToUrl (uri);
                 BaseAuthentication.LogSecret (CommonLogCategories.Auth, "Credentials", uri);
-                PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance ().Get (uri, (response) => {
-                    if (response.HasError) {
-                        onError (TalsavikCredentials.Error.HTTPError (response.Error));
-                    } else {
-                        TalsavikCredentials.Parse (response.Data).Match (onError, credentials => {
-                            PlayerPrefs.SetString (TOKEN_KEY, credentials.TalsavikToken);
-                            onSuccess (credentials);
-                        });
-                    }
-                }, 30.0f);
+                PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance ().Get (uri, response => TalsavikAuthentication.Answer (TOKEN_KEY, response, onSuccess, onError), 30.0f);
             });
         }
     }

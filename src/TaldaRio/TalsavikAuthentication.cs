@@ -10,11 +10,28 @@ namespace TaldaRio {
         private const string TOKEN_KEY = "talsavik.talsavikToken";
 
         public static void Status (Action<bool> ready) {
-            string talsavikToken = PlayerPrefs.GetString (TOKEN_KEY, string.Empty);
+            Status (TOKEN_KEY, ready);
+        }
+
+        // Whether the talsavik token kept under the key still signs in (the other accounts keep theirs too).
+        internal static void Status (string tokenKey, Action<bool> ready) {
+            string talsavikToken = PlayerPrefs.GetString (tokenKey, string.Empty);
             if (string.IsNullOrEmpty (talsavikToken)) {
                 ready (false);
             } else {
                 BaseAuthentication.TalsavikTokenStatus (talsavikToken, credentials => ready (true), error => ready (false));
+            }
+        }
+
+        // The backend's answer to a sign-in: the credentials, whose token is kept under the key for the next start, or the error.
+        internal static void Answer (string tokenKey, HTTPClient.ResponseData response, Action<TalsavikCredentials> onSuccess, Action<TalsavikCredentials.Error> onError) {
+            if (response.HasError) {
+                onError (TalsavikCredentials.Error.HTTPError (response.Error));
+            } else {
+                TalsavikCredentials.Parse (response.Data).Match (onError, credentials => {
+                    PlayerPrefs.SetString (tokenKey, credentials.TalsavikToken);
+                    onSuccess (credentials);
+                });
             }
         }
 
@@ -46,16 +63,7 @@ namespace TaldaRio {
             string uriBase = PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.GameHost;
             string uri = string.Format ("{0}/api/platform/{1}/{2}/{3}", uriBase, action, BaseAuthentication.ExtraParams.GameName, BaseAuthentication.ExtraParams.Environment);
             PSLog.L (CommonLogCategories.Auth).Invoke (PSLog.Format ("Talsavik {0}: {1}", action, formData["email"]));
-            HTTPClient.SendFormStatic (uri, BaseAuthentication.ExtraParams.AddToFormData (formData), (response) => {
-                if (response.HasError) {
-                    onError (TalsavikCredentials.Error.HTTPError (response.Error));
-                } else {
-                    TalsavikCredentials.Parse (response.Data).Match (onError, credentials => {
-                        PlayerPrefs.SetString (TOKEN_KEY, credentials.TalsavikToken);
-                        onSuccess (credentials);
-                    });
-                }
-            }, null, 30.0f);
+            HTTPClient.SendFormStatic (uri, BaseAuthentication.ExtraParams.AddToFormData (formData), response => Answer (TOKEN_KEY, response, onSuccess, onError), null, 30.0f);
         }
     }
 }

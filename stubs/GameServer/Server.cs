@@ -429,22 +429,12 @@ namespace GameServer
             public Room Room { get; set; }
         }
 
-        internal class Room
+        internal class Room : Sfs2X.Entities.SFSRoom
         {
-            public Room(int id, string name, string groupId, bool isGame, int maxUsers)
+            public Room(int id, string name, string groupId, bool isGame, int maxUsers) : base(id, name, groupId, isGame, maxUsers)
             {
-                Id = id;
-                Name = name;
-                GroupId = groupId;
-                IsGame = isGame;
-                MaxUsers = maxUsers;
             }
 
-            public int Id { get; }
-            public string Name { get; }
-            public string GroupId { get; }
-            public bool IsGame { get; }
-            public int MaxUsers { get; }
             public SFSObject Vars { get; } = new SFSObject();
             public List<User> Users { get; } = new List<User>();
             public RoomSettings Settings { get; set; }

@@ -1,6 +1,6 @@
 // GameSession: the game run as a user runs it, in-process, against the GameServer stand-in. Public members:
 //   new GameSession()         starts a GameServer (copy of its data.json, free loopback ports), a fresh persistentDataPath,
-//                             points ProjectSettings' GameHost at the server and loads EntryScene with the Player
+//                             points ProjectSettings' GameHost and CDNUrl at the server and loads EntryScene with the Player
 //   Player                    stubs/UnityPlayer's Player (Tap, Type, Back, Find, Show, Frame, Wait)
 //   Server                    the in-process GameServer.Server (Server.Data: users, maintenance, min game version...)
 //   WaitFor(condition, s=20)  runs frames until the condition holds; fails the test with the screen (Player.Show) if not
@@ -92,7 +92,9 @@ namespace Game.Tests
 
 		void Start()
 		{
-			ProjectSettings.GetInstance().GameSettings.GameHost = "http://127.0.0.1:" + Server.HttpPort;
+			var settings = ProjectSettings.GetInstance().GameSettings;
+			settings.GameHost = "http://127.0.0.1:" + Server.HttpPort;
+			settings.CDNUrl = settings.GameHost + "/static";
 			Player.Start();
 		}
 

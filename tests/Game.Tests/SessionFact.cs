@@ -74,10 +74,6 @@ namespace Game.Tests
 		{
 			static readonly string[] own = { "Game", "Stubs", "UnityPlayer", "GameServer", "Game.Tests" };
 
-			public Context() : base(true)
-			{
-			}
-
 			protected override Assembly Load(AssemblyName assemblyName) => own.Contains(assemblyName.Name)
 				? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, assemblyName.Name + ".dll"))
 				: null;

@@ -43,6 +43,15 @@ namespace Game.Tests
 				writer.WriteLine(message.ToJson());
 			}
 
+			// A 2 player game of its own, with that player invited.
+			public void Challenge(string invitee)
+			{
+				var invite = new SFSObject();
+				invite.PutUtfStringArray("invitees", new[] { invitee });
+				invite.PutUtfString("lang", "es");
+				Send("room.invite", invite);
+			}
+
 			public void Dispose() => client.Close();
 		}
 
@@ -93,7 +102,7 @@ namespace Game.Tests
 			session.Tap("TappedOption");
 		}
 
-		[Fact]
+		[SessionFact]
 		public void FriendsMenuListsFriendsAndToastsTheOneWhoComesOnline()
 		{
 			using (var session = new GameSession())
@@ -110,16 +119,13 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void ChallengeFromAFriendOpensADialogAndDeclineTellsTheInviter()
 		{
 			using (var session = LobbyOf("player1"))
 			using (var other = new OtherPlayer(session, "player2", "secret2"))
 			{
-				var invite = new SFSObject();
-				invite.PutUtfStringArray("invitees", new[] { "Player1" });
-				invite.PutUtfString("lang", "es");
-				other.Send("room.invite", invite);
+				other.Challenge("Player1");
 				session.WaitFor(() => PopupIs(session, "PopupGeneric"));
 				Assert.Contains("Player2 challenges you to a 2 player game", Text(session));
 
@@ -129,22 +135,19 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void AcceptedChallengeTakesThePlayerToTheInvitersGame()
 		{
 			using (var session = LobbyOf("player1"))
 			using (var other = new OtherPlayer(session, "player2", "secret2"))
 			{
-				var invite = new SFSObject();
-				invite.PutUtfStringArray("invitees", new[] { "Player1" });
-				invite.PutUtfString("lang", "es");
-				other.Send("room.invite", invite);
+				other.Challenge("Player1");
 				session.Tap("PopupGeneric(Clone)/ButtonAccept");
 				session.WaitFor(() => session.Scene == "GameScene", 30);
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void ProfileOptionShowsThePlayersProfile()
 		{
 			using (var session = LobbyOf("player1"))
@@ -156,7 +159,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void ChatSendsTypedTextAndShowsTheLobbysMessages()
 		{
 			using (var session = LobbyOf("player1"))
@@ -176,7 +179,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void ChatOfAnUnconfirmedAccountAsksToConfirmTheMailInstead()
 		{
 			using (var session = new GameSession())
@@ -193,7 +196,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void TournamentButtonSaysWhenNoTournamentRuns()
 		{
 			using (var session = LobbyOf("player1"))
@@ -204,7 +207,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void RankingOptionShowsTheTimeToTheNextRanking()
 		{
 			using (var session = LobbyOf("player1"))
@@ -216,7 +219,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void OptionsMenuSwitchesSoundAndLogsOut()
 		{
 			using (var session = LobbyOf("player1"))
@@ -233,7 +236,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void PushMessageIsToastedAndKeptInTheInbox()
 		{
 			using (var session = LobbyOf("player1"))
@@ -254,7 +257,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void NewPlayerIsWelcomedWithTheInitialCoins()
 		{
 			using (var session = new GameSession())
@@ -269,7 +272,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void LobbyTutorialWalksTheTopBarAndGoesOnNextVisit()
 		{
 			using (var session = new GameSession())
@@ -282,7 +285,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void LobbyShowsPlayersOnlineAfterThePong()
 		{
 			using (var session = LobbyOf("player1"))
@@ -295,7 +298,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void LobbyCampaignIsShownOnceAndItsAcceptIsReported()
 		{
 			using (var session = new GameSession())
@@ -315,7 +318,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void InvitingFacebookFriendsFirstLinksTheFacebookAccount()
 		{
 			using (var session = LobbyOf("player1"))
@@ -333,7 +336,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void AchievementToastShowsTheAchievementsNameAndPoints()
 		{
 			using (var session = LobbyOf("player1"))
@@ -348,7 +351,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void RatePopupIsShownOncePerGameVersion()
 		{
 			using (var session = new GameSession())
@@ -363,7 +366,7 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		[SessionFact]
 		public void WebviewHidesUnderAnotherPopupAndReportsItsClose()
 		{
 			using (var session = LobbyOf("player1"))
@@ -386,16 +389,13 @@ namespace Game.Tests
 		}
 
 		// Admin and player2 in a game of player2's: the admin's screenshot, then the cheat menu unlocked on the board.
-		[Fact]
+		[SessionFact]
 		public void InGameScreenshotIsOfferedForSharingAndAdminUnlocksTheCheatMenu()
 		{
 			using (var session = LobbyOf("admin"))
 			using (var other = new OtherPlayer(session, "player2", "secret2"))
 			{
-				var invite = new SFSObject();
-				invite.PutUtfStringArray("invitees", new[] { "Admin" });
-				invite.PutUtfString("lang", "es");
-				other.Send("room.invite", invite);
+				other.Challenge("Admin");
 				session.Tap("PopupGeneric(Clone)/ButtonAccept");
 				session.WaitFor(() => session.Scene == "GameScene" && Node.CurrentScene.IsPopupOpen<PopupGameDuel>(), 40);
 				session.WaitFor(() => !Node.CurrentScene.IsPopupOpen<PopupGameDuel>());
