@@ -27,14 +27,7 @@ namespace Game.Tests
                 session.Restart();
             }
             session.LogIn("player1");
-            session.WaitFor(() => session.Popup?.name == "PopupLobbyTutorial(Clone)");
-            session.WaitFor(() =>
-            {
-                if (session.Popup?.name != "PopupLobbyTutorial(Clone)")
-                    return true;
-                session.Player.Tap("BuildVersionLabel");
-                return false;
-            });
+            session.FinishTutorial();
             return session;
         }
 

@@ -9,6 +9,7 @@
 //   Tap(path)                 waits until the object (name or A/B path) is active and the scene takes input, then taps it
 //                             and, for a button, until it has answered (use it rather than Player.Tap, which taps at once)
 //   LogIn(user)               from the login screen: PopupLogin, types the account's e-mail, waits for LobbyScene
+//   FinishTutorial()          waits for the lobby tutorial and taps through it (it takes the lobby's taps while it is open)
 //   Restart()                 the app quits and starts again on the same device (data folder) and server
 //   Dispose()                 the app quits, the server stops
 // Each test runs in a load context of its own ([SessionFact]), so a session starts on the game's first statics.
@@ -57,7 +58,8 @@ namespace Game.Tests
 		public void WaitFor(Func<bool> condition, float seconds = 20)
 		{
 			if (!Player.WaitFor(condition, seconds))
-				throw new XunitException("Not reached in " + seconds + " s; the screen shows:\n" + Player.Show());
+				throw new XunitException("Not reached in " + seconds + " s; the screen shows:\n" + Player.Show() + "travelling: " + Traveler.IsTraveling
+					+ ", input blocked: " + WidgetContainer.InputBlocked + ", popups closing: " + UnityEngine.Object.FindObjectsOfType(typeof(Popup)).Cast<Popup>().Count(popup => popup.IsClosing));
 		}
 
 		// Waits until the object is on screen and the scene takes input (not travelling, no popup closing), taps it and waits
@@ -81,6 +83,17 @@ namespace Game.Tests
 			Player.Type(new string('\b', Player.Find("PopupLogin(Clone)/TextFieldMail").GetComponent<TextField>().GetText().Length) + email);
 			Tap("PopupLogin(Clone)/ButtonLogin");
 			WaitFor(() => Node.CurrentScene is LobbyScene && !Traveler.IsTraveling);
+		}
+
+		// The lobby tutorial, which opens on a lobby visit, for this visit: every tap shows the next highlight, the last one closes it.
+		public void FinishTutorial()
+		{
+			WaitFor(() => Popup?.name == "PopupLobbyTutorial(Clone)");
+			while (Popup?.name == "PopupLobbyTutorial(Clone)")
+			{
+				Player.Tap("MessageLabel");
+				Player.Wait(0.3f);
+			}
 		}
 
 		public void Restart()

@@ -23,6 +23,7 @@ public class GameTests
     {
         using var session = new GameSession();
         session.LogIn("player1");
+        session.FinishTutorial();
         session.Tap("ButtonPlayNow");
         session.Tap("PopupPlayNow(Clone)/ButtonPlay");
         session.WaitFor(() => session.Scene == "GameScene" && session.Popup?.name == "PopupWaitingUsers(Clone)" && session.Player.Show().Contains("LabelNickname: Player1"));
@@ -327,6 +328,7 @@ public class GameTests
             if (prizeType > 0)
                 data.Wheel = JsonDocument.Parse("[" + string.Join(",", Enumerable.Repeat("{\"amount\":" + amount + ",\"prizeType\":" + prizeType + "}", 24)) + "]").RootElement;
             Session.LogIn(user);
+            Session.FinishTutorial();
             Rival = new Rival(Session, "player2", "secret2");
             if (!seat)
                 return;

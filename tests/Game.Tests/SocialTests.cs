@@ -72,22 +72,11 @@ namespace Game.Tests
 
 		static bool PopupIs(GameSession session, string name) => session.Popup != null && session.Popup.name == name + "(Clone)";
 
-		// The lobby tutorial's part for this visit: every tap shows the next highlight, the last one closes it.
-		static void FinishTutorial(GameSession session)
-		{
-			session.WaitFor(() => PopupIs(session, "PopupLobbyTutorial"));
-			while (PopupIs(session, "PopupLobbyTutorial"))
-			{
-				session.Player.Tap("MessageLabel");
-				session.Player.Wait(0.3f);
-			}
-		}
-
 		static GameSession LobbyOf(string user)
 		{
 			var session = new GameSession();
 			session.LogIn(user);
-			FinishTutorial(session);
+			session.FinishTutorial();
 			return session;
 		}
 
@@ -109,7 +98,7 @@ namespace Game.Tests
 			{
 				MakeFriends(session);
 				session.LogIn("player1");
-				FinishTutorial(session);
+				session.FinishTutorial();
 				session.Tap("ButtonFriends");
 				session.WaitFor(() => Text(session).Contains("LabelFriends: Player2"));
 
@@ -186,7 +175,7 @@ namespace Game.Tests
 			{
 				session.Server.Data.Users.Single(a => a.Username == "player1").Validated = false;
 				session.LogIn("player1");
-				FinishTutorial(session);
+				session.FinishTutorial();
 				session.Tap("ButtonChat");
 				session.Tap("TextFieldChat");
 				session.Player.Type("hello all\n");
@@ -280,7 +269,7 @@ namespace Game.Tests
 				session.LogIn("player1");
 				session.WaitFor(() => PopupIs(session, "PopupLobbyTutorial"));
 				Assert.Contains("This is you", Text(session));
-				FinishTutorial(session);
+				session.FinishTutorial();
 				Assert.Equal(1, TaldaRio.Settings.TutorialUserSettings.Step);
 			}
 		}
