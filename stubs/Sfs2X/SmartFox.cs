@@ -59,12 +59,6 @@ namespace Sfs2X
             listeners[eventType] = present + listener;
         }
 
-        public void RemoveEventListener(string eventType, EventListenerDelegate listener)
-        {
-            if (listeners.TryGetValue(eventType, out var present))
-                listeners[eventType] = present - listener;
-        }
-
         public void RemoveAllEventListeners() => listeners.Clear();
 
         public void AddLogListener(LogLevel level, EventListenerDelegate listener) => logListeners.Add(new KeyValuePair<LogLevel, EventListenerDelegate>(level, listener));

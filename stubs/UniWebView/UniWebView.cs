@@ -23,7 +23,6 @@ public class UniWebViewEdgeInsets
 public struct UniWebViewMessage
 {
     public string rawMessage;
-    public string scheme;
     public string path;
     public Dictionary<string, string> args;
 }

@@ -83,13 +83,6 @@ namespace UnityEngine
 			Input.Reset();
 		}
 
-		// OnApplicationPause(paused) then OnApplicationFocus(!paused) to every script, as when the app goes to or comes from the background.
-		public static void Pause(bool paused)
-		{
-			SendToAll("OnApplicationPause", paused);
-			SendToAll("OnApplicationFocus", !paused);
-		}
-
 		static void SendToAll(string message, params object[] args)
 		{
 			foreach (var script in scripts.ToArray())

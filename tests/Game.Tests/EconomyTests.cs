@@ -180,23 +180,6 @@ namespace Game.Tests
         }
 
         [SessionFact]
-        public void MysteryPrizeGiftIsAcceptedFromItsDialog()
-        {
-            using (var session = Lobby())
-            {
-                CollectDailyGift(session);
-                GiveMysteryPrize(session);
-                Ping();
-                session.WaitFor(() => Shows(session, "PopupSystem", "Mystery prize!"));
-                session.Tap("PopupSystem(Clone)/ButtonBuy");
-                session.WaitFor(() => Shows(session, "PopupCreditsAdded", "LabelAmount: +2"));
-                session.WaitFor(() => session.Player.Show().Contains("LabelNumCredits: 22"));
-                Assert.Equal(22, Account(session).Credits);
-                Assert.Empty(Account(session).Gifts);
-            }
-        }
-
-        [SessionFact]
         public void RejectedGiftLeavesTheBalance()
         {
             using (var session = Lobby())

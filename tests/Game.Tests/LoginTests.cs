@@ -1,3 +1,4 @@
+using System;
 using Sfs2X;
 using Sfs2X.Core;
 using Sfs2X.Requests;
@@ -88,6 +89,7 @@ namespace Game.Tests
                 GameController.Instance.Client.SendLobbyPing(); // what its InvokeRepeating does every minute
                 session.WaitFor(() => Text(session, "LabelNumPlayers") == "1");
                 Assert.Equal("0", Text(session, "LabelNumGames"));
+                Assert.True(Math.Abs(GameClient.Instance.TimeOffset) < 60000);
             }
         }
 

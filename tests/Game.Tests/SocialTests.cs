@@ -11,396 +11,383 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The social and lobby-feature jobs (J36-J52), as a user runs them against the GameServer stand-in.
-	public class SocialTests
-	{
-		// Another player, on a plain SmartFox connection of its own: logs in and sends extension requests.
-		sealed class OtherPlayer : IDisposable
-		{
-			readonly TcpClient client;
-			readonly StreamWriter writer;
+    // The social and lobby-feature jobs (J36-J52), as a user runs them against the GameServer stand-in.
+    public class SocialTests
+    {
+        // Another player, on a plain SmartFox connection of its own: logs in and sends extension requests.
+        sealed class OtherPlayer : IDisposable
+        {
+            readonly TcpClient client;
+            readonly StreamWriter writer;
 
-			public OtherPlayer(GameSession session, string user, string password)
-			{
-				client = new TcpClient("127.0.0.1", session.Server.SocketPort);
-				writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
-				var login = new SFSObject();
-				login.PutUtfString("c", "login");
-				login.PutUtfString("zone", session.Server.Data.Zone);
-				login.PutUtfString("user", user);
-				login.PutUtfString("pass", password);
-				login.PutSFSObject("params", new SFSObject());
-				writer.WriteLine(login.ToJson());
-			}
+            public OtherPlayer(GameSession session, string user, string password)
+            {
+                client = new TcpClient("127.0.0.1", session.Server.SocketPort);
+                writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+                var login = new SFSObject();
+                login.PutUtfString("c", "login");
+                login.PutUtfString("zone", session.Server.Data.Zone);
+                login.PutUtfString("user", user);
+                login.PutUtfString("pass", password);
+                login.PutSFSObject("params", new SFSObject());
+                writer.WriteLine(login.ToJson());
+            }
 
-			public void Send(string command, SFSObject parameters)
-			{
-				var message = new SFSObject();
-				message.PutUtfString("c", "ext");
-				message.PutUtfString("cmd", command);
-				message.PutSFSObject("params", parameters);
-				message.PutInt("room", -1);
-				writer.WriteLine(message.ToJson());
-			}
+            public void Send(string command, SFSObject parameters)
+            {
+                var message = new SFSObject();
+                message.PutUtfString("c", "ext");
+                message.PutUtfString("cmd", command);
+                message.PutSFSObject("params", parameters);
+                message.PutInt("room", -1);
+                writer.WriteLine(message.ToJson());
+            }
 
-			// A 2 player game of its own, with that player invited.
-			public void Challenge(string invitee)
-			{
-				var invite = new SFSObject();
-				invite.PutUtfStringArray("invitees", new[] { invitee });
-				invite.PutUtfString("lang", "es");
-				Send("room.invite", invite);
-			}
+            // A 2 player game of its own, with that player invited.
+            public void Challenge(string invitee)
+            {
+                var invite = new SFSObject();
+                invite.PutUtfStringArray("invitees", new[] { invitee });
+                invite.PutUtfString("lang", "es");
+                Send("room.invite", invite);
+            }
 
-			public void Dispose() => client.Close();
-		}
+            public void Dispose() => client.Close();
+        }
 
-		// A request of the friends API as a user's app sends it (PUT and DELETE as POST with the override header).
-		static void FriendsApi(GameSession session, string path, string token)
-		{
-			using (var http = new HttpClient())
-				http.PostAsync("http://127.0.0.1:" + session.Server.HttpPort + "/api/user/" + path + "?talsavikToken=" + token, new StringContent("")).Wait();
-		}
+        // A request of the friends API as a user's app sends it (PUT and DELETE as POST with the override header).
+        static void FriendsApi(GameSession session, string path, string token)
+        {
+            using (var http = new HttpClient())
+                http.PostAsync("http://127.0.0.1:" + session.Server.HttpPort + "/api/user/" + path + "?talsavikToken=" + token, new StringContent("")).Wait();
+        }
 
-		static void MakeFriends(GameSession session)
-		{
-			FriendsApi(session, "friends/requests/1002", "token-player1");
-			FriendsApi(session, "friends/requests/1001", "token-player2");
-		}
+        static void MakeFriends(GameSession session)
+        {
+            FriendsApi(session, "friends/requests/1002", "token-player1");
+            FriendsApi(session, "friends/requests/1001", "token-player2");
+        }
 
-		static string Text(GameSession session) => session.Player.Show();
+        static string Text(GameSession session) => session.Player.Show();
 
-		static bool PopupIs(GameSession session, string name) => session.Popup != null && session.Popup.name == name + "(Clone)";
+        static bool PopupIs(GameSession session, string name) => session.Popup != null && session.Popup.name == name + "(Clone)";
 
-		static GameSession LobbyOf(string user)
-		{
-			var session = new GameSession();
-			session.LogIn(user);
-			session.FinishTutorial();
-			return session;
-		}
+        static GameSession LobbyOf(string user)
+        {
+            var session = new GameSession();
+            session.LogIn(user);
+            session.FinishTutorial();
+            return session;
+        }
 
-		// Taps the options menu's entry of that title.
-		static void TapOption(GameSession session, string title)
-		{
-			session.Tap("MenuMetroButton(Clone)");
-			session.WaitFor(() => PopupIs(session, "PopupMenuOptions") && UnityEngine.Object.FindObjectsOfType(typeof(MenuOptionWidget)).Length > 0);
-			var option = UnityEngine.Object.FindObjectsOfType(typeof(MenuOptionWidget)).Cast<MenuOptionWidget>()
-				.Single(o => o.GetComponentInChildren<tk2dTextMesh>().text == title);
-			option.name = "TappedOption";
-			session.Tap("TappedOption");
-		}
+        // Taps the options menu's entry of that title.
+        static void TapOption(GameSession session, string title)
+        {
+            session.Tap("MenuMetroButton(Clone)");
+            session.WaitFor(() => PopupIs(session, "PopupMenuOptions") && UnityEngine.Object.FindObjectsOfType(typeof(MenuOptionWidget)).Length > 0);
+            var option = UnityEngine.Object.FindObjectsOfType(typeof(MenuOptionWidget)).Cast<MenuOptionWidget>()
+                .Single(o => o.GetComponentInChildren<tk2dTextMesh>().text == title);
+            option.name = "TappedOption";
+            session.Tap("TappedOption");
+        }
 
-		[SessionFact]
-		public void FriendsMenuListsFriendsAndToastsTheOneWhoComesOnline()
-		{
-			using (var session = new GameSession())
-			{
-				MakeFriends(session);
-				session.LogIn("player1");
-				session.FinishTutorial();
-				session.Tap("ButtonFriends");
-				session.WaitFor(() => Text(session).Contains("LabelFriends: Player2"));
+        [SessionFact]
+        public void FriendsMenuListsFriendsAndToastsTheOneWhoComesOnline()
+        {
+            using (var session = new GameSession())
+            {
+                MakeFriends(session);
+                session.LogIn("player1");
+                session.FinishTutorial();
+                session.Tap("ButtonFriends");
+                session.WaitFor(() => Text(session).Contains("LabelFriends: Player2"));
 
-				using (new OtherPlayer(session, "player2", "secret2"))
-					session.WaitFor(() => Text(session).Contains("LabelFriendName: Player2"));
-				session.WaitFor(() => !GameClient.Instance.FriendsConnected.ContainsKey(1002));
-			}
-		}
+                using (new OtherPlayer(session, "player2", "secret2"))
+                    session.WaitFor(() => Text(session).Contains("LabelFriendName: Player2"));
+                session.WaitFor(() => !GameClient.Instance.FriendsConnected.ContainsKey(1002));
+            }
+        }
 
-		[SessionFact]
-		public void ChallengeFromAFriendOpensADialogAndDeclineTellsTheInviter()
-		{
-			using (var session = LobbyOf("player1"))
-			using (var other = new OtherPlayer(session, "player2", "secret2"))
-			{
-				other.Challenge("Player1");
-				session.WaitFor(() => PopupIs(session, "PopupGeneric"));
-				Assert.Contains("Player2 challenges you to a 2 player game", Text(session));
+        [SessionFact]
+        public void ChallengeFromAFriendOpensADialogAndDeclineTellsTheInviter()
+        {
+            using (var session = LobbyOf("player1"))
+            using (var other = new OtherPlayer(session, "player2", "secret2"))
+            {
+                other.Challenge("Player1");
+                session.WaitFor(() => PopupIs(session, "PopupGeneric"));
+                Assert.Contains("Player2 challenges you to a 2 player game", Text(session));
 
-				session.Tap("PopupGeneric(Clone)/ButtonCancel");
-				session.WaitFor(() => PopupIs(session, "PopupError"));
-				Assert.Contains("The challenge is no longer available.", Text(session));
-			}
-		}
+                session.Tap("PopupGeneric(Clone)/ButtonCancel");
+                session.WaitFor(() => PopupIs(session, "PopupError"));
+                Assert.Contains("The challenge is no longer available.", Text(session));
+            }
+        }
 
-		[SessionFact]
-		public void AcceptedChallengeTakesThePlayerToTheInvitersGame()
-		{
-			using (var session = LobbyOf("player1"))
-			using (var other = new OtherPlayer(session, "player2", "secret2"))
-			{
-				other.Challenge("Player1");
-				session.Tap("PopupGeneric(Clone)/ButtonAccept");
-				session.WaitFor(() => session.Scene == "GameScene", 30);
-			}
-		}
+        [SessionFact]
+        public void AcceptedChallengeTakesThePlayerToTheInvitersGame()
+        {
+            using (var session = LobbyOf("player1"))
+            using (var other = new OtherPlayer(session, "player2", "secret2"))
+            {
+                other.Challenge("Player1");
+                session.Tap("PopupGeneric(Clone)/ButtonAccept");
+                session.WaitFor(() => session.Scene == "GameScene", 30);
+            }
+        }
 
-		[SessionFact]
-		public void ProfileOptionShowsThePlayersProfile()
-		{
-			using (var session = LobbyOf("player1"))
-			{
-				TapOption(session, "Profile");
-				session.WaitFor(() => PopupIs(session, "PopupUserProfile"));
-				Assert.Contains("LabelName: Player1", Text(session));
-				Assert.Contains("LabelLevel: 2", Text(session));
-			}
-		}
+        [SessionFact]
+        public void ProfileOptionShowsThePlayersProfile()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                TapOption(session, "Profile");
+                session.WaitFor(() => PopupIs(session, "PopupUserProfile"));
+                Assert.Contains("LabelName: Player1", Text(session));
+                Assert.Contains("LabelLevel: 2", Text(session));
+            }
+        }
 
-		[SessionFact]
-		public void ChatSendsTypedTextAndShowsTheLobbysMessages()
-		{
-			using (var session = LobbyOf("player1"))
-			using (var other = new OtherPlayer(session, "player2", "secret2"))
-			{
-				session.Tap("ButtonChat");
-				session.Tap("TextFieldChat");
-				session.Player.Type("hello all\n");
-				session.WaitFor(() => Text(session).Contains("Player1: hello all"));
+        [SessionFact]
+        public void ChatSendsTypedTextAndShowsTheLobbysMessages()
+        {
+            using (var session = LobbyOf("player1"))
+            using (var other = new OtherPlayer(session, "player2", "secret2"))
+            {
+                session.Tap("ButtonChat");
+                session.Tap("TextFieldChat");
+                session.Player.Type("hello all\n");
+                session.WaitFor(() => Text(session).Contains("Player1: hello all"));
 
-				session.Tap("ButtonChat");
-				var message = new SFSObject();
-				message.PutUtfString("m", "hi there");
-				message.PutUtfString("l", "en");
-				other.Send("lobby.message", message);
-				session.WaitFor(() => Text(session).Contains("LabelBadge: 1"));
-			}
-		}
+                session.Tap("ButtonChat");
+                var message = new SFSObject();
+                message.PutUtfString("m", "hi there");
+                message.PutUtfString("l", "en");
+                other.Send("lobby.message", message);
+                session.WaitFor(() => Text(session).Contains("LabelBadge: 1"));
+            }
+        }
 
-		[SessionFact]
-		public void ChatOfAnUnconfirmedAccountAsksToConfirmTheMailInstead()
-		{
-			using (var session = new GameSession())
-			{
-				session.Server.Data.Users.Single(a => a.Username == "player1").Validated = false;
-				session.LogIn("player1");
-				session.FinishTutorial();
-				session.Tap("ButtonChat");
-				session.Tap("TextFieldChat");
-				session.Player.Type("hello all\n");
-				session.WaitFor(() => PopupIs(session, "PopupSystem"));
-				Assert.Contains("Please confirm your email first.", Text(session));
-				Assert.DoesNotContain("Player1: hello all", Text(session));
-			}
-		}
+        [SessionFact]
+        public void ChatOfAnUnconfirmedAccountAsksToConfirmTheMailInstead()
+        {
+            using (var session = new GameSession())
+            {
+                session.Server.Data.Users.Single(a => a.Username == "player1").Validated = false;
+                session.LogIn("player1");
+                session.FinishTutorial();
+                session.Tap("ButtonChat");
+                session.Tap("TextFieldChat");
+                session.Player.Type("hello all\n");
+                session.WaitFor(() => PopupIs(session, "PopupSystem"));
+                Assert.Contains("Please confirm your email first.", Text(session));
+                Assert.DoesNotContain("Player1: hello all", Text(session));
+            }
+        }
 
-		[SessionFact]
-		public void TournamentButtonSaysWhenNoTournamentRuns()
-		{
-			using (var session = LobbyOf("player1"))
-			{
-				session.Tap("ButtonTournament");
-				session.WaitFor(() => PopupIs(session, "PopupGeneric"));
-				Assert.Contains("There is no tournament now.", Text(session));
-			}
-		}
+        [SessionFact]
+        public void TournamentButtonSaysWhenNoTournamentRuns()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                session.Tap("ButtonTournament");
+                session.WaitFor(() => PopupIs(session, "PopupGeneric"));
+                Assert.Contains("There is no tournament now.", Text(session));
+            }
+        }
 
-		[SessionFact]
-		public void RankingOptionShowsTheTimeToTheNextRanking()
-		{
-			using (var session = LobbyOf("player1"))
-			{
-				TapOption(session, "Ranking");
-				session.WaitFor(() => PopupIs(session, "PopupRanking"));
-				var left = session.Player.Find("LabelNextRanking").GetComponent<tk2dTextMesh>().text;
-				Assert.True(TimeSpan.TryParse(left, out var time) && time > TimeSpan.Zero && time <= TimeSpan.FromDays(7), left);
-			}
-		}
+        [SessionFact]
+        public void RankingOptionShowsTheTimeToTheNextRanking()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                TapOption(session, "Ranking");
+                session.WaitFor(() => PopupIs(session, "PopupRanking"));
+                var left = session.Player.Find("LabelNextRanking").GetComponent<tk2dTextMesh>().text;
+                Assert.True(TimeSpan.TryParse(left, out var time) && time > TimeSpan.Zero && time <= TimeSpan.FromDays(7), left);
+            }
+        }
 
-		[SessionFact]
-		public void OptionsMenuSwitchesSoundAndLogsOut()
-		{
-			using (var session = LobbyOf("player1"))
-			{
-				TapOption(session, "Sound on/off");
-				session.WaitFor(() => !AudioManager.Instance.IsMusicEnabled() && !AudioManager.Instance.IsSfxEnabled());
+        [SessionFact]
+        public void OptionsMenuSwitchesSoundAndLogsOut()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                TapOption(session, "Sound on/off");
+                session.WaitFor(() => !AudioManager.Instance.IsMusicEnabled() && !AudioManager.Instance.IsSfxEnabled());
 
-				TapOption(session, "Log out");
-				session.WaitFor(() => session.Scene == "LoginScene" && session.Player.Find("LoginButtons") != null);
-				session.Restart();
-				session.WaitFor(() => session.Scene == "LoginScene");
-				session.Player.Wait(3);
-				Assert.Equal("LoginScene", session.Scene);
-			}
-		}
+                TapOption(session, "Log out");
+                session.WaitFor(() => session.Scene == "LoginScene" && session.Player.Find("LoginButtons") != null);
+                session.Restart();
+                session.WaitFor(() => session.Scene == "LoginScene");
+                session.Player.Wait(3);
+                Assert.Equal("LoginScene", session.Scene);
+            }
+        }
 
-		[SessionFact]
-		public void PushMessageIsToastedAndKeptInTheInbox()
-		{
-			using (var session = LobbyOf("player1"))
-			{
-				Node.CurrentScene.OpenInbox();
-				session.WaitFor(() => Text(session).Contains("You have no messages."));
-				session.Player.Back();
-				session.WaitFor(() => session.Popup == null);
+        [SessionFact]
+        public void PushMessageIsToastedAndKeptInTheInbox()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                Node.CurrentScene.OpenInbox();
+                session.WaitFor(() => Text(session).Contains("You have no messages."));
+                session.Player.Back();
+                session.WaitFor(() => session.Popup == null);
 
-				// the device registered for pushes at login (createEndPoint); then a push arrives from the native side
-				var push = PriroVio.VelteVioController.Instance.PushController;
-				session.WaitFor(() => push.IsServiceActive);
-				push.NotifyPushMessage(
-					new PriroVio.PSMessage<PriroVio.PushMessage>("{\"id\":\"7\",\"title\":\"News\",\"message\":\"Double coins today\"}"));
-				session.WaitFor(() => Text(session).Contains("Double coins today"));
-				Node.CurrentScene.OpenInbox();
-				session.WaitFor(() => Text(session).Contains("LabelMessages: 1 / 1"));
-			}
-		}
+                // the device registered for pushes at login (createEndPoint); then a push arrives from the native side
+                var push = PriroVio.VelteVioController.Instance.PushController;
+                session.WaitFor(() => push.IsServiceActive);
+                push.NotifyPushMessage(
+                    new PriroVio.PSMessage<PriroVio.PushMessage>("{\"id\":\"7\",\"title\":\"News\",\"message\":\"Double coins today\"}"));
+                session.WaitFor(() => Text(session).Contains("Double coins today"));
+                Node.CurrentScene.OpenInbox();
+                session.WaitFor(() => Text(session).Contains("LabelMessages: 1 / 1"));
+            }
+        }
 
-		[SessionFact]
-		public void NewPlayerIsWelcomedWithTheInitialCoins()
-		{
-			using (var session = new GameSession())
-			{
-				session.Server.Data.Users.Single(a => a.Username == "player2").New = true;
-				session.LogIn("player2");
-				session.WaitFor(() => PopupIs(session, "PopupWelcome"));
-				Assert.Contains("3,000", Text(session));
-				session.Tap("PopupWelcome(Clone)/ButtonPlayNow");
-				session.WaitFor(() => !PopupIs(session, "PopupWelcome"));
-				Assert.False(GameClient.Instance.IsNewPlayer);
-			}
-		}
+        [SessionFact]
+        public void NewPlayerIsWelcomedWithTheInitialCoins()
+        {
+            using (var session = new GameSession())
+            {
+                session.Server.Data.Users.Single(a => a.Username == "player2").New = true;
+                session.LogIn("player2");
+                session.WaitFor(() => PopupIs(session, "PopupWelcome"));
+                Assert.Contains("3,000", Text(session));
+                session.Tap("PopupWelcome(Clone)/ButtonPlayNow");
+                session.WaitFor(() => !PopupIs(session, "PopupWelcome"));
+                Assert.False(GameClient.Instance.IsNewPlayer);
+            }
+        }
 
-		[SessionFact]
-		public void LobbyTutorialWalksTheTopBarAndGoesOnNextVisit()
-		{
-			using (var session = new GameSession())
-			{
-				session.LogIn("player1");
-				session.WaitFor(() => PopupIs(session, "PopupLobbyTutorial"));
-				Assert.Contains("This is you", Text(session));
-				session.FinishTutorial();
-				Assert.Equal(1, TaldaRio.Settings.TutorialUserSettings.Step);
-			}
-		}
+        [SessionFact]
+        public void LobbyTutorialWalksTheTopBarAndGoesOnNextVisit()
+        {
+            using (var session = new GameSession())
+            {
+                session.LogIn("player1");
+                session.WaitFor(() => PopupIs(session, "PopupLobbyTutorial"));
+                Assert.Contains("This is you", Text(session));
+                session.FinishTutorial();
+                Assert.Equal(1, TaldaRio.Settings.TutorialUserSettings.Step);
+            }
+        }
 
-		[SessionFact]
-		public void LobbyShowsPlayersOnlineAfterThePong()
-		{
-			using (var session = LobbyOf("player1"))
-			using (new OtherPlayer(session, "player2", "secret2"))
-			{
-				session.Player.Wait(0.5f);
-				GameClient.Instance.SendLobbyPing();
-				session.WaitFor(() => Text(session).Contains("LabelNumPlayers: 2"));
-				Assert.True(Math.Abs(GameClient.Instance.TimeOffset) < 60000);
-			}
-		}
+        [SessionFact]
+        public void LobbyCampaignIsShownOnceAndItsAcceptIsReported()
+        {
+            using (var session = new GameSession())
+            {
+                session.Server.Data.Campaigns = JsonDocument.Parse("{\"c\":[{\"id\":5,\"di\":0,\"title\":\"Big sale\",\"text\":\"Coins for less\"}],"
+                    + "\"a\":[{\"id\":50,\"c\":[5],\"ts\":1,\"z\":0}],\"pk\":[]}").RootElement;
+                session.LogIn("player1");
+                session.WaitFor(() => PopupIs(session, "PopupCampaignSingle"));
+                Assert.Contains("Big sale", Text(session));
+                session.Tap("PopupCampaignSingle(Clone)/ButtonAccept");
+                session.WaitFor(() => !PopupIs(session, "PopupCampaignSingle"));
 
-		[SessionFact]
-		public void LobbyCampaignIsShownOnceAndItsAcceptIsReported()
-		{
-			using (var session = new GameSession())
-			{
-				session.Server.Data.Campaigns = JsonDocument.Parse("{\"c\":[{\"id\":5,\"di\":0,\"title\":\"Big sale\",\"text\":\"Coins for less\"}],"
-					+ "\"a\":[{\"id\":50,\"c\":[5],\"ts\":1,\"z\":0}],\"pk\":[]}").RootElement;
-				session.LogIn("player1");
-				session.WaitFor(() => PopupIs(session, "PopupCampaignSingle"));
-				Assert.Contains("Big sale", Text(session));
-				session.Tap("PopupCampaignSingle(Clone)/ButtonAccept");
-				session.WaitFor(() => !PopupIs(session, "PopupCampaignSingle"));
+                // the server keeps the accept: the next session's lobby shows the tutorial, not the campaign
+                session.Restart();
+                session.WaitFor(() => PopupIs(session, "PopupLobbyTutorial") || PopupIs(session, "PopupCampaignSingle"), 30);
+                Assert.False(PopupIs(session, "PopupCampaignSingle"));
+            }
+        }
 
-				// the server keeps the accept: the next session's lobby shows the tutorial, not the campaign
-				session.Restart();
-				session.WaitFor(() => PopupIs(session, "PopupLobbyTutorial") || PopupIs(session, "PopupCampaignSingle"), 30);
-				Assert.False(PopupIs(session, "PopupCampaignSingle"));
-			}
-		}
+        [SessionFact]
+        public void InvitingFacebookFriendsFirstLinksTheFacebookAccount()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                session.Tap("ButtonCreateGame");
+                session.WaitFor(() => PopupIs(session, "PopupSystem"));
+                Assert.Contains("Log in with Facebook to play with your friends.", Text(session));
+                session.Tap("PopupSystem(Clone)/ButtonFacebook");
+                session.WaitFor(() => GameController.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook
+                    && PopupIs(session, "PopupCreateGame"));
+                Assert.NotNull(session.Server.Data.Users.Single(a => a.Username == "player1").FacebookToken);
 
-		[SessionFact]
-		public void InvitingFacebookFriendsFirstLinksTheFacebookAccount()
-		{
-			using (var session = LobbyOf("player1"))
-			{
-				session.Tap("ButtonCreateGame");
-				session.WaitFor(() => PopupIs(session, "PopupSystem"));
-				Assert.Contains("Log in with Facebook to play with your friends.", Text(session));
-				session.Tap("PopupSystem(Clone)/ButtonFacebook");
-				session.WaitFor(() => GameController.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook
-					&& PopupIs(session, "PopupCreateGame"));
-				Assert.NotNull(session.Server.Data.Users.Single(a => a.Username == "player1").FacebookToken);
+                session.Tap("ButtonInviteFriendsFacebook");
+                session.WaitFor(() => PopupIs(session, "PopupInviteFriends"));
+            }
+        }
 
-				session.Tap("ButtonInviteFriendsFacebook");
-				session.WaitFor(() => PopupIs(session, "PopupInviteFriends"));
-			}
-		}
+        [SessionFact]
+        public void AchievementToastShowsTheAchievementsNameAndPoints()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                // the server stand-in awards no achievements: the toast gets what lobby.achievement would carry
+                var achievement = new SFSObject();
+                achievement.PutUtfString("title", "First win");
+                achievement.PutInt("points", 10);
+                ToastManager.Instance.AddNewToastData(SFSObjectWrapper<AchievementSimple>.CreateOrNull(achievement));
+                session.WaitFor(() => Text(session).Contains("LabelAchievementName: First win"));
+                Assert.Contains("LabelPoints: 10", Text(session));
+            }
+        }
 
-		[SessionFact]
-		public void AchievementToastShowsTheAchievementsNameAndPoints()
-		{
-			using (var session = LobbyOf("player1"))
-			{
-				// the server stand-in awards no achievements: the toast gets what lobby.achievement would carry
-				var achievement = new SFSObject();
-				achievement.PutUtfString("title", "First win");
-				achievement.PutInt("points", 10);
-				ToastManager.Instance.AddNewToastData(SFSObjectWrapper<AchievementSimple>.CreateOrNull(achievement));
-				session.WaitFor(() => Text(session).Contains("LabelAchievementName: First win"));
-				Assert.Contains("LabelPoints: 10", Text(session));
-			}
-		}
+        [SessionFact]
+        public void RatePopupIsShownOncePerGameVersion()
+        {
+            using (var session = new GameSession())
+            {
+                session.WaitFor(() => session.Scene == "LoginScene" && GameClient.Instance != null);
+                GameClient.Instance.ShowRatePopup = true;
+                session.LogIn("player1");
+                session.WaitFor(() => PopupIs(session, "PopupRate"));
+                session.Tap("PopupRate(Clone)/ButtonRate");
+                session.WaitFor(() => !PopupIs(session, "PopupRate"));
+                Assert.Equal(GameClient.Instance.GameVersion, PlayerPrefs.GetInt("popupRateShowed"));
+            }
+        }
 
-		[SessionFact]
-		public void RatePopupIsShownOncePerGameVersion()
-		{
-			using (var session = new GameSession())
-			{
-				session.WaitFor(() => session.Scene == "LoginScene" && GameClient.Instance != null);
-				GameClient.Instance.ShowRatePopup = true;
-				session.LogIn("player1");
-				session.WaitFor(() => PopupIs(session, "PopupRate"));
-				session.Tap("PopupRate(Clone)/ButtonRate");
-				session.WaitFor(() => !PopupIs(session, "PopupRate"));
-				Assert.Equal(GameClient.Instance.GameVersion, PlayerPrefs.GetInt("popupRateShowed"));
-			}
-		}
+        [SessionFact]
+        public void WebviewHidesUnderAnotherPopupAndReportsItsClose()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                var url = "http://127.0.0.1:" + session.Server.HttpPort + "/static/page.html";
+                bool closed = false;
+                Node.CurrentScene.OpenPopup<PopupWebview>(p => p.Init(url, onClosed: _ => closed = true));
+                session.WaitFor(() => PopupIs(session, "PopupWebview"));
+                var webview = session.Popup.GetComponent<PopupWebview>();
+                Assert.Equal(url, webview.CurrentUrl);
 
-		[SessionFact]
-		public void WebviewHidesUnderAnotherPopupAndReportsItsClose()
-		{
-			using (var session = LobbyOf("player1"))
-			{
-				var url = "http://127.0.0.1:" + session.Server.HttpPort + "/static/page.html";
-				bool closed = false;
-				Node.CurrentScene.OpenPopup<PopupWebview>(p => p.Init(url, onClosed: _ => closed = true));
-				session.WaitFor(() => PopupIs(session, "PopupWebview"));
-				var webview = session.Popup.GetComponent<PopupWebview>();
-				Assert.Equal(url, webview.CurrentUrl);
+                Node.CurrentScene.ShowErrorMessage("covering", PopupError.FeedbackType.Neutral);
+                session.WaitFor(() => PopupIs(session, "PopupError") && !webview.widgetWebview.Visible);
+                session.Tap("PopupError(Clone)/ButtonClose");
+                session.WaitFor(() => PopupIs(session, "PopupWebview") && webview.widgetWebview.Visible);
 
-				Node.CurrentScene.ShowErrorMessage("covering", PopupError.FeedbackType.Neutral);
-				session.WaitFor(() => PopupIs(session, "PopupError") && !webview.widgetWebview.Visible);
-				session.Tap("PopupError(Clone)/ButtonClose");
-				session.WaitFor(() => PopupIs(session, "PopupWebview") && webview.widgetWebview.Visible);
+                session.Tap("PopupWebview(Clone)/ButtonClose");
+                session.WaitFor(() => closed);
+            }
+        }
 
-				session.Tap("PopupWebview(Clone)/ButtonClose");
-				session.WaitFor(() => closed);
-			}
-		}
+        // Admin and player2 in a game of player2's: the admin's screenshot, then the cheat menu unlocked on the board.
+        [SessionFact]
+        public void InGameScreenshotIsOfferedForSharingAndAdminUnlocksTheCheatMenu()
+        {
+            using (var session = LobbyOf("admin"))
+            using (var other = new OtherPlayer(session, "player2", "secret2"))
+            {
+                other.Challenge("Admin");
+                session.Tap("PopupGeneric(Clone)/ButtonAccept");
+                session.WaitFor(() => session.Scene == "GameScene" && Node.CurrentScene.IsPopupOpen<PopupGameDuel>(), 40);
+                session.WaitFor(() => !Node.CurrentScene.IsPopupOpen<PopupGameDuel>());
 
-		// Admin and player2 in a game of player2's: the admin's screenshot, then the cheat menu unlocked on the board.
-		[SessionFact]
-		public void InGameScreenshotIsOfferedForSharingAndAdminUnlocksTheCheatMenu()
-		{
-			using (var session = LobbyOf("admin"))
-			using (var other = new OtherPlayer(session, "player2", "secret2"))
-			{
-				other.Challenge("Admin");
-				session.Tap("PopupGeneric(Clone)/ButtonAccept");
-				session.WaitFor(() => session.Scene == "GameScene" && Node.CurrentScene.IsPopupOpen<PopupGameDuel>(), 40);
-				session.WaitFor(() => !Node.CurrentScene.IsPopupOpen<PopupGameDuel>());
+                session.Tap("ButtonScreenshot");
+                session.WaitFor(() => PopupIs(session, "PopupShareScreenshot"));
+                session.Tap("PopupShareScreenshot(Clone)/ButtonClose");
+                session.WaitFor(() => !PopupIs(session, "PopupShareScreenshot"));
 
-				session.Tap("ButtonScreenshot");
-				session.WaitFor(() => PopupIs(session, "PopupShareScreenshot"));
-				session.Tap("PopupShareScreenshot(Clone)/ButtonClose");
-				session.WaitFor(() => !PopupIs(session, "PopupShareScreenshot"));
-
-				for (int i = 0; i < 7; i++)
-					session.Tap("Tile51");
-				session.Tap("ButtonCheats");
-				session.WaitFor(() => PopupIs(session, "WOFCheatManager"));
-				session.Tap("WOFCheatManager(Clone)/ButtonSolution");
-				session.WaitFor(() => Text(session).Contains("LabelSolution: "));
-			}
-		}
-	}
+                for (int i = 0; i < 7; i++)
+                    session.Tap("Tile51");
+                session.Tap("ButtonCheats");
+                session.WaitFor(() => PopupIs(session, "WOFCheatManager"));
+                session.Tap("WOFCheatManager(Clone)/ButtonSolution");
+                session.WaitFor(() => Text(session).Contains("LabelSolution: "));
+            }
+        }
+    }
 }

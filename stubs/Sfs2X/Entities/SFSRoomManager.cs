@@ -11,7 +11,6 @@ namespace Sfs2X.Entities
 
         public bool ContainsGroup(string groupId) => groups.Contains(groupId);
         public Room GetRoomById(int id) => rooms.TryGetValue(id, out var room) ? room : null;
-        public List<Room> GetRoomList() => rooms.Values.ToList();
 
         internal void AddGroup(string groupId) => groups.Add(groupId);
         internal void RemoveGroup(string groupId) => groups.Remove(groupId);

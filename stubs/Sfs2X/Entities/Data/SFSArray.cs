@@ -6,8 +6,9 @@ using Sfs2X.Util;
 
 namespace Sfs2X.Entities.Data
 {
-    public interface ISFSArray : ICollection
+    public interface ISFSArray : IEnumerable
     {
+        int Count { get; }
         bool IsNull(int index);
         int Size();
         string GetDump();
@@ -62,13 +63,6 @@ namespace Sfs2X.Entities.Data
         public static SFSArray NewInstance() => new SFSArray();
 
         public int Count => data.Count;
-        public bool IsSynchronized => false;
-        public object SyncRoot => data;
-        public void CopyTo(Array array, int index)
-        {
-            foreach (var wrapper in data)
-                array.SetValue(wrapper.Data, index++);
-        }
         public IEnumerator GetEnumerator()
         {
             foreach (var wrapper in data)
