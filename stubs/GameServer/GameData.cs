@@ -32,6 +32,9 @@ namespace GameServer
         public long WeekPoints { get; set; }
         public int GamesPlayed { get; set; }
         public int GamesWon { get; set; }
+        // Coins limit (0: none) and loyalty points.
+        public long MaxCoins { get; set; }
+        public int Loyalty { get; set; }
 
         // Runtime state, not in the data file.
         internal long Version;
@@ -42,6 +45,8 @@ namespace GameServer
         internal long LastLogin;
         internal readonly Dictionary<string, (DateTime Day, int Times)> RewardedActions = new Dictionary<string, (DateTime, int)>();
         internal readonly HashSet<int> AcceptedCampaigns = new HashSet<int>();
+        // Coins won in the last game, at stake in double or nothing.
+        internal long Stake;
         internal int Level => (int)(1 + Points / GameData.PointsPerLevel);
     }
 
@@ -88,6 +93,8 @@ namespace GameServer
         public long WinnerCoins { get; set; } = 500;
         public long WinnerPoints { get; set; } = 300;
         public long PlayerPoints { get; set; } = 100;
+        // Seconds after a game's end the winner is offered double or nothing (past the client's end-of-game popup).
+        public int DoubleOrNothingSeconds { get; set; } = 5;
     }
 
     public class GameData
@@ -112,6 +119,7 @@ namespace GameServer
         public JsonElement Ranges { get; set; }
         public JsonElement Campaigns { get; set; }
         public JsonElement MysteryPrizes { get; set; }
+        public JsonElement RankingReward { get; set; }
         public Dictionary<string, RewardAction> RewardActions { get; set; } = new Dictionary<string, RewardAction>();
 
         public static GameData Load(string path)

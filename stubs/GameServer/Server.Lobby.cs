@@ -105,6 +105,8 @@ namespace GameServer
                 answer.PutSFSArray("rt", Ranking());
                 var today = DateTime.UtcNow.Date;
                 answer.PutLong("nr", new DateTimeOffset(today.AddDays(7 - ((int)today.DayOfWeek + 6) % 7)).ToUnixTimeMilliseconds());
+                if (Data.RankingReward.ValueKind == System.Text.Json.JsonValueKind.Object)
+                    answer.PutSFSObject("rw", GameData.ToObject(Data.RankingReward));
                 SendExtension(user, "ranking.rankingstatus", answer);
             };
             handlers["ranking.ranking"] = (user, p, room) =>

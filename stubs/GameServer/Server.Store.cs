@@ -65,14 +65,8 @@ namespace GameServer
                 var answer = new SFSObject();
                 answer.PutInt("id", item.GetInt("id"));
                 SendExtension(user, "store.buy", answer);
-                // Owned items' benefits (wof.showHint, wof.showMarkedWords) are the player's while they are in the inventory.
-                if (item.ContainsKey("benefits") && item.GetSFSArray("benefits").Size() > 0)
-                {
-                    var benefits = new SFSObject();
-                    benefits.PutSFSArray("ben", GameData.ToArray(user.Account.Inventory.Where(e => e.Item.ContainsKey("benefits"))
-                        .SelectMany(e => Enumerable.Range(0, e.Item.GetSFSArray("benefits").Size()).Select(i => e.Item.GetSFSArray("benefits").GetSFSObject(i)))));
-                    SendExtension(user, "lobby.benefits", benefits);
-                }
+                if (Benefits(item).Any())
+                    SendBenefits(user);
                 SendOwnVariables(user, "STORE_BUY");
             };
             handlers["store.use"] = (user, p, room) =>
@@ -180,6 +174,30 @@ namespace GameServer
             return true;
         }
 
+        // Owned items' benefits (wof.showHint, wof.showMarkedWords, the power-ups' multiplicators) are the player's while
+        // they are in the inventory.
+        private void SendBenefits(User user)
+        {
+            var benefits = new SFSObject();
+            benefits.PutSFSArray("ben", GameData.ToArray(user.Account.Inventory.SelectMany(e => Benefits(e.Item))));
+            SendExtension(user, "lobby.benefits", benefits);
+        }
+
+        // The amount a game gives times the multiplicators ("d") of the owned power-ups with the benefit (lobby.multiplicator
+        // for points, lobby.multiplicator.coins for coins); a power-up lasts one game.
+        internal long Multiply(User user, string benefit, long amount)
+        {
+            var powerUps = user.Account.Inventory.Where(e => Benefits(e.Item).Any(b => b.GetUtfString("de") == benefit)).ToList();
+            foreach (var entry in powerUps)
+            {
+                amount = (long)(amount * Benefits(entry.Item).First(b => b.GetUtfString("de") == benefit).GetDouble("d"));
+                user.Account.Inventory.Remove(entry);
+            }
+            if (powerUps.Count > 0)
+                SendBenefits(user);
+            return amount;
+        }
+
         private static bool Pay(Account account, bool credits, long amount)
         {
             if (credits ? account.Credits < amount : account.Coins < amount)
@@ -198,6 +216,8 @@ namespace GameServer
             return System.Math.Max(0, cost - discount);
         }
 
+        private static System.Collections.Generic.IEnumerable<ISFSObject> Benefits(ISFSObject item) =>
+            item.ContainsKey("benefits") ? item.GetSFSArray("benefits").Cast<ISFSObject>() : Enumerable.Empty<ISFSObject>();
         private static string[] EquipmentTypes(ISFSObject item) => item.ContainsKey("equipmentTypes") ? item.GetUtfStringArray("equipmentTypes") : new string[0];
         private System.Collections.Generic.List<ISFSObject> Items() => GameData.ToObjects(Data.Items);
         private System.Collections.Generic.List<ISFSObject> Packs() => GameData.ToObjects(Data.Packs);

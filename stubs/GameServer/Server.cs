@@ -337,14 +337,22 @@ namespace GameServer
             vars.PutByte("dt", 1);
             vars.PutInt("cr", account.Credits);
             vars.PutLong("cl", account.Coins);
-            vars.PutLong("maxCoins", 0);
+            vars.PutLong("maxCoins", account.MaxCoins);
             vars.PutLongArray("p", new[] { account.Points, level, account.Points % GameData.PointsPerLevel * 100 / GameData.PointsPerLevel, account.WeekPoints });
             vars.PutLong("lpm", level * GameData.PointsPerLevel);
             vars.PutIntArray("a", new[] { 0, 0 });
             vars.PutIntArray("g", new[] { account.GamesPlayed, account.GamesWon });
             vars.PutIntArray("status", new[] { (int)account.Points, 1, (int)(level * GameData.PointsPerLevel) });
-            vars.PutIntArray("loyalty", new[] { 0, 1, 100 });
+            vars.PutIntArray("loyalty", Loyalty(account));
             SendExtension(receiver, command, vars, room);
+        }
+
+        // [loyalty points, loyalty range (from 1), the range's end] in the data file's loyalty ranges.
+        private int[] Loyalty(Account account)
+        {
+            var ranges = Data.Ranges.GetProperty("loyalty").EnumerateArray().ToList();
+            int range = Math.Max(0, ranges.FindLastIndex(r => r.GetProperty("min").GetInt32() <= account.Loyalty));
+            return new[] { account.Loyalty, range + 1, ranges[range].GetProperty("max").GetInt32() };
         }
 
         // Sends the player's own economy after a change.

@@ -32,6 +32,27 @@ namespace GameServer
             handlers["wheel.nextTurn"] = (user, p, room) => Play(user, p, room, game => game.NextTurn(p, false));
             handlers["wheel.superWild"] = (user, p, room) => Play(user, p, room, game => game.SuperWild(p));
             handlers["timeTurnEnd"] = (user, p, room) => Play(user, p, room, game => game.NextTurn(p, true));
+            // Double or nothing: the coins a player won in a game are at stake on a coin toss, again and again while the
+            // player wins: a win doubles them, a loss takes them back.
+            handlers["doubleOrNothing.status"] = (user, p, room) => OfferDoubleOrNothing(user, room);
+            handlers["doubleOrNothing.execute"] = (user, p, room) =>
+            {
+                var account = user.Account;
+                if (account.Stake <= 0 || !p.GetBool("play"))
+                {
+                    account.Stake = 0;
+                    return;
+                }
+                bool won = random.Next(2) == 0;
+                account.Coins += won ? account.Stake : -Math.Min(account.Coins, account.Stake);
+                account.Stake = won ? account.Stake * 2 : 0;
+                var answer = new SFSObject();
+                answer.PutBool("result", won);
+                answer.PutLong("winl", account.Stake);
+                answer.PutLong("nextWinl", account.Stake * 2);
+                SendExtension(user, "doubleOrNothing.execute", answer, room);
+                SendOwnVariables(user);
+            };
             handlers["game.manualAbsent"] = (user, p, room) => room?.Game?.SetAbsent(user, p.GetBool("manualAbsent"));
             handlers["wheel.admin"] = (user, p, room) =>
             {
@@ -45,6 +66,14 @@ namespace GameServer
                     SendExtension(user, "wheel.admin", answer, room);
                 }
             };
+        }
+
+        // nextWinl: the coins a won toss would leave the player with (0: nothing at stake).
+        private void OfferDoubleOrNothing(User user, Room room)
+        {
+            var offer = new SFSObject();
+            offer.PutLong("nextWinl", user.Account.Stake * 2);
+            SendExtension(user, "doubleOrNothing.status", offer, room);
         }
 
         // Runs a player's move when it is that player's turn and the request carries the current step.
@@ -519,11 +548,12 @@ namespace GameServer
                     {
                         var seat = Array.FindIndex(players, player => player.User == user);
                         bool won = winners.Contains(seat);
-                        long points = seat < 0 ? 0 : won ? rules.WinnerPoints : rules.PlayerPoints;
-                        long coins = won ? rules.WinnerCoins + room.Settings.Bet * players.Length / winners.Length : 0;
+                        long points = seat < 0 ? 0 : server.Multiply(user, "lobby.multiplicator", won ? rules.WinnerPoints : rules.PlayerPoints);
+                        long coins = won ? server.Multiply(user, "lobby.multiplicator.coins", rules.WinnerCoins + room.Settings.Bet * players.Length / winners.Length) : 0;
                         if (seat >= 0)
                         {
                             var account = user.Account;
+                            account.Stake = coins;
                             int level = account.Level;
                             account.GamesPlayed++;
                             account.GamesWon += won ? 1 : 0;
@@ -555,6 +585,15 @@ namespace GameServer
                                 StartRound();
                         }
                     }, null, rules.NextRoundMilliseconds, Timeout.Infinite);
+                else
+                    timer = new Timer(_ =>
+                    {
+                        lock (server.gate)
+                        {
+                            foreach (var user in room.Users.Where(user => user.Account.Stake > 0))
+                                server.OfferDoubleOrNothing(user, room);
+                        }
+                    }, null, rules.DoubleOrNothingSeconds * 1000, Timeout.Infinite);
             }
 
             private readonly List<KeyValuePair<User, ISFSObject>> pendingRoundEnd = new List<KeyValuePair<User, ISFSObject>>();

@@ -219,6 +219,25 @@ namespace Game.Tests
             }
         }
 
+        // Player2 has a coins limit in the data file.
+        [SessionFact]
+        public void CoinsLimitShowsTheLockButtonInTheLobbyAndTheGame()
+        {
+            using (var session = new GameSession())
+            {
+                session.LogIn("player2");
+                session.FinishTutorial();
+                session.Tap("GridCoins/ButtonLockCoins");
+                session.WaitFor(() => Shows(session, "PopupSystem", "You have reached the coin limit."));
+                session.Tap("PopupSystem(Clone)/ButtonBuy");
+                session.WaitFor(() => session.Popup?.name == "PopupStore(Clone)" && session.Player.Show().Contains("LabelTitle: Coins"));
+                session.Tap("PopupStore(Clone)/ButtonClose");
+                session.Tap("ButtonPlayNow");
+                session.Tap("PopupPlayNow(Clone)/ButtonPlay");
+                session.WaitFor(() => session.Scene == "GameScene" && session.Player.Find("GridCoins/ButtonLockCoins") != null);
+            }
+        }
+
         [SessionFact]
         public void BuyingAnItemWithoutEnoughCoinsLeadsToTheCoinsStore()
         {

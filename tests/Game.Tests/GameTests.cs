@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Sfs2X;
 using Sfs2X.Core;
 using Sfs2X.Entities.Data;
@@ -293,6 +294,50 @@ namespace Game.Tests
             Assert.Contains("LabelLevel: 11", t.Screen);
         }
 
+        [SessionFact]
+        public void FreeSuperForceFlagLeavesNothingToBuy()
+        {
+            using var t = new Table(setUp: s =>
+            {
+                var globals = JsonNode.Parse(s.Server.Data.GlobalProperties["global_properties"].GetRawText());
+                globals["game"]["free_superforce"] = true;
+                s.Server.Data.GlobalProperties["global_properties"] = JsonSerializer.SerializeToElement(globals);
+            });
+            t.Play();
+            Assert.Null(t.Find("PowerBar/ButtonUnlockSuperPower"));
+            Assert.Equal("bar-full", t.Find("PowerBar/SpriteBackGround").GetComponent<tk2dSprite>().CurrentSprite.name);
+        }
+
+        [SessionFact]
+        public void PowerUpBoughtInTheGameDoublesTheCoinsWon()
+        {
+            using var t = new Table(phrase: "Zzz Zzz");
+            long coins = t.Account("player1").Coins;
+            t.Tap("ButtonPowerUps");
+            t.Until(() => t.Session.Popup?.name == "PopupPowerUps(Clone)" && t.Shows("LabelTitle: Coins x2") && t.Shows("LabelTitle: Experience x2"));
+            // Rows go from the dearest down: the last one is Coins x2.
+            t.Tap("PowerUpWidget(Clone)/ButtonBuy");
+            t.Until(() => t.Account("player1").Coins == coins - 300 && t.Session.Popup == null);
+            t.Spin();
+            t.Pick("Z");
+            t.Until(() => t.Session.Popup?.name == "PopupWOFEndgame(Clone)");
+            Assert.Contains("LabelCoins: 1,000", t.Screen);
+        }
+
+        [SessionFact]
+        public void WinnerGamblesTheCoinsWonOnDoubleOrNothing()
+        {
+            using var t = new Table(phrase: "Zzz Zzz");
+            t.Spin();
+            t.Pick("Z");
+            t.Until(() => t.Session.Popup?.name == "PopupDoubleOrNothing" && t.Shows("LabelNextPrize: 1,000"));
+            long coins = t.Account("player1").Coins;
+            t.Tap("PopupDoubleOrNothing/ButtonPlay");
+            // A coin toss: won, the doubled prize is offered again; lost, it is gone.
+            t.Until(() => t.Shows("LabelNextPrize: 2,000") || t.Shows(Locales.Instance.Get("PopupDoubleOrNothing.Lost")));
+            Assert.Equal(t.Shows("LabelNextPrize: 2,000") ? coins + 500 : coins - 500, t.Account("player1").Coins);
+        }
+
         static string Say(string key, params object[] values) => string.Format(Locales.Instance.Get(key), values);
 
         static ISFSObject Params(params object[] keysAndValues)
@@ -312,10 +357,12 @@ namespace Game.Tests
         }
 
         // Player1 logged in, and with seat, at a two-player play-now table whose first turn is Player1's; the wheel
-        // gives one prize (prizeType 0 keeps the data file's wheel) and the round's phrase is "Star Wars".
+        // gives one prize (prizeType 0 keeps the data file's wheel) and the round's phrase is "Star Wars"; setUp changes the
+        // server's data before the app starts over.
         sealed class Table : IDisposable
         {
-            public Table(string user = "player1", int prizeType = 1, int amount = 500, string phrase = "Star Wars", bool seat = true, long points = -1, bool mystery = false)
+            public Table(string user = "player1", int prizeType = 1, int amount = 500, string phrase = "Star Wars", bool seat = true, long points = -1, bool mystery = false,
+                Action<GameSession> setUp = null)
             {
                 Session = new GameSession();
                 var data = Session.Server.Data;
@@ -327,6 +374,11 @@ namespace Game.Tests
                     data.MysteryPrizes = JsonDocument.Parse("[]").RootElement;
                 if (prizeType > 0)
                     data.Wheel = JsonDocument.Parse("[" + string.Join(",", Enumerable.Repeat("{\"amount\":" + amount + ",\"prizeType\":" + prizeType + "}", 24)) + "]").RootElement;
+                if (setUp != null)
+                {
+                    setUp(Session);
+                    Session.Restart();
+                }
                 Session.LogIn(user);
                 Session.FinishTutorial();
                 Rival = new Rival(Session, "player2", "secret2");

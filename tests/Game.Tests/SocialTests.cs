@@ -205,6 +205,7 @@ namespace Game.Tests
                 session.WaitFor(() => PopupIs(session, "PopupRanking"));
                 var left = session.Player.Find("LabelNextRanking").GetComponent<tk2dTextMesh>().text;
                 Assert.True(TimeSpan.TryParse(left, out var time) && time > TimeSpan.Zero && time <= TimeSpan.FromDays(7), left);
+                Assert.Contains("LabelNextReward: 1,000 coins", session.Player.Show());
             }
         }
 
