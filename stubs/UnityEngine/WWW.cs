@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -52,6 +53,12 @@ namespace UnityEngine
 					if (!response.IsSuccessStatusCode)
 						error = (int)response.StatusCode + " " + response.ReasonPhrase;
 				}
+			}
+			catch (HttpRequestException e) when ((e.InnerException as SocketException)?.SocketErrorCode == SocketError.ConnectionRefused)
+			{
+				// As Android's network stack words it.
+				error = "java.net.ConnectException: failed to connect to /" + request.RequestUri.Host + " (port " + request.RequestUri.Port
+					+ "): connect failed: ECONNREFUSED (Connection refused)";
 			}
 			catch (Exception e)
 			{

@@ -9,7 +9,7 @@ namespace UnityPlayer
 {
 	public static class Program
 	{
-		const string Usage = "commands: tap NAME|A/B, type TEXT (\\n = return), back, wait SECONDS, show, quit";
+		const string Usage = "commands: tap NAME|A/B|NAME#N [X Y], type TEXT (\\n = return), back, wait SECONDS, show, push JSON, quit";
 
 		public static int Main(string[] args)
 		{
@@ -49,13 +49,18 @@ namespace UnityPlayer
 			{
 				case "": break;
 				case "tap":
-					if (!player.Tap(argument))
+					// "tap NAME 0.25 0.5": at those fractions of the object's width and height
+					var words = argument.Split(' ');
+					float x, y;
+					if (!(words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+						&& float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y) ? player.Tap(words[0], x, y) : player.Tap(argument)))
 						Console.WriteLine("> no active object " + argument);
 					break;
 				case "type": player.Type(argument); break;
 				case "back": player.Back(); break;
 				case "wait": player.Wait(float.Parse(argument, CultureInfo.InvariantCulture)); break;
 				case "show": Console.Write(player.Show()); break;
+				case "push": player.Push(argument); break;
 				case "quit": return false;
 				default: Console.WriteLine("> " + Usage); break;
 			}
