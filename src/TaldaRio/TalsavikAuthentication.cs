@@ -13,13 +13,14 @@ namespace TaldaRio {
             Status (TOKEN_KEY, ready);
         }
 
-        // Whether the talsavik token kept under the key still signs in (the other accounts keep theirs too).
+        // Whether the talsavik token kept under the key still signs in (the other accounts keep theirs too); while the backend
+        // can't be reached it may, so the sign-in runs and ConnectionUI tells why.
         internal static void Status (string tokenKey, Action<bool> ready) {
             string talsavikToken = PlayerPrefs.GetString (tokenKey, string.Empty);
             if (string.IsNullOrEmpty (talsavikToken)) {
                 ready (false);
             } else {
-                BaseAuthentication.TalsavikTokenStatus (talsavikToken, credentials => ready (true), error => ready (false));
+                BaseAuthentication.TalsavikTokenStatus (talsavikToken, credentials => ready (true), error => ready (error.ErrorCode == TalsavikCredentials.ErrorCode.HTTPError));
             }
         }
 
