@@ -771,8 +771,8 @@ public class WOFBoard : Node
     {
         HandlePlayerTurn(WOFRoulette.State.Start);
 
-        ConditionalSpin();
-        ConditionalChooseRandom();
+        if(!ConditionalSpin())
+            ConditionalChooseRandom();
     }
 
     public void OnChooseWild(WOFGameScene.State prevState)
@@ -1008,6 +1008,10 @@ public class WOFBoard : Node
                         break;
                     case WOFGameScene.State.ChooseWild:
                         PlaySelectChooseWild();
+                        break;
+                    case WOFGameScene.State.ChooseRandom:
+                        PlaySelectEnd();
+                        ConditionalChooseRandom();
                         break;
                     case WOFGameScene.State.EndTurn:
                         PlayNextTurn();

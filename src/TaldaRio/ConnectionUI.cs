@@ -91,7 +91,7 @@ namespace TaldaRio {
                         p.Close ();
                     };
                 }
-            }, null, "PopupReconnecting");
+            }, null, RECONNECTING_POPUP_TAG);
         }
 
         private static string GetLoginSceneName () {

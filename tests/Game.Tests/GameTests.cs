@@ -253,6 +253,26 @@ namespace Game.Tests
         }
 
         [SessionFact]
+        public void RandomPrizeAsksAndTheAnswerPlaysIt()
+        {
+            using var t = new Table("admin", prizeType: 0);
+            WOFCheatManager.SendNextPrize(13);
+            t.Spin();
+            Assert.Equal(3, t.State);
+            t.Until(() => t.Session.Popup?.name == "PopupSystem(Clone)" && t.Shows(Locales.Instance.Get("WOFGame.ChooseRandom.Message")));
+            t.Tap("PopupSystem(Clone)/ButtonClose");
+            t.Until(() => t.State == ChooseConsonant);
+        }
+
+        [SessionFact]
+        public void BackKeyInAGameAsksToLeave()
+        {
+            using var t = new Table();
+            t.Session.Player.Back();
+            t.Until(() => t.Session.Popup?.name == "PopupExitGame(Clone)");
+        }
+
+        [SessionFact]
         public void LoserSeesTheEndOfGameAndGoesBackToTheLobby()
         {
             using var t = new Table();
