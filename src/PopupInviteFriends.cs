@@ -146,7 +146,7 @@ public class PopupInviteFriends : Popup
 
         AdjustTitleLable(true); // Paramater: center Yes/No
 
-        if(PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Anonymous) {
+        if(isLoggedIn) {
             GetChildLabel("LabelFacebook").text = Locales.GetInstance().Get("PopupInviteFriends.LoadingFriends");
             
             PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.GetInstance().FBController.ListInvitableFriends(result => {

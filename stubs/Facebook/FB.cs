@@ -1,7 +1,8 @@
 // Stand-in for the Facebook SDK for Unity 7.x (Facebook.Unity.FB): a sign-in service, not rebuilt. Init succeeds; login
-// signs in one stand-in user (id 10000000001, "Stand-in User") with the token "facebook-standin-token", granting the read
-// permissions asked for and declining publish permissions; the Graph API answers with that user, no friends, the app
-// (namespace "standinapp") and refuses writes; shares, feeds and app requests come back cancelled; there is no app link.
+// signs in one stand-in user (id 10000000001, "Stand-in User") with the token "facebook-standin-token", granting the
+// permissions asked for; the Graph API answers with that user, a small list of invitable friends of its own, no other
+// friends, the app (namespace "standinapp") and refuses writes; shares and feeds complete with a new post id, app requests
+// with a new request id and their recipients; there is no app link.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +15,10 @@ namespace Facebook.Unity
         private const string StandInUserId = "10000000001";
         private const string StandInUserName = "Stand-in User";
         private const string StandInAppNamespace = "standinapp";
+        private static readonly string[] InvitableFriendNames = { "Ann Stand-in", "Bob Stand-in", "Carla Stand-in" };
+
+        // The last post or request id given.
+        private static int lastId;
 
         private static string appId;
 
@@ -48,7 +53,7 @@ namespace Facebook.Unity
 
         public static void LogInWithPublishPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
-            callback?.Invoke(new Result(Cancelled()));
+            LogInWithReadPermissions(permissions, callback);
         }
 
         public static void LogOut()
@@ -76,6 +81,11 @@ namespace Facebook.Unity
             {
                 answer = new Dictionary<string, object> { { "id", StandInUserId }, { "name", StandInUserName } };
             }
+            else if (path == "me/invitable_friends" || path == StandInUserId + "/invitable_friends")
+            {
+                answer = new Dictionary<string, object> { { "data", InvitableFriendNames.Select((name, i) =>
+                    new Dictionary<string, object> { { "id", "invitable-" + (i + 1) }, { "name", name } }).ToArray() } };
+            }
             else if (path.StartsWith("me/") || path.StartsWith(StandInUserId + "/"))
             {
                 answer = new Dictionary<string, object> { { "data", new object[0] } };
@@ -96,24 +106,24 @@ namespace Facebook.Unity
             IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "",
             FacebookDelegate<IAppRequestResult> callback = null)
         {
-            callback?.Invoke(new Result(Cancelled()));
+            callback?.Invoke(new Result(new Dictionary<string, object> { { "request", (++lastId).ToString() }, { "to", (to ?? Enumerable.Empty<string>()).ToArray() } }));
         }
 
         public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null,
             FacebookDelegate<IShareResult> callback = null)
         {
-            callback?.Invoke(new Result(Cancelled()));
+            callback?.Invoke(new Result(Posted()));
         }
 
         public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "",
             string linkDescription = "", Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
         {
-            callback?.Invoke(new Result(Cancelled()));
+            callback?.Invoke(new Result(Posted()));
         }
 
-        private static Dictionary<string, object> Cancelled()
+        private static Dictionary<string, object> Posted()
         {
-            return new Dictionary<string, object> { { "cancelled", true } };
+            return new Dictionary<string, object> { { "postId", StandInUserId + "_" + ++lastId } };
         }
 
         private static Dictionary<string, object> GraphError(string message, int code)

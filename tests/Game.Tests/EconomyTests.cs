@@ -193,7 +193,7 @@ namespace Game.Tests
                 Assert.Single(Account(session).Gifts);
 
                 // The gift waits in the inbox; deleting its row turns it down.
-                Node.CurrentScene.OpenInbox();
+                session.Tap("ButtonInbox");
                 session.Tap("WidgetMessageBar0/ButtonDelete");
                 session.WaitFor(() => Account(session).Gifts.Count == 0);
                 Assert.Equal(20, Account(session).Credits);

@@ -230,7 +230,7 @@ namespace Game.Tests
         {
             using (var session = LobbyOf("player1"))
             {
-                Node.CurrentScene.OpenInbox();
+                session.Tap("ButtonInbox");
                 session.WaitFor(() => Text(session).Contains("You have no messages."));
                 session.Player.Back();
                 session.WaitFor(() => session.Popup == null);
@@ -241,8 +241,22 @@ namespace Game.Tests
                 push.NotifyPushMessage(
                     new PriroVio.PSMessage<PriroVio.PushMessage>("{\"id\":\"7\",\"title\":\"News\",\"message\":\"Double coins today\"}"));
                 session.WaitFor(() => Text(session).Contains("Double coins today"));
-                Node.CurrentScene.OpenInbox();
+                session.Tap("ButtonInbox");
                 session.WaitFor(() => Text(session).Contains("LabelMessages: 1 / 1"));
+            }
+        }
+
+        [SessionFact]
+        public void ShareButtonHandsTheGamesLinkToTheDevicesChooser()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                session.Tap("ShareButton");
+                session.WaitFor(() => AndroidJavaObject.StartedActivities.Count == 1);
+                var shared = (AndroidJavaObject)AndroidJavaObject.StartedActivities[0].Extras["android.intent.extra.INTENT"];
+                Assert.Equal("android.intent.action.SEND", shared.Action);
+                Assert.Equal("http://127.0.0.1:" + session.Server.HttpPort + "/home/game/" + ProjectSettings.GetGameName() + "/redirect",
+                    shared.Extras["android.intent.extra.TEXT"]);
             }
         }
 
@@ -295,7 +309,7 @@ namespace Game.Tests
         }
 
         [SessionFact]
-        public void InvitingFacebookFriendsFirstLinksTheFacebookAccount()
+        public void InvitingFacebookFriendsFirstLinksTheFacebookAccountThenSendsTheInvitations()
         {
             using (var session = LobbyOf("player1"))
             {
@@ -308,7 +322,11 @@ namespace Game.Tests
                 Assert.NotNull(session.Server.Data.Users.Single(a => a.Username == "player1").FacebookToken);
 
                 session.Tap("ButtonInviteFriendsFacebook");
-                session.WaitFor(() => PopupIs(session, "PopupInviteFriends"));
+                session.WaitFor(() => PopupIs(session, "PopupInviteFriends") && session.Player.Find("Friend2") != null);
+                session.Tap("Friend0/CheckBox");
+                session.Tap("PopupInviteFriends(Clone)/ButtonInvite");
+                session.WaitFor(() => PopupIs(session, "PopupError"));
+                Assert.Contains("You invited 2 friends!", Text(session));
             }
         }
 

@@ -1,6 +1,6 @@
 namespace TaldaRio.Widgets
 {
-	/// The lobby's main buttons: play now, create game (locked below the level that allows it), buy coins, and the quiz
+	/// The lobby's main buttons: play now, create game (locked below the level that allows it), buy coins, the inbox and the quiz
 	public class NewLobbyWidget : Node
 	{
 		public void InitButtons(bool lockCreateButton)
@@ -12,6 +12,7 @@ namespace TaldaRio.Widgets
 				button.OnTouched = b => gameClient.RequestCreateGame();
 			});
 			GetChildButton("ButtonBuyCoins").Map(button => button.OnTouched = b => gameClient.RequestCurrencyPacks(CurrencyType.Coins));
+			GetChildButton("ButtonInbox").Map(button => button.OnTouched = b => CurrentScene.OpenInbox());
 		}
 
 		/// The quiz is ready: show its button
