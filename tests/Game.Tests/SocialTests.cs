@@ -226,6 +226,20 @@ namespace Game.Tests
         }
 
         [SessionFact]
+        public void AdminMenuOpensFromTheOptionsAndItsCloseGivesTheLobbyBack()
+        {
+            using (var session = LobbyOf("admin"))
+            {
+                session.Tap("MenuMetroButton(Clone)");
+                session.Tap("PopupMenuOptions(Clone)/ButtonAdminMenu");
+                session.WaitFor(() => session.Player.Find("OldAdminMenu(Clone)/ButtonClose") != null && WidgetContainer.InputBlocked);
+                // the menu takes its own touches while the game's are blocked
+                session.Player.Tap("OldAdminMenu(Clone)/ButtonClose");
+                session.WaitFor(() => session.Player.Find("OldAdminMenu(Clone)") == null && !WidgetContainer.InputBlocked);
+            }
+        }
+
+        [SessionFact]
         public void PushMessageIsToastedAndKeptInTheInbox()
         {
             using (var session = LobbyOf("player1"))
