@@ -11,6 +11,7 @@ public class PopupMaintenance : Popup
     public void Init(Action retry)
     {
         Closable = false;
+        GetChildLabel("LabelText").text = Locales.GetInstance().Get("PopupMaintenance.Text");
 
         var buttonRetry = GetChildButton("ButtonRetry");
         buttonRetry.OnTouched = x => { retry(); Close(); };

@@ -9,6 +9,7 @@ public class PopupUpdateVersion : Popup
 	public void Init()
 	{
 		Closable = false;
+		GetChildLabel("LabelText").text = Locales.GetInstance().Get("PopupUpdateVersion.Text");
 		GetChildButton("ButtonUpdate").OnTouched = _ => Application.OpenURL(Locales.GetInstance().Get("PopupUpdateVersion.url"));
 	}
 }

@@ -249,7 +249,7 @@ namespace Game.Tests
             t.Tap("ButtonReady");
             t.Until(() => t.Session.Popup == null);
             t.Tap("ButtonInfo");
-            t.Until(() => t.Session.Popup?.name == "PopupGameInfo(Clone)");
+            t.Until(() => t.Session.Popup?.name == "PopupGameInfo(Clone)" && t.Shows("LabelType: Individual game"));
         }
 
         [SessionFact]

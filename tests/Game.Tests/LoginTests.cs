@@ -80,6 +80,18 @@ namespace Game.Tests
         }
 
         [SessionFact]
+        public void PhoneNumberLogsInWithTheDevicesCountryCode()
+        {
+            using (var session = new GameSession())
+            {
+                EnterLogin(session, "600123456");
+                WaitForLobby(session);
+                Assert.Equal("US-600123456", PlayerPrefs.GetString("savedEmailOrPhone"));
+                Assert.Contains(session.Server.Data.Users, account => account.AccountKitCode == "accountkit-code:US-600123456");
+            }
+        }
+
+        [SessionFact]
         public void LobbyCountsPlayersAndGamesFromThePong()
         {
             using (var session = new GameSession())
@@ -172,6 +184,7 @@ namespace Game.Tests
                 session.Server.Data.Maintenance = true;
                 EnterLogin(session, "player1@example.com");
                 WaitForPopup(session, "PopupMaintenance");
+                Assert.Contains("LabelText: The game is under maintenance.", session.Player.Show());
                 session.Server.Data.Maintenance = false;
                 session.Tap("PopupMaintenance(Clone)/ButtonRetry");
                 WaitForLobby(session);
@@ -186,6 +199,7 @@ namespace Game.Tests
                 session.Server.Data.MinGameVersion = ProjectSettings.GetGameVersion() + 1;
                 EnterLogin(session, "player1@example.com");
                 WaitForPopup(session, "PopupUpdateVersion");
+                Assert.Contains("LabelText: A new version of the game is out.", session.Player.Show());
                 Assert.Equal("LoginScene", session.Scene);
             }
         }
