@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: AndroidJavaClass/AndroidJavaObject, as on a device whose only Java classes are Unity's player,
-// Android's Intent and Google Play services' AdvertisingIdClient (a fixed advertising id): an intent keeps its action and
-// extras, and createChooser wraps it in a chooser intent; the currentActivity records the intents it is asked to start and
-// answers every other call with the default value; any other class, field or static method is not found.
+// Android's Intent and TelephonyManager (a SIM of the United States) and Google Play services' AdvertisingIdClient (a fixed
+// advertising id): an intent keeps its action and extras, and createChooser wraps it in a chooser intent; the currentActivity
+// records the intents it is asked to start, gives the phone service and answers every other call with the default value; any
+// other class, field or static method is not found.
 using System;
 using System.Collections.Generic;
 
@@ -18,11 +19,14 @@ namespace UnityEngine
 		const string AdvertisingIdClass = "com.google.android.gms.ads.identifier.AdvertisingIdClient";
 		const string AdvertisingId = "00000000-0000-4000-8000-000000000001";
 		const string IntentClass = "android.content.Intent";
+		const string TelephonyManagerClass = "android.telephony.TelephonyManager";
+		const string SimCountryIso = "us";
 		readonly string className;
 
 		public AndroidJavaObject(string className, params object[] args)
 		{
-			if (className != UnityPlayerClass && className != "android.app.Activity" && className != IntentClass && !className.StartsWith(AdvertisingIdClass))
+			if (className != UnityPlayerClass && className != "android.app.Activity" && className != IntentClass && className != TelephonyManagerClass
+				&& !className.StartsWith(AdvertisingIdClass))
 				throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
 			this.className = className;
 			if (className == IntentClass && args.Length > 0)
@@ -69,6 +73,10 @@ namespace UnityEngine
 					Extras[(string)args[0]] = args[1];
 				return (T)(object)this;
 			}
+			if (className == TelephonyManagerClass && methodName == "getSimCountryIso")
+				return (T)(object)SimCountryIso;
+			if (methodName == "getSystemService" && (string)args[0] == "phone")
+				return (T)(object)new AndroidJavaObject(TelephonyManagerClass);
 			if (methodName == "startActivity")
 				StartedActivities.Add((AndroidJavaObject)args[0]);
 			return default(T);
