@@ -7,17 +7,19 @@ public class InviteFriendsFriendWidget : Node
 	private FacebookFriend friend;
 	private CheckBox checkBox;
 
+	protected override void OnAwake()
+	{
+		base.OnAwake();
+		checkBox = GetChildCheckBox("CheckBox");
+		checkBox.OnTouched += button => friend.Select(checkBox.IsChecked());
+	}
+
 	/// index: the friend's place in the whole list
 	public void Init(FacebookFriend friend, int defaultZ, int index)
 	{
 		this.friend = friend;
 		this.defaultZ = defaultZ;
 		name = "Friend" + index;
-		if (checkBox == null)
-		{
-			checkBox = GetChildCheckBox("CheckBox");
-			checkBox.OnTouched += button => this.friend.Select(checkBox.IsChecked());
-		}
 		checkBox.SetChecked(friend.selected, true);
 		UpdateSortingOrder();
 	}
