@@ -260,6 +260,9 @@ namespace Game.Tests
             t.Spin();
             Assert.Equal(3, t.State);
             t.Until(() => t.Session.Popup?.name == "PopupSystem(Clone)" && t.Shows(Locales.Instance.Get("WOFGame.ChooseRandom.Message")));
+            // the question stays past the wheel's stop until the player answers
+            t.Session.Player.Wait(4);
+            Assert.Equal("PopupSystem(Clone)", t.Session.Popup?.name);
             t.Tap("PopupSystem(Clone)/ButtonClose");
             t.Until(() => t.State == ChooseConsonant);
         }
