@@ -250,7 +250,30 @@ namespace Game.Tests
             t.Tap("ButtonReady");
             t.Until(() => t.Session.Popup == null);
             t.Tap("ButtonInfo");
-            t.Until(() => t.Session.Popup?.name == "PopupGameInfo(Clone)");
+            t.Until(() => t.Session.Popup?.name == "PopupGameInfo(Clone)" && t.Shows("LabelType: Individual game"));
+        }
+
+        [SessionFact]
+        public void RandomPrizeAsksAndTheAnswerPlaysIt()
+        {
+            using var t = new Table("admin", prizeType: 0);
+            WOFCheatManager.SendNextPrize(13);
+            t.Spin();
+            Assert.Equal(3, t.State);
+            t.Until(() => t.Session.Popup?.name == "PopupSystem(Clone)" && t.Shows(Locales.Instance.Get("WOFGame.ChooseRandom.Message")));
+            // the question stays past the wheel's stop until the player answers
+            t.Session.Player.Wait(4);
+            Assert.Equal("PopupSystem(Clone)", t.Session.Popup?.name);
+            t.Tap("PopupSystem(Clone)/ButtonClose");
+            t.Until(() => t.State == ChooseConsonant);
+        }
+
+        [SessionFact]
+        public void BackKeyInAGameAsksToLeave()
+        {
+            using var t = new Table();
+            t.Session.Player.Back();
+            t.Until(() => t.Session.Popup?.name == "PopupExitGame(Clone)");
         }
 
         [SessionFact]
