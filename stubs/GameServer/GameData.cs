@@ -73,6 +73,15 @@ namespace GameServer
         public JsonElement Benefit { get; set; }
     }
 
+    // The running tournament: its rounds, one after the other from the server's start, each lasting its minutes; Prize is
+    // the benefit given to whoever wins the last round.
+    public class Tournament
+    {
+        public bool Free { get; set; }
+        public int[] RoundMinutes { get; set; }
+        public JsonElement Prize { get; set; }
+    }
+
     public class GameRules
     {
         public int Players { get; set; } = 3;
@@ -113,6 +122,9 @@ namespace GameServer
         public JsonElement Campaigns { get; set; }
         public JsonElement MysteryPrizes { get; set; }
         public Dictionary<string, RewardAction> RewardActions { get; set; } = new Dictionary<string, RewardAction>();
+        public JsonElement Achievements { get; set; }
+        public Tournament Tournament { get; set; }
+        public Dictionary<string, List<JsonElement>> CampaignsV2 { get; set; } = new Dictionary<string, List<JsonElement>>();
 
         public static GameData Load(string path)
         {

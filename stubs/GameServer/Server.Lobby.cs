@@ -1,5 +1,5 @@
 // Stand-in for the game's servers: lobby requests (ping, time, player data, users, chat, reward actions, campaigns v1,
-// rankings, tournaments).
+// rankings).
 using System;
 using System.Linq;
 using Sfs2X.Entities.Data;
@@ -73,7 +73,7 @@ namespace GameServer
             };
             // The client has no listener for the answers of these: nothing is sent back.
             foreach (var ignored in new[] { "lobby.clientready", "lobby.admin", "lobby.report", "lobby.resendValidationMail0",
-                "lobby.achievedAchievements", "lobby.dailybonus", "lobby.collectbonus" })
+                "lobby.dailybonus", "lobby.collectbonus" })
                 handlers[ignored] = (user, p, room) => { };
             handlers["lobby.action"] = (user, p, room) => RewardAction(user.Account, p.GetUtfString("d"), p.ContainsKey("u") ? p.GetInt("u") : 1);
             handlers["lobby.haveRewardAction"] = handlers["lobby.action"];
@@ -113,11 +113,6 @@ namespace GameServer
                 answer.PutSFSArray("r", Ranking());
                 SendExtension(user, "ranking.ranking", answer);
             };
-
-            // No tournament is running.
-            handlers["tournament.info"] = (user, p, room) => SendExtension(user, "tournament.info", new SFSObject());
-            handlers["tournament.next"] = (user, p, room) => SendExtension(user, "tournament.next", Flags("joined", "playing", "winner", "free"));
-            handlers["tournament.join"] = (user, p, room) => SendExtension(user, "tournament.join", Flags("joined", "playing"));
         }
 
         // A lobby action done usages times: the data file's reward for it, as a "give.action" gift, within the day's limit.
@@ -167,14 +162,6 @@ namespace GameServer
             foreach (var key in keys)
                 answer.PutSFSArray(key, GameData.ToArray(section.ValueKind == System.Text.Json.JsonValueKind.Object && section.TryGetProperty(key, out var array)
                     ? GameData.ToObjects(array) : Enumerable.Empty<ISFSObject>()));
-            return answer;
-        }
-
-        private static SFSObject Flags(params string[] keys)
-        {
-            var answer = new SFSObject();
-            foreach (var key in keys)
-                answer.PutBool(key, false);
             return answer;
         }
     }

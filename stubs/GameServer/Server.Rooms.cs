@@ -16,6 +16,8 @@ namespace GameServer
             public long Bet;
             public bool Private, Pairs, Fast;
             public int Rounds = 1;
+            // The tournament round the game is of, or -1.
+            public int TournamentRound = -1;
             public string Lang;
             public User Owner;
             public User[] Seats;
@@ -27,7 +29,6 @@ namespace GameServer
         {
             handlers["room.play"] = (user, p, room) => PlayNow(user, ReadSettings(user, p, false));
             handlers["room.match"] = (user, p, room) => PlayNow(user, ReadSettings(user, p, false));
-            handlers["room.playTournament"] = (user, p, room) => PlayNow(user, ReadSettings(user, p, false));
             handlers["room.new"] = (user, p, room) => CreateGame(user, ReadSettings(user, p, true), p.ContainsKey("invitees") ? p.GetUtfStringArray("invitees") : new string[0]);
             handlers["room.invite"] = (user, p, room) =>
             {
@@ -106,7 +107,7 @@ namespace GameServer
         private void PlayNow(User user, RoomSettings wanted)
         {
             var room = rooms.FirstOrDefault(r => r.IsGame && r.Game == null && !r.Settings.Private && r.Settings.Lang == wanted.Lang
-                && r.Settings.Pairs == wanted.Pairs && r.Settings.Seats.Contains(null));
+                && r.Settings.Pairs == wanted.Pairs && r.Settings.TournamentRound == wanted.TournamentRound && r.Settings.Seats.Contains(null));
             if (room == null)
                 CreateGame(user, wanted, new string[0]);
             else

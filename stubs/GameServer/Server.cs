@@ -36,6 +36,8 @@ namespace GameServer
         {
             Data = GameData.Load(dataFile);
             RegisterLobbyHandlers();
+            RegisterAchievementHandlers();
+            RegisterTournamentHandlers();
             RegisterRoomHandlers();
             RegisterWheelHandlers();
             RegisterStoreHandlers();
@@ -340,7 +342,7 @@ namespace GameServer
             vars.PutLong("maxCoins", 0);
             vars.PutLongArray("p", new[] { account.Points, level, account.Points % GameData.PointsPerLevel * 100 / GameData.PointsPerLevel, account.WeekPoints });
             vars.PutLong("lpm", level * GameData.PointsPerLevel);
-            vars.PutIntArray("a", new[] { 0, 0 });
+            vars.PutIntArray("a", new[] { Achieved(account).Count, Achievements().Count });
             vars.PutIntArray("g", new[] { account.GamesPlayed, account.GamesWon });
             vars.PutIntArray("status", new[] { (int)account.Points, 1, (int)(level * GameData.PointsPerLevel) });
             vars.PutIntArray("loyalty", new[] { 0, 1, 100 });

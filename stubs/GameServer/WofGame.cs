@@ -546,6 +546,11 @@ namespace GameServer
                         w.PutInt("time", rules.NextRoundMilliseconds);
                     pendingRoundEnd.Add(new KeyValuePair<User, ISFSObject>(user, w));
                 }
+                if (finished)
+                {
+                    server.AwardAchievements(room.Settings.Seats);
+                    server.EndTournamentGame(room, winners);
+                }
                 if (!finished)
                     timer = new Timer(_ =>
                     {
