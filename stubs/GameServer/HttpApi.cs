@@ -23,7 +23,9 @@
 // /api/user/... ?talsavikToken= (HTTP 401 for an unknown token): the friends API of Server.Friends.cs, PUT and DELETE sent as
 //                                                       POST with the header X-HTTP-Method-Override
 // GET  /api/store/skus/{game}/{env}                     {"values":[{"sku","type":"Consumable"}]}: the packs' paymentUids
-// GET  /api/campaigns/...                               {"values":[]} (no campaigns v2)
+// GET  /api/campaigns/{game}/decisionPoint/{point}      campaigns v2: the first of the data file's campaignsV2 for the decision
+//                                                       point whose code, if it has one, is the code= asked with; else {}
+// POST /api/campaigns/{game}/show|decision              {} (what the player saw and decided)
 // POST /api/{paymentEndpoint}/{game}/                   payment validation, always refused: {"consume":false,"error"}
 // GET  /graphicsResources/..., /static/..., *.png/*.jpg a blank 1x1 PNG (image/png)
 // Any query parameters beyond those named (device, gameVersion, locale...) are accepted and ignored.
@@ -173,10 +175,17 @@ namespace GameServer
                     return new Dictionary<string, object> { { "values", Packs().Where(pack => pack.ContainsKey("paymentUid"))
                         .Select(pack => new Dictionary<string, string> { { "sku", pack.GetUtfString("paymentUid") }, { "type", "Consumable" } }).ToList() } };
                 case "campaigns":
-                    return new Dictionary<string, object> { { "values", new object[0] } };
+                    return At(3) == "decisionPoint" ? Campaign(At(4), query["code"]) : new Dictionary<string, object>();
                 default:
                     return form["transactionId"] != null ? new Dictionary<string, object> { { "consume", false }, { "error", "Payment not validated" } } : null;
             }
+        }
+
+        private object Campaign(string decisionPoint, string code)
+        {
+            var campaign = Data.CampaignsV2.TryGetValue(decisionPoint, out var campaigns)
+                ? campaigns.FirstOrDefault(c => !c.TryGetProperty("code", out var own) || own.GetString() == code) : default;
+            return campaign.ValueKind == JsonValueKind.Object ? (object)campaign : new Dictionary<string, object>();
         }
 
         private object Register(System.Collections.Specialized.NameValueCollection form)
