@@ -1,5 +1,6 @@
 // Stand-in for the game's servers: command line entry.
 // dotnet run --project stubs/GameServer [-- --socket-port 9933] [--http-port 8080] [--data path/to/data.json]
+// Reads the operator's commands on its standard input (Server.Operator.cs) and keeps running when that input ends.
 using System;
 using System.IO;
 using System.Threading;
@@ -25,6 +26,12 @@ namespace GameServer
             var server = new Server(dataFile);
             server.Start(socketPort, httpPort);
             Console.WriteLine("GameServer: SmartFox socket on 127.0.0.1:{0}, HTTP on http://127.0.0.1:{1}/ (data {2}); Ctrl+C stops", server.SocketPort, server.HttpPort, dataFile);
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                    server.Operate(line);
+            }) { IsBackground = true, Name = "GameServer operator" }.Start();
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) =>
             {
