@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Sfs2X.Entities.Data;
 using TaldaRio;
 using UnityEngine;
@@ -185,11 +186,46 @@ namespace Game.Tests
             }
         }
 
+        // The admin, alone at a table once the waiting time is over (the test's data: 1 s), solves the panel with the cheat menu.
+        static void SolveAlone(GameSession session)
+        {
+            session.WaitFor(() => session.Scene == "GameScene" && session.Popup == null
+                && session.Player.Find("WOFBoard/ButtonPlay")?.GetComponent<TaldaRio.Button>().Disabled == false, 30);
+            for (int i = 0; i < 7; i++)
+                session.Tap("Board/Tile51");
+            session.Tap("WOFBoard/ButtonCheats");
+            session.Tap("WOFCheatManager(Clone)/ButtonSolve");
+            session.Tap("PopupSystem(Clone)/ButtonBuy");
+        }
+
+        [SessionFact]
+        public void TournamentRoundJoinedAndWonIsToldInTheLobby()
+        {
+            using (var session = LobbyOf("admin"))
+            {
+                session.Server.Data.Game.WaitingSeconds = 1;
+                session.Tap("ButtonTournament");
+                session.WaitFor(() => PopupIs(session, "PopupTournamentInfo") && Text(session).Contains("LabelState: Join for free"));
+                Assert.Contains("LabelRound: Round 1 of 2", Text(session));
+                session.Tap("PopupTournamentInfo(Clone)/ButtonJoin");
+                session.WaitFor(() => Text(session).Contains("LabelState: Joined"));
+                session.Tap("PopupTournamentInfo(Clone)/ButtonPlay");
+                SolveAlone(session);
+
+                session.Tap("PopupWOFEndgame(Clone)/ButtonExit");
+                session.WaitFor(() => session.Scene == "LobbyScene" && Text(session).Contains("LabelText: You won the round!"));
+                Assert.Contains("LabelNextRound: Next round: 2", Text(session));
+            }
+        }
+
         [SessionFact]
         public void TournamentButtonSaysWhenNoTournamentRuns()
         {
-            using (var session = LobbyOf("player1"))
+            using (var session = new GameSession())
             {
+                session.Server.Data.Tournament = null;
+                session.LogIn("player1");
+                session.FinishTutorial();
                 session.Tap("ButtonTournament");
                 session.WaitFor(() => PopupIs(session, "PopupGeneric"));
                 Assert.Contains("There is no tournament now.", Text(session));
@@ -313,17 +349,74 @@ namespace Game.Tests
         }
 
         [SessionFact]
-        public void AchievementToastShowsTheAchievementsNameAndPoints()
+        public void AchievementEarnedInAGameIsToastedAndCounted()
+        {
+            using (var session = LobbyOf("admin"))
+            {
+                session.Server.Data.Game.WaitingSeconds = 1;
+                session.Tap("ButtonPlayNow");
+                session.Tap("PopupPlayNow(Clone)/ButtonPlay");
+                SolveAlone(session);
+                session.WaitFor(() => Text(session).Contains("LabelAchievementName: First win"));
+                Assert.Contains("LabelPoints: 10", Text(session));
+                session.WaitFor(() => GameClient.Instance.Player.UserVariables.AchievementsWon == 2);
+                Assert.Equal(2, GameClient.Instance.Player.UserVariables.AchievementsTotal);
+            }
+        }
+
+        // Campaigns v2 and the store's promotional codes switched on: the login decision point's campaign opens the coins store,
+        // where an unknown code gets no campaign and the data file's code gets its own (the credits store).
+        [SessionFact]
+        public void V2CampaignAtLoginAndPromotionalCodesInTheStore()
+        {
+            using (var session = new GameSession())
+            {
+                var globals = JsonNode.Parse(session.Server.Data.GlobalProperties["global_properties"].GetRawText());
+                globals["game"]["conf"]["uses_campaigns_v2"] = true;
+                globals["game"]["conf"]["enable_promotional_code"] = true;
+                session.Server.Data.GlobalProperties["global_properties"] = JsonSerializer.SerializeToElement(globals);
+                session.Restart();
+                session.LogIn("player1");
+                session.FinishTutorial();
+                session.WaitFor(() => PopupIs(session, "PopupStore") && Text(session).Contains("LabelTitle: Coins"));
+
+                bool finished = false;
+                TaldaRio.Events.GlobalEventManager.AddListener<CampaignManager.CampaignFinished>(_ => finished = true);
+                session.Tap("TextFieldCode");
+                session.Player.Type("NOPE");
+                session.Tap("ButtonApplyCode");
+                session.WaitFor(() => finished);
+                Assert.Contains("LabelTitle: Coins", Text(session));
+
+                session.Tap("TextFieldCode");
+                session.Player.Type("\b\b\b\bCREDITS");
+                session.Tap("ButtonApplyCode");
+                session.WaitFor(() => PopupIs(session, "PopupStore") && Text(session).Contains("LabelTitle: Credits"));
+            }
+        }
+
+        [SessionFact]
+        public void OperatorMessagesOpenASystemPopup()
         {
             using (var session = LobbyOf("player1"))
             {
-                // the server stand-in awards no achievements: the toast gets what lobby.achievement would carry
-                var achievement = new SFSObject();
-                achievement.PutUtfString("title", "First win");
-                achievement.PutInt("points", 10);
-                ToastManager.Instance.AddNewToastData(SFSObjectWrapper<AchievementSimple>.CreateOrNull(achievement));
-                session.WaitFor(() => Text(session).Contains("LabelAchievementName: First win"));
-                Assert.Contains("LabelPoints: 10", Text(session));
+                session.Server.Operate("adminMessage The server restarts soon");
+                session.WaitFor(() => PopupIs(session, "PopupSystem") && Text(session).Contains("LabelText: The server restarts soon"));
+                session.Tap("PopupSystem(Clone)/ButtonBuy");
+                session.Server.Operate("lobby.window Double coins tonight");
+                session.WaitFor(() => PopupIs(session, "PopupSystem") && Text(session).Contains("LabelText: Double coins tonight"));
+            }
+        }
+
+        [SessionFact]
+        public void ChangeOfServerLogsThePlayerInAgain()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                int before = GameClient.Instance.GetPlayerSmartFoxId();
+                session.Server.Operate("lobby.changeServer");
+                session.WaitFor(() => GameClient.Instance.IsLoggedIn && GameClient.Instance.GetPlayerSmartFoxId() != before && session.Popup == null);
+                Assert.Equal("LobbyScene", session.Scene);
             }
         }
 
