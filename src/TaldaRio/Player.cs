@@ -146,10 +146,19 @@ namespace TaldaRio
             RaiseFriendsUpdated();
         }
 
+        /// <summary>
+        /// The friends API tells no room nor points: a friend the lobby list already holds keeps its row, online as the API says.
+        /// </summary>
         public void AddFriends(List<FriendExtract> friends)
         {
             foreach (var friend in friends)
-                AddFriend(new Friend(friend));
+            {
+                var known = Friends.Find(f => f.TalsavikId == friend.Relationship.Friend.Id);
+                if (known != null)
+                    known.Online = friend.Server != null;
+                else
+                    AddFriend(new Friend(friend));
+            }
             RaiseFriendsUpdated();
         }
 

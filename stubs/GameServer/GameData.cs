@@ -102,6 +102,8 @@ namespace GameServer
         public long InitialCoins { get; set; } = 5000;
         public int InitialCredits { get; set; } = 10;
         public List<Account> Users { get; set; } = new List<Account>();
+        // Pairs of TalsavikIds who are friends when the server starts.
+        public List<long[]> Friendships { get; set; } = new List<long[]>();
         public Dictionary<string, JsonElement> GlobalProperties { get; set; } = new Dictionary<string, JsonElement>();
         public GameRules Game { get; set; } = new GameRules();
         public Dictionary<string, Alphabet> Alphabets { get; set; } = new Dictionary<string, Alphabet>();

@@ -17,7 +17,8 @@
 // POST   friends/banned/{id}               bans id: no friendship nor requests between them any more
 // DELETE friends/banned/{id}               lifts the ban
 // GET    matches?start&max                 the player's matches with friends: none are kept
-// Others answer {}. Over SFS: lobby.listfriends at login; friend.online / friend.offline {idUser} to online friends.
+// Others answer {}. Over SFS: lobby.listfriends at login and to online friends when the player comes, goes or changes room;
+// friend.online / friend.offline {idUser} to online friends.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -120,14 +121,19 @@ namespace GameServer
             friendRequests.RemoveAll(r => (r.From == other && r.To == player) || (r.From == player && r.To == other));
             if (accept)
             {
-                player.Friends[other.TalsavikId] = new Friendship { Since = Now };
-                other.Friends[player.TalsavikId] = new Friendship { Since = Now };
+                Befriend(player, other);
                 var accepted = new SFSObject();
                 accepted.PutLong("idUser", player.TalsavikId);
                 foreach (var user in users.Where(u => u.Account == other))
                     SendExtension(user, "friend.accept", accepted);
             }
             return new Dictionary<string, object>();
+        }
+
+        private static void Befriend(Account player, Account other)
+        {
+            player.Friends[other.TalsavikId] = new Friendship { Since = Now };
+            other.Friends[player.TalsavikId] = new Friendship { Since = Now };
         }
 
         private static void Unfriend(Account player, Account other)
@@ -179,43 +185,46 @@ namespace GameServer
             { "id", account.TalsavikId }, { "nickname", account.Nickname }, { "realName", account.Nickname }, { "locale", account.Country.ToLowerInvariant() }
         };
 
-        // lobby.listfriends rows: 0 id, 1 nickname, 2 SFS id, 3 country, 4 online, 5 avatar, 6 coins, 7 credits, 8 level,
-        // 9 real name, 10 server, 11 room {g (game room), n} or null, 12 platform id, 13 week points, 14 points.
         private void SendFriendsList(User user)
         {
             var rows = new SFSArray();
             foreach (var friend in user.Account.Friends.Keys.Select(AccountOf))
-            {
-                var online = users.FirstOrDefault(u => u.Account == friend);
-                var row = new SFSArray();
-                row.AddLong(friend.TalsavikId);
-                row.AddUtfString(friend.Nickname);
-                row.AddInt(online?.Id ?? -1);
-                row.AddUtfString(friend.Country);
-                row.AddBool(online != null);
-                row.AddUtfString("");
-                row.AddLong(friend.Coins);
-                row.AddInt(friend.Credits);
-                row.AddInt(friend.Level);
-                row.AddUtfString(friend.Nickname);
-                row.AddShort(online != null ? ServerId : (short)-1);
-                if (online?.Room == null)
-                    row.AddNull();
-                else
-                {
-                    var room = new SFSObject();
-                    room.PutBool("g", online.Room.IsGame);
-                    room.PutUtfString("n", online.Room.Name);
-                    row.AddSFSObject(room);
-                }
-                row.AddLong(0);
-                row.AddLong(friend.WeekPoints);
-                row.AddLong(friend.Points);
-                rows.AddSFSArray(row);
-            }
+                rows.AddSFSArray(FriendRow(friend));
             var list = new SFSObject();
             list.PutSFSArray("f", rows);
             SendExtension(user, "lobby.listfriends", list);
+        }
+
+        // lobby.listfriends (and ranking) rows: 0 id, 1 nickname, 2 SFS id, 3 country, 4 online, 5 avatar, 6 coins, 7 credits,
+        // 8 level, 9 real name, 10 server, 11 room {g (game room), n} or null, 12 platform id, 13 week points, 14 points.
+        private SFSArray FriendRow(Account friend)
+        {
+            var online = users.FirstOrDefault(u => u.Account == friend);
+            var row = new SFSArray();
+            row.AddLong(friend.TalsavikId);
+            row.AddUtfString(friend.Nickname);
+            row.AddInt(online?.Id ?? -1);
+            row.AddUtfString(friend.Country);
+            row.AddBool(online != null);
+            row.AddUtfString("");
+            row.AddLong(friend.Coins);
+            row.AddInt(friend.Credits);
+            row.AddInt(friend.Level);
+            row.AddUtfString(friend.Nickname);
+            row.AddShort(online != null ? ServerId : (short)-1);
+            if (online?.Room == null)
+                row.AddNull();
+            else
+            {
+                var room = new SFSObject();
+                room.PutBool("g", online.Room.IsGame);
+                room.PutUtfString("n", online.Room.Name);
+                row.AddSFSObject(room);
+            }
+            row.AddLong(0);
+            row.AddLong(friend.WeekPoints);
+            row.AddLong(friend.Points);
+            return row;
         }
 
         // friend.online / friend.offline to the player's friends that are connected.
@@ -223,8 +232,17 @@ namespace GameServer
         {
             var parameters = new SFSObject();
             parameters.PutLong("idUser", user.Account.TalsavikId);
-            foreach (var friend in users.Where(u => u != user && u.Account.Friends.ContainsKey(user.Account.TalsavikId)))
+            foreach (var friend in FriendsOnline(user))
                 SendExtension(friend, online ? "friend.online" : "friend.offline", parameters);
         }
+
+        // The player came, went or changed room: the connected friends get their lists again, with the player's room.
+        private void SendFriendsListToFriends(User user)
+        {
+            foreach (var friend in FriendsOnline(user))
+                SendFriendsList(friend);
+        }
+
+        private IEnumerable<User> FriendsOnline(User user) => users.Where(u => u != user && u.Account.Friends.ContainsKey(user.Account.TalsavikId));
     }
 }

@@ -143,20 +143,12 @@ namespace GameServer
             SendUserVariables(user, account, user.Room, command: command);
         }
 
-        // Week ranking rows {pos, id, n (nickname), p (week points)}, best first.
+        // Week ranking: a friends list row (FriendRow) a player, best first.
         private SFSArray Ranking()
         {
             var rows = new SFSArray();
-            int position = 1;
             foreach (var account in Data.Users.OrderByDescending(a => a.WeekPoints))
-            {
-                var row = new SFSObject();
-                row.PutInt("pos", position++);
-                row.PutLong("id", account.TalsavikId);
-                row.PutUtfString("n", account.Nickname);
-                row.PutLong("p", account.WeekPoints);
-                rows.AddSFSObject(row);
-            }
+                rows.AddSFSArray(FriendRow(account));
             return rows;
         }
 

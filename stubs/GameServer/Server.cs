@@ -35,6 +35,8 @@ namespace GameServer
         public Server(string dataFile)
         {
             Data = GameData.Load(dataFile);
+            foreach (var pair in Data.Friendships)
+                Befriend(AccountOf(pair[0]), AccountOf(pair[1]));
             RegisterLobbyHandlers();
             RegisterRoomHandlers();
             RegisterWheelHandlers();
@@ -216,6 +218,7 @@ namespace GameServer
             users.Remove(user);
             user.Session.User = null;
             TellFriends(user, false);
+            SendFriendsListToFriends(user);
         }
 
         // ----- rooms -----
@@ -227,6 +230,7 @@ namespace GameServer
             user.Room = room;
             room.Users.Add(user);
             user.Session.Send(Message("roomJoin", "room", Describe(room, user)));
+            SendFriendsListToFriends(user);
             if (room.Game != null)
             {
                 // Joined a running game: the client starts it from the present status.

@@ -52,6 +52,26 @@ namespace Game.Tests
                 Send("room.invite", invite);
             }
 
+            // The parameters of the first extension command of that name the server sends this player (null if none comes in 20 s).
+            public ISFSObject Receive(string command)
+            {
+                client.ReceiveTimeout = 20000;
+                var reader = new StreamReader(client.GetStream());
+                try
+                {
+                    for (string line; (line = reader.ReadLine()) != null;)
+                    {
+                        var message = SFSWire.ReadObject(line);
+                        if (message.GetUtfString("c") == "ext" && message.GetUtfString("cmd") == command)
+                            return message.GetSFSObject("params");
+                    }
+                }
+                catch (IOException)
+                {
+                }
+                return null;
+            }
+
             public void Dispose() => client.Close();
         }
 
@@ -60,12 +80,6 @@ namespace Game.Tests
         {
             using (var http = new HttpClient())
                 http.PostAsync("http://127.0.0.1:" + session.Server.HttpPort + "/api/user/" + path + "?talsavikToken=" + token, new StringContent("")).Wait();
-        }
-
-        static void MakeFriends(GameSession session)
-        {
-            FriendsApi(session, "friends/requests/1002", "token-player1");
-            FriendsApi(session, "friends/requests/1001", "token-player2");
         }
 
         static string Text(GameSession session) => session.Player.Show();
@@ -78,6 +92,13 @@ namespace Game.Tests
             session.LogIn(user);
             session.FinishTutorial();
             return session;
+        }
+
+        // Opens the friends menu and waits for the end of its opening animation (its rows grow into place).
+        static void OpenFriendsMenu(GameSession session)
+        {
+            session.Tap("ButtonFriends");
+            session.WaitFor(() => session.Player.Find("WidgetFriendList/Menu").transform.localScale.x == 1f);
         }
 
         // Taps the options menu's entry of that title.
@@ -94,17 +115,45 @@ namespace Game.Tests
         [SessionFact]
         public void FriendsMenuListsFriendsAndToastsTheOneWhoComesOnline()
         {
-            using (var session = new GameSession())
+            using (var session = LobbyOf("player1"))
             {
-                MakeFriends(session);
-                session.LogIn("player1");
-                session.FinishTutorial();
-                session.Tap("ButtonFriends");
-                session.WaitFor(() => Text(session).Contains("LabelFriends: Player2"));
+                OpenFriendsMenu(session);
+                session.WaitFor(() => Text(session).Contains("LabelName: Player2"));
 
                 using (new OtherPlayer(session, "player2", "secret2"))
                     session.WaitFor(() => Text(session).Contains("LabelFriendName: Player2"));
                 session.WaitFor(() => !GameClient.Instance.FriendsConnected.ContainsKey(1002));
+            }
+        }
+
+        [SessionFact]
+        public void FriendRowsChallengeReachesTheFriendAsAnInvitation()
+        {
+            using (var session = LobbyOf("player1"))
+            using (var other = new OtherPlayer(session, "player2", "secret2"))
+            {
+                OpenFriendsMenu(session);
+                session.Tap("Friend0/ButtonChallenge");
+                Assert.Equal("Player1", other.Receive("room.invite")?.GetUtfString("inviter"));
+            }
+        }
+
+        [SessionFact]
+        public void FriendRequestAcceptedFromTheMenuMakesAFriend()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                FriendsApi(session, "friends/requests/1001", "token-admin");
+                session.WaitFor(() => Text(session).Contains("LabelNotifications: 1"));
+                OpenFriendsMenu(session);
+                session.Tap("Request0/ButtonAccept");
+                session.WaitFor(() => session.Player.Find("Request0") == null);
+
+                // the menu shows the new friend the next time it opens
+                session.Tap("ButtonFriends");
+                session.WaitFor(() => FriendListManager.Instance.FriendList.Count() == 2);
+                OpenFriendsMenu(session);
+                session.WaitFor(() => Text(session).Contains("LabelName: Admin"));
             }
         }
 
@@ -197,7 +246,7 @@ namespace Game.Tests
         }
 
         [SessionFact]
-        public void RankingOptionShowsTheTimeToTheNextRanking()
+        public void RankingOptionShowsTheTimeToTheNextRankingAndThePlayersInOrder()
         {
             using (var session = LobbyOf("player1"))
             {
@@ -205,6 +254,11 @@ namespace Game.Tests
                 session.WaitFor(() => PopupIs(session, "PopupRanking"));
                 var left = session.Player.Find("LabelNextRanking").GetComponent<tk2dTextMesh>().text;
                 Assert.True(TimeSpan.TryParse(left, out var time) && time > TimeSpan.Zero && time <= TimeSpan.FromDays(7), left);
+
+                session.WaitFor(() => session.Player.Find("Position2/LabelName") != null);
+                Assert.Equal("Player1", session.Player.Find("Position1/LabelName").GetComponent<tk2dTextMesh>().text);
+                Assert.Equal("300 XP", session.Player.Find("Position1/LabelWeekExp").GetComponent<tk2dTextMesh>().text);
+                Assert.Equal("Player2", session.Player.Find("Position2/LabelName").GetComponent<tk2dTextMesh>().text);
             }
         }
 

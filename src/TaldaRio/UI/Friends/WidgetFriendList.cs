@@ -1,5 +1,5 @@
+using System;
 using System.Collections.Generic;
-using System.Linq;
 using TaldaRio.Events;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Friend;
@@ -7,16 +7,20 @@ using UnityEngine;
 
 namespace TaldaRio.UI.Friends
 {
-	/// The slide-out friends menu: "ButtonFriends" opens and closes "Menu", which lists the friends in "LabelFriends"
-	/// ("NoFriendsLabel" when there are none); "LabelNotifications" counts the friend requests received
+	/// The slide-out friends menu: "ButtonFriends" opens and closes "Menu", which lists the friends in "Friends" as
+	/// RankingPlayerWidget rows with favourite, delete and block ("NoFriendsLabel" when there are none), the friend requests
+	/// received in "Requests" and the blocked players in "Blocked"; "LabelNotifications" counts the friend requests received
 	public class WidgetFriendList : WidgetContainer
 	{
+		/// The friend requests received: a row each, to accept or reject, and their count on the friends button
 		public class NotificationsContent
 		{
+			private readonly WidgetFriendList widget;
 			private readonly tk2dTextMesh label;
 
-			public NotificationsContent(tk2dTextMesh label)
+			public NotificationsContent(WidgetFriendList widget, tk2dTextMesh label)
 			{
+				this.widget = widget;
 				this.label = label;
 			}
 
@@ -29,11 +33,34 @@ namespace TaldaRio.UI.Friends
 					label.SetActive(count > 0);
 				}
 			}
+
+			public void ShowRequests()
+			{
+				widget.ShowRows("Requests", widget.FriendRequest, "Request", widget.manager.ReceivedRequestList.GetListData(), (row, request) =>
+				{
+					long id = request.Friend.Id;
+					widget.GetChildWidget<tk2dTextMesh>("LabelName", row).text = request.Friend.Nickname;
+					widget.GetChildWidget<Button>("ButtonAccept", row).OnTouched = _ => Answer(() => FriendListManager.AcceptFriendRequest(id));
+					widget.GetChildWidget<Button>("ButtonReject", row).OnTouched = _ => Answer(() => FriendListManager.RejectFriendRequest(id));
+				});
+				UpdateNotificationCount();
+			}
+
+			/// The request leaves the list at once; the count comes again once the server has the answer
+			private void Answer(Action answer)
+			{
+				answer();
+				widget.manager.ReceivedRequestList.NotifyChanged();
+				widget.manager.RequestFriendRequestsLater(1f);
+			}
 		}
+
+		public GameObject RankingPlayerWidget;
+		public GameObject FriendRequest;
+		public GameObject BlockedFriend;
 
 		private FriendListManager manager;
 		private GameObject menu;
-		private tk2dTextMesh labelFriends;
 
 		public NotificationsContent ContentNotifications { get; private set; }
 
@@ -52,11 +79,12 @@ namespace TaldaRio.UI.Friends
 		{
 			manager = friendListManager;
 			menu = GetChildGameObject("Menu");
-			labelFriends = GetChildLabel("LabelFriends");
 			NoFriendsLabel = GetChildLabel("NoFriendsLabel");
-			ContentNotifications = new NotificationsContent(GetChildLabel("LabelNotifications"));
+			ContentNotifications = new NotificationsContent(this, GetChildLabel("LabelNotifications"));
 			ContentFriendList = new List<FriendExtract>();
 			manager.FriendList.OnChanged += ShowFriends;
+			manager.ReceivedRequestList.OnChanged += ContentNotifications.ShowRequests;
+			manager.BlockedList.OnChanged += ShowBlocked;
 			var button = GetChildButton("ButtonFriends");
 			if (button != null)
 			{
@@ -80,6 +108,8 @@ namespace TaldaRio.UI.Friends
 			if (manager != null)
 			{
 				manager.FriendList.OnChanged -= ShowFriends;
+				manager.ReceivedRequestList.OnChanged -= ContentNotifications.ShowRequests;
+				manager.BlockedList.OnChanged -= ShowBlocked;
 			}
 			base.OnDie();
 		}
@@ -114,6 +144,7 @@ namespace TaldaRio.UI.Friends
 			}
 		}
 
+		/// Opens and asks for the friends and friend requests as they are now (a friend may have ended the friendship)
 		private void ShowMenu(bool show)
 		{
 			if (!show)
@@ -123,6 +154,8 @@ namespace TaldaRio.UI.Friends
 			}
 			if (menu != null)
 			{
+				manager.RequestFriendList();
+				manager.RequestFriendRequests();
 				menu.GetOrAddComponent<Node>().ShowNode(true);
 				EatInput = true;
 			}
@@ -139,14 +172,60 @@ namespace TaldaRio.UI.Friends
 			}
 		}
 
+		/// A row a friend, as the lobby list knows it (room, points) or else as the friends API does
 		private void ShowFriends()
 		{
 			ContentFriendList = manager.FriendList.GetListData();
-			if (labelFriends != null)
+			ShowRows("Friends", RankingPlayerWidget, "Friend", ContentFriendList, (row, friend) =>
 			{
-				labelFriends.text = string.Join("\n", ContentFriendList.Select(friend => friend.Relationship.Friend.Nickname).ToArray());
-			}
+				long id = friend.Relationship.Friend.Id;
+				var known = gameClient.Player.Friends.Find(f => f.TalsavikId == id);
+				row.GetComponent<RankingPlayerWidget>().Init(known ?? new Friend(friend), defaultZ, false, 0);
+				GetChildWidget<Button>("ButtonFavourite", row).OnTouched = _ => FriendListManager.ChangeFriendFavourite(id, !friend.Relationship.Favourite);
+				GetChildWidget<Button>("ButtonDelete", row).OnTouched = _ =>
+				{
+					FriendListManager.DeleteFriend(id);
+					manager.FriendList.NotifyChanged();
+				};
+				GetChildWidget<Button>("ButtonBlock", row).OnTouched = _ =>
+				{
+					FriendListManager.BlockFriend(id);
+					manager.FriendList.NotifyChanged();
+				};
+			});
 			SetActiveFriendsLabel(ContentFriendList.Count < 1);
+		}
+
+		private void ShowBlocked()
+		{
+			ShowRows("Blocked", BlockedFriend, "Blocked", manager.BlockedList.GetListData(), (row, blocked) =>
+			{
+				long id = blocked.Friend.Id;
+				GetChildWidget<tk2dTextMesh>("LabelName", row).text = blocked.Friend.Nickname;
+				GetChildWidget<Button>("ButtonUnblock", row).OnTouched = _ =>
+				{
+					FriendListManager.UnblockFriend(id);
+					manager.BlockedList.NotifyChanged();
+				};
+			});
+		}
+
+		/// The grid of that name gets a row of the prefab an item (named prefix and index) in place of the rows it had
+		private void ShowRows<T>(string gridName, GameObject prefab, string prefix, List<T> items, Action<GameObject, T> init)
+		{
+			var grid = GetChildGameObject(gridName);
+			foreach (Transform row in grid.transform)
+			{
+				row.gameObject.SetActive(false);
+				Destroy(row.gameObject);
+			}
+			for (int i = 0; i < items.Count; i++)
+			{
+				var row = InstantiateObject(prefab, grid.transform);
+				row.name = prefix + i;
+				init(row, items[i]);
+			}
+			grid.GetComponent<GridLayout>().Layout();
 		}
 	}
 }
