@@ -51,9 +51,10 @@ namespace UnityPlayer
 				case "tap":
 					// "tap NAME 0.25 0.5": at those fractions of the object's width and height
 					var words = argument.Split(' ');
-					float x, y;
-					if (!(words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
-						&& float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y) ? player.Tap(words[0], x, y) : player.Tap(argument)))
+					float x = 0.5f, y = 0.5f;
+					bool at = words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+						&& float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
+					if (!(at ? player.Tap(words[0], x, y) : player.Tap(argument)))
 						Console.WriteLine("> no active object " + argument);
 					break;
 				case "type": player.Type(argument); break;

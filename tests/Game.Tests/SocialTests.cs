@@ -343,8 +343,7 @@ namespace Game.Tests
                 // the device registered for pushes at login (createEndPoint); then a push arrives from the native side
                 var push = PriroVio.VelteVioController.Instance.PushController;
                 session.WaitFor(() => push.IsServiceActive);
-                push.NotifyPushMessage(
-                    new PriroVio.PSMessage<PriroVio.PushMessage>("{\"id\":\"7\",\"title\":\"News\",\"message\":\"Double coins today\"}"));
+                session.Player.Push("{\"id\":\"7\",\"title\":\"News\",\"message\":\"Double coins today\"}");
                 session.WaitFor(() => Text(session).Contains("Double coins today"));
                 session.Tap("ButtonInbox");
                 session.WaitFor(() => Text(session).Contains("LabelMessages: 1 / 1"));
