@@ -185,7 +185,9 @@ namespace GameServer
         {
             var campaign = Data.CampaignsV2.TryGetValue(decisionPoint, out var campaigns)
                 ? campaigns.FirstOrDefault(c => !c.TryGetProperty("code", out var own) || own.GetString() == code) : default;
-            return campaign.ValueKind == JsonValueKind.Object ? (object)campaign : new Dictionary<string, object>();
+            if (campaign.ValueKind == JsonValueKind.Object)
+                return campaign;
+            return code == null ? new Dictionary<string, object>() : null;
         }
 
         private object Register(System.Collections.Specialized.NameValueCollection form)

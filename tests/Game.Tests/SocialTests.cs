@@ -451,7 +451,7 @@ namespace Game.Tests
         }
 
         // Campaigns v2 and the store's promotional codes switched on: the login decision point's campaign opens the coins store,
-        // where an unknown code gets no campaign and the data file's code gets its own (the credits store).
+        // where the server refuses an unknown code and the data file's code gets its own (the credits store).
         [SessionFact]
         public void V2CampaignAtLoginAndPromotionalCodesInTheStore()
         {
@@ -466,12 +466,15 @@ namespace Game.Tests
                 session.FinishTutorial();
                 session.WaitFor(() => PopupIs(session, "PopupStore") && Text(session).Contains("LabelTitle: Coins"));
 
-                bool finished = false;
-                TaldaRio.Events.GlobalEventManager.AddListener<CampaignManager.CampaignFinished>(_ => finished = true);
+                bool refused = false;
+                Application.LogCallback onLog = (condition, stackTrace, type) =>
+                    refused |= condition.Contains("(DISCOUNT_CODE) Failed to request campaign");
+                Application.logMessageReceived += onLog;
                 session.Tap("TextFieldCode");
                 session.Player.Type("NOPE");
                 session.Tap("ButtonApplyCode");
-                session.WaitFor(() => finished);
+                session.WaitFor(() => refused);
+                Application.logMessageReceived -= onLog;
                 Assert.Contains("LabelTitle: Coins", Text(session));
 
                 session.Tap("TextFieldCode");
