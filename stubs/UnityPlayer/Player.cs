@@ -113,7 +113,7 @@ namespace UnityPlayer
 		// "\n" in the text is the return key.
 		public void Type(string text)
 		{
-			Input.TypeText(text.Replace("\\n", "\n"));
+			Input.TypeText(text.Replace("\\n", "\n").Replace("\\b", "\b"));
 			Frame();
 		}
 

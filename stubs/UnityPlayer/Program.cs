@@ -9,7 +9,7 @@ namespace UnityPlayer
 {
 	public static class Program
 	{
-		const string Usage = "commands: tap NAME|A/B|NAME#N [X Y], type TEXT (\\n = return), back, wait SECONDS, show, push JSON, quit";
+		const string Usage = "commands: tap NAME|A/B|NAME#N [X Y], type TEXT (\\n = return, \\b = backspace), back, wait SECONDS, show, push JSON, quit";
 
 		public static int Main(string[] args)
 		{
