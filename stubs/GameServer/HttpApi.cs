@@ -25,6 +25,7 @@
 // GET  /api/store/skus/{game}/{env}                     {"values":[{"sku","type":"Consumable"}]}: the packs' paymentUids
 // GET  /api/campaigns/{game}/decisionPoint/{point}      campaigns v2: the first of the data file's campaignsV2 for the decision
 //                                                       point whose code, if it has one, is the code= asked with; else {}
+//                                                       (404 for a code= that none has)
 // POST /api/campaigns/{game}/show|decision              {} (what the player saw and decided)
 // POST /api/{paymentEndpoint}/{game}/                   payment validation, always refused: {"consume":false,"error"}
 // GET  /graphicsResources/..., /static/..., *.png/*.jpg a blank 1x1 PNG (image/png)
