@@ -1537,7 +1537,7 @@ namespace TaldaRio {
 				Debug.LogError(parameters.GetDump());
 
 				var tournamentRaw = parameters.GetSFSObject("tournament");
-				if (tournamentRaw == null || !IsPopupOpen<PopupTournamentInfo>()) {
+				if (tournamentRaw == null || IsPopupOpen<PopupTournamentInfo>()) {
 					Debug.Log("RequestTournamentNext arrived but no tournament available or popup already open.");
 					return;
 				}

@@ -139,15 +139,17 @@ namespace UnityEngine
 		}
 
 		// Puts a new object (or a copied or loaded hierarchy) into the scene: Awake and OnEnable where active.
-		internal static void Bring(GameObject root)
+		// Every object of the roots is in the scene before the first of them gets Awake.
+		internal static void Bring(params GameObject[] roots)
 		{
-			foreach (var gameObject in Hierarchy(root))
+			foreach (var gameObject in roots.SelectMany(Hierarchy))
 			{
 				gameObject.inScene = true;
 				sceneObjects.Add(gameObject);
 				scripts.AddRange(gameObject.components.OfType<MonoBehaviour>());
 			}
-			RefreshLife(root);
+			foreach (var root in roots)
+				RefreshLife(root);
 		}
 
 		internal static void Bring(Component component)

@@ -317,6 +317,16 @@ namespace Game.Tests
         }
 
         [SessionFact]
+        public void OptionsMenuOpensTheTournament()
+        {
+            using (var session = LobbyOf("player1"))
+            {
+                TapOption(session, "Tournament");
+                session.WaitFor(() => PopupIs(session, "PopupTournamentInfo") && Text(session).Contains("LabelState: Join for free"));
+            }
+        }
+
+        [SessionFact]
         public void AdminMenuOpensFromTheOptionsAndItsCloseGivesTheLobbyBack()
         {
             using (var session = LobbyOf("admin"))
@@ -345,6 +355,12 @@ namespace Game.Tests
                 session.WaitFor(() => push.IsServiceActive);
                 session.Player.Push("{\"id\":\"7\",\"title\":\"News\",\"message\":\"Double coins today\"}");
                 session.WaitFor(() => Text(session).Contains("Double coins today"));
+
+                // the inbox is kept on the device (saved a few seconds after a change) for the next start
+                var inbox = Path.Combine(Application.persistentDataPath, "inbox.json");
+                session.WaitFor(() => File.Exists(inbox) && File.ReadAllText(inbox).Contains("Double coins today"));
+                session.Restart();
+                session.WaitFor(() => session.Scene == "LobbyScene");
                 session.Tap("ButtonInbox");
                 session.WaitFor(() => Text(session).Contains("LabelMessages: 1 / 1"));
             }

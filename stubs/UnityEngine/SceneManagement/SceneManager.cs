@@ -38,8 +38,7 @@ namespace UnityEngine.SceneManagement
 					PlayerLoop.DestroyScene();
 					active = new Scene { name = sceneName };
 				}
-				foreach (var root in ViewLoader.Build(File.ReadAllText(file), file))
-					PlayerLoop.Bring(root);
+				PlayerLoop.Bring(ViewLoader.Build(File.ReadAllText(file), file).ToArray());
 				operation.isDone = true;
 			});
 			return operation;
