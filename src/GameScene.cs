@@ -137,7 +137,8 @@ public class GameScene : BaseGameScene
 	private void OnUserExitRoom(ServerCommand command)
 	{
 		var user = (User)command.SmartFoxEvent.Params["user"];
-		if (user.IsItMe)
+		// a player who leaves a started game keeps the seat until its end, for the results
+		if (user.IsItMe || (gameStarted && !gameEnded))
 		{
 			return;
 		}

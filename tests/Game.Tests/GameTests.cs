@@ -277,6 +277,28 @@ namespace Game.Tests
         }
 
         [SessionFact]
+        public void WinnerSeesTheResultsAfterTheRivalLeft()
+        {
+            using var t = new Table(seat: false);
+            t.Rival.Send("room.play", Params("lang", "en"));
+            t.Tap("ButtonPlayNow");
+            t.Tap("PopupPlayNow(Clone)/ButtonPlay");
+            t.Until(() => t.State == Choose && t.Turn == 0 && t.Shows("LabelTopic: Movies") && t.Shows("LabelName: Player2"));
+            t.Rival.Dispose();
+            t.Play();
+            t.Tap("PowerBar/ButtonAction");
+            t.Pick("S");
+            t.Play();
+            t.Tap("ButtonSolvePanel");
+            t.Accept();
+            foreach (var letter in "TARWAR")
+                t.Pick(letter.ToString());
+            t.Tap("ButtonLetterChooser");
+            t.Until(() => t.Session.Popup?.name == "PopupWOFEndgame(Clone)" && t.Shows("LabelTitle: " + Locales.Instance.Get("PopupEndGame.Win.TitleLabel")));
+            Assert.Contains("LabelAnswer: STAR WARS", t.Screen);
+        }
+
+        [SessionFact]
         public void LoserSeesTheEndOfGameAndGoesBackToTheLobby()
         {
             using var t = new Table();
