@@ -111,6 +111,8 @@ namespace Sfs2X
             }
             if (request is LoginRequest)
                 CurrentZone = request.Message.GetUtfString("zone");
+            if (Debug)
+                Console.WriteLine("[SFS - DEBUG] Sending " + request);
             Write(request.Message);
         }
 
@@ -287,8 +289,14 @@ namespace Sfs2X
         private void Raise(string type, params object[] keysAndValues)
         {
             var args = new Hashtable();
+            var debug = "[SFS - DEBUG] Dispatching " + type;
             for (int i = 0; i < keysAndValues.Length; i += 2)
+            {
                 args[keysAndValues[i]] = keysAndValues[i + 1];
+                debug += ", " + keysAndValues[i] + ": " + (keysAndValues[i + 1] is ISFSObject data ? data.GetDump(false) : keysAndValues[i + 1]);
+            }
+            if (Debug)
+                Console.WriteLine(debug);
             if (listeners.TryGetValue(type, out var listener) && listener != null)
                 listener(new SFSEvent(type, args));
         }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 
@@ -31,6 +32,7 @@ namespace UnityPlayer
 			while (!Application.QuitRequested)
 			{
 				player.Frame();
+				ShowOpened();
 				string command;
 				if (commands.TryTake(out command) && !Run(player, command.Trim()))
 					break;
@@ -39,6 +41,20 @@ namespace UnityPlayer
 			PlayerLoop.RunFrame();
 			return 0;
 		}
+
+		static int activitiesShown, urlsShown;
+
+		// What the device opens for the user, as it opens: an activity (a share's chooser, with the intent it offers) or a URL.
+		static void ShowOpened()
+		{
+			for (; activitiesShown < AndroidJavaObject.StartedActivities.Count; activitiesShown++)
+				Console.WriteLine("> device starts " + Describe(AndroidJavaObject.StartedActivities[activitiesShown]));
+			for (; urlsShown < Application.OpenedUrls.Count; urlsShown++)
+				Console.WriteLine("> device opens " + Application.OpenedUrls[urlsShown]);
+		}
+
+		static string Describe(AndroidJavaObject intent) => intent.Action + string.Concat(intent.Extras.Select(extra =>
+			", " + extra.Key + ": " + (extra.Value is AndroidJavaObject inner ? "(" + Describe(inner) + ")" : extra.Value)));
 
 		static bool Run(Player player, string command)
 		{
