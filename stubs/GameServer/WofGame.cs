@@ -212,10 +212,12 @@ namespace GameServer
                 if (p.GetBool("choice"))
                 {
                     prize = lastSpin.GetSFSObject("randomPrize");
-                    Apply(prize, Action.SelectRandomYes);
+                    bool bankrupt = (Prize)prize.GetInt("prizeType") == Prize.Bankrupt;
+                    players[turn].Points = bankrupt ? 0 : players[turn].Points + prize.GetInt("amount");
+                    Set(bankrupt ? State.EndTurn : State.Choose, Action.SelectRandomYes);
                 }
                 else
-                    Set(State.ChooseConsonant, Action.SelectRandomNo);
+                    Set(State.Choose, Action.SelectRandomNo);
                 Publish();
                 return true;
             }

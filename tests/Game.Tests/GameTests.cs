@@ -265,7 +265,9 @@ namespace Game.Tests
             t.Session.Player.Wait(4);
             Assert.Equal("PopupSystem(Clone)", t.Session.Popup?.name);
             t.Tap("PopupSystem(Clone)/ButtonClose");
-            t.Until(() => t.State == ChooseConsonant);
+            t.Until(() => t.State == Choose);
+            t.Spin();
+            Assert.Equal(ChooseConsonant, t.State);
         }
 
         [SessionFact]
