@@ -4,7 +4,7 @@
 // GET    friends?start&max                 FriendExtract {"relationship":{"friend":{"id","nickname","realName","locale"},
 //                                          "favourite","banned","lastUpdate","authType"},"videoGame":{"id"},
 //                                          "videoGameType":{"id","uid"},"server":{"id"} (only while online),"lastLogin"}
-// GET    friends/{id}                      one FriendExtract; 404 when not a friend
+// GET    friends/{id}                      one FriendExtract; 404 when not a friend or banned
 // DELETE friends/{id}                      ends the friendship on both sides
 // PUT    friends/{id}/favourite?value=     the player's favourite mark
 // GET    friends/requests?start&max[&sent] requests {"user":{recipient},"friend":{requester},"lastUpdate"}; sent=true only
@@ -14,11 +14,11 @@
 // PUT    friends/requests/{id}?accept=     answers id's request (accepted: friends, friend.accept {idUser} pushed to id)
 // DELETE friends/requests/{id}             withdraws the requests between the player and id
 // GET    friends/banned?start&max          {"user":{player},"friend":{banned},"lastUpdate"}
-// POST   friends/banned/{id}               bans id: no friendship nor requests between them any more
-// DELETE friends/banned/{id}               lifts the ban
+// POST   friends/banned/{id}               bans id: hidden from the player's friends, no requests between them any more
+// DELETE friends/banned/{id}               lifts the ban: the friend is back
 // GET    matches?start&max                 the player's matches with friends: none are kept
-// Others answer {}. Over SFS: lobby.listfriends at login and to online friends when the player comes, goes or changes room;
-// friend.online / friend.offline {idUser} to online friends.
+// Others answer {}. Over SFS: lobby.listfriends at login, to both players when they become friends and to online friends
+// when the player comes, goes or changes room; friend.online / friend.offline {idUser} to online friends.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -64,7 +64,7 @@ namespace GameServer
                     case "banned":
                         return Page(player.BannedFriends.Select(b => FriendRequestJson(player, AccountOf(b.Key), b.Value)).ToList(), query);
                     default:
-                        return Page(player.Friends.Keys.Select(id => FriendJson(player, AccountOf(id))).ToList(), query);
+                        return Page(player.Friends.Keys.Where(id => !player.BannedFriends.ContainsKey(id)).Select(id => FriendJson(player, AccountOf(id))).ToList(), query);
                 }
             }
             var other = long.TryParse(idText, out var id) ? AccountOf(id) : null;
@@ -73,7 +73,7 @@ namespace GameServer
             switch (method + " " + (list ?? (At(2) == "favourite" ? "favourite" : "friend")))
             {
                 case "GET friend":
-                    return player.Friends.ContainsKey(other.TalsavikId) ? FriendJson(player, other) : null;
+                    return player.Friends.ContainsKey(other.TalsavikId) && !player.BannedFriends.ContainsKey(other.TalsavikId) ? FriendJson(player, other) : null;
                 case "DELETE friend":
                     Unfriend(player, other);
                     break;
@@ -102,7 +102,6 @@ namespace GameServer
                     friendRequests.RemoveAll(r => (r.From == player && r.To == other) || (r.From == other && r.To == player));
                     break;
                 case "POST banned":
-                    Unfriend(player, other);
                     friendRequests.RemoveAll(r => (r.From == player && r.To == other) || (r.From == other && r.To == player));
                     player.BannedFriends[other.TalsavikId] = Now;
                     break;
@@ -126,6 +125,8 @@ namespace GameServer
                 accepted.PutLong("idUser", player.TalsavikId);
                 foreach (var user in users.Where(u => u.Account == other))
                     SendExtension(user, "friend.accept", accepted);
+                foreach (var user in users.Where(u => u.Account == player || u.Account == other))
+                    SendFriendsList(user);
             }
             return new Dictionary<string, object>();
         }
@@ -188,7 +189,7 @@ namespace GameServer
         private void SendFriendsList(User user)
         {
             var rows = new SFSArray();
-            foreach (var friend in user.Account.Friends.Keys.Select(AccountOf))
+            foreach (var friend in user.Account.Friends.Keys.Where(id => !user.Account.BannedFriends.ContainsKey(id)).Select(AccountOf))
                 rows.AddSFSArray(FriendRow(friend));
             var list = new SFSObject();
             list.PutSFSArray("f", rows);

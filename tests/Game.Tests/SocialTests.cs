@@ -149,12 +149,21 @@ namespace Game.Tests
                 OpenFriendsMenu(session);
                 session.Tap("Request0/ButtonAccept");
                 session.WaitFor(() => session.Player.Find("Request0") == null);
+                // the open menu shows the new friend with the level of the lobby's friends list
+                session.WaitFor(() => Text(session).Contains("LabelName: Admin") && Text(session).Contains("LabelLevel: 10"));
+            }
+        }
 
-                // the menu shows the new friend the next time it opens
-                session.Tap("ButtonFriends");
-                session.WaitFor(() => FriendListManager.Instance.FriendList.Count() == 2);
+        [SessionFact]
+        public void UnblockedFriendIsBackInTheFriendsMenu()
+        {
+            using (var session = LobbyOf("player1"))
+            {
                 OpenFriendsMenu(session);
-                session.WaitFor(() => Text(session).Contains("LabelName: Admin"));
+                session.Tap("Friend0/ButtonBlock");
+                session.WaitFor(() => session.Player.Find("Blocked0") != null && session.Player.Find("Friend0") == null);
+                session.Tap("Blocked0/ButtonUnblock");
+                session.WaitFor(() => session.Player.Find("Blocked0") == null && session.Player.Find("Friend0/LabelName")?.GetComponent<tk2dTextMesh>().text == "Player2");
             }
         }
 

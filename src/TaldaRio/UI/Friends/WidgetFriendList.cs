@@ -85,6 +85,7 @@ namespace TaldaRio.UI.Friends
 			manager.FriendList.OnChanged += ShowFriends;
 			manager.ReceivedRequestList.OnChanged += ContentNotifications.ShowRequests;
 			manager.BlockedList.OnChanged += ShowBlocked;
+			gameClient.Player.OnFriendsUpdated += ShowChangedFriends;
 			var button = GetChildButton("ButtonFriends");
 			if (button != null)
 			{
@@ -110,6 +111,7 @@ namespace TaldaRio.UI.Friends
 				manager.FriendList.OnChanged -= ShowFriends;
 				manager.ReceivedRequestList.OnChanged -= ContentNotifications.ShowRequests;
 				manager.BlockedList.OnChanged -= ShowBlocked;
+				gameClient.Player.OnFriendsUpdated -= ShowChangedFriends;
 			}
 			base.OnDie();
 		}
@@ -161,10 +163,15 @@ namespace TaldaRio.UI.Friends
 			}
 		}
 
-		/// The list changed while the menu was open: show it now
 		private void OnMenuClosed()
 		{
 			EatInput = false;
+			ShowChangedFriends();
+		}
+
+		/// The list changed while the menu was open (a request accepted, a player unblocked): show it now
+		private void ShowChangedFriends()
+		{
 			if (FriendListDirty)
 			{
 				FriendListDirty = false;
