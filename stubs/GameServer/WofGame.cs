@@ -700,9 +700,11 @@ namespace GameServer
                     for (int i = 0; i < lines.Count; i++)
                     {
                         int offset = (RowWidths[start + i] - lines[i].Length) / 2;
-                        for (int column = 0; column < lines[i].Length; column++)
+                        // The space of a line break ends its line where the row has room: the client reads the answer from the cells.
+                        var line = i < lines.Count - 1 && offset + lines[i].Length < RowWidths[start + i] ? lines[i] + " " : lines[i];
+                        for (int column = 0; column < line.Length; column++)
                         {
-                            var glyph = lines[i][column].ToString();
+                            var glyph = line[column].ToString();
                             result.Add(new Cell { Row = start + i, Column = offset + column, Display = glyph, Plain = Plain(glyph), Revealed = !char.IsLetter(glyph[0]) });
                         }
                     }

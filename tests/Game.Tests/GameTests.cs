@@ -281,9 +281,9 @@ namespace Game.Tests
         [SessionFact]
         public void LoserSeesTheEndOfGameAndGoesBackToTheLobby()
         {
-            using var t = new Table();
+            using var t = new Table(phrase: "The Golden Gate Bridge");
             t.Spin();
-            t.Pick("B");
+            t.Pick("S");
             t.Until(() => t.Turn == 1 && t.State == Choose);
             t.Dismiss();
             t.Rival.Send("wheel.spin", Params("powerSpin", 3), true);
@@ -293,10 +293,11 @@ namespace Game.Tests
             t.Rival.Send("wheel.tryResolve", null, true);
             t.Until(() => t.State == Resolve);
             var solution = new SFSObject();
-            solution.PutUtfStringArray("solution", "STAR WARS".Select(c => c.ToString()).ToArray());
+            solution.PutUtfStringArray("solution", "THE GOLDEN GATE BRIDGE".Select(c => c.ToString()).ToArray());
             t.Rival.Send("wheel.resolve", solution, true);
             t.Until(() => t.Session.Popup?.name == "PopupWOFEndgame(Clone)" && t.Shows("LabelTitle: " + Locales.Instance.Get("PopupEndGame.Lose.TitleLabel")));
-            Assert.Contains("LabelAnswer: STAR WARS", t.Screen);
+            // the answer keeps the space at the board's line break (GOLDEN / GATE)
+            Assert.Contains("LabelAnswer: THE GOLDEN GATE BRIDGE", t.Screen);
             t.Tap("PopupWOFEndgame(Clone)/ButtonExit");
             t.Until(() => t.Session.Scene == "LobbyScene");
         }
