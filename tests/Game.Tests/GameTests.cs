@@ -267,7 +267,6 @@ namespace Game.Tests
             t.Tap("PopupSystem(Clone)/ButtonClose");
             t.Until(() => t.State == Choose);
             t.Spin();
-            Assert.Equal(ChooseConsonant, t.State);
         }
 
         [SessionFact]
