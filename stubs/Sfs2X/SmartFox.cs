@@ -13,6 +13,7 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -289,14 +290,10 @@ namespace Sfs2X
         private void Raise(string type, params object[] keysAndValues)
         {
             var args = new Hashtable();
-            var debug = "[SFS - DEBUG] Dispatching " + type;
             for (int i = 0; i < keysAndValues.Length; i += 2)
-            {
                 args[keysAndValues[i]] = keysAndValues[i + 1];
-                debug += ", " + keysAndValues[i] + ": " + (keysAndValues[i + 1] is ISFSObject data ? data.GetDump(false) : keysAndValues[i + 1]);
-            }
             if (Debug)
-                Console.WriteLine(debug);
+                Console.WriteLine("[SFS - DEBUG] Dispatching " + type + string.Concat(keysAndValues.Select((value, i) => (i % 2 == 0 ? ", " : ": ") + value)));
             if (listeners.TryGetValue(type, out var listener) && listener != null)
                 listener(new SFSEvent(type, args));
         }
