@@ -131,14 +131,14 @@ namespace TaldaRio
         {
             if (e.PaymentZone == PaymentZone.NONE || e.PaymentZone == PaymentZone.TICKET_RECOVER) return;
 
-            KnockDecisionPoint(DecisionPoint.AFTER_BUY_CANCEL, BuildAfterBuyClientData(e.PaymentZone));
+            KnockDecisionPoint(DecisionPoint.AFTER_BUY_ERROR, BuildAfterBuyClientData(e.PaymentZone));
         }
 
         private void OnStoreControllerPurchaseCancelled(StoreControllerOnPurchaseCancelledEvent e)
         {
             if (e.PaymentZone == PaymentZone.NONE || e.PaymentZone == PaymentZone.TICKET_RECOVER) return;
 
-            KnockDecisionPoint(DecisionPoint.AFTER_BUY_ERROR, BuildAfterBuyClientData(e.PaymentZone));
+            KnockDecisionPoint(DecisionPoint.AFTER_BUY_CANCEL, BuildAfterBuyClientData(e.PaymentZone));
         }
 
         private void OnAdControllerEvent(AdController.AdControllerEvent e)
@@ -214,7 +214,7 @@ namespace TaldaRio
 
         public static void KnockLoginDecisionPoint()
         {
-            CampaignManager.DecisionPoint login = FacebookController.DeepLink != null ? CampaignManager.DecisionPoint.LOGIN : CampaignManager.DecisionPoint.LINK;
+            CampaignManager.DecisionPoint login = FacebookController.DeepLink != null ? CampaignManager.DecisionPoint.LINK : CampaignManager.DecisionPoint.LOGIN;
             KnockDecisionPoint(login);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -476,7 +477,8 @@ namespace Game.Tests
         }
 
         // Campaigns v2 and the store's promotional codes switched on: the login decision point's campaign opens the coins store,
-        // where the server refuses an unknown code and the data file's code gets its own (the credits store).
+        // where the server refuses an unknown code and the data file's code gets its own (the credits store); there a declined
+        // purchase gets the failed purchase's campaign (the coins store).
         [SessionFact]
         public void V2CampaignAtLoginAndPromotionalCodesInTheStore()
         {
@@ -486,6 +488,8 @@ namespace Game.Tests
                 globals["game"]["conf"]["uses_campaigns_v2"] = true;
                 globals["game"]["conf"]["enable_promotional_code"] = true;
                 session.Server.Data.GlobalProperties["global_properties"] = JsonSerializer.SerializeToElement(globals);
+                session.Server.Data.CampaignsV2["AFTER_BUY_ERROR"] = new List<JsonElement> { JsonDocument.Parse("{\"id\":3,\"decisions\":[{\"id\":3,"
+                    + "\"action\":{\"id\":3,\"type\":\"COMMAND\",\"actionCommand\":{\"name\":\"open.store\"},\"content\":{\"type\":\"coins\"}}}]}").RootElement };
                 session.Restart();
                 session.LogIn("player1");
                 session.FinishTutorial();
@@ -506,6 +510,9 @@ namespace Game.Tests
                 session.Player.Type("\b\b\b\bCREDITS");
                 session.Tap("ButtonApplyCode");
                 session.WaitFor(() => PopupIs(session, "PopupStore") && Text(session).Contains("LabelTitle: Credits"));
+
+                session.Tap("Band0/StoreBandWidget(Clone)");
+                session.WaitFor(() => Text(session).Contains("LabelTitle: Coins"));
             }
         }
 
