@@ -81,7 +81,7 @@ namespace TaldaRio {
                             PSLog.E(CommonLogCategories.Facebook).Invoke(PSLog.Format("Couldn't get a valid access token."));
                             PSLog.E(CommonLogCategories.Facebook).Invoke(PSLog.Format("Couldn't get app info. Some functionality won't be working as expected."));
 
-                            onSuccess(AccessToken.CurrentAccessToken);
+                            onError(TalsavikCredentials.Error.PlatformError("Couldn't get a valid access token."));
                         }
                     });
                 } else {
@@ -113,7 +113,7 @@ namespace TaldaRio {
             RequestCredentials (token, talsavikToken, onSuccess, onError);
         }
 
-        private static void RequestCredentials (AccessToken token, string talsavikToken, Action<TalsavikCredentials> onSuccess, Action<TalsavikCredentials.Error> onError) {
+        private static void RequestCredentials (AccessToken token, string talsavikToken, Action<TalsavikCredentials> onSuccess, Action<TalsavikCredentials.Error> onError, bool refreshed = false) {
             string uriBase = PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.GameHost;
             DateTime tokenExpirationDate = token.ExpirationTime;
             PSLog.L (CommonLogCategories.FacebookAuth).Invoke (PSLog.Format ("Token expiration date: {0}", tokenExpirationDate));
@@ -128,8 +128,10 @@ namespace TaldaRio {
             }
             BaseAuthentication.LogSecret(CommonLogCategories.FacebookAuth, "Credentials", uri);
             PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance ().Get (uri, (response) => {
-                if (response.HasError) {
-                    TryRefreshToken (newToken => RequestCredentials (newToken, talsavikToken, onSuccess, onError), credentialsError => onError (credentialsError));
+                if (response.HasError && refreshed) {
+                    onError (TalsavikCredentials.Error.HTTPError (response.Error));
+                } else if (response.HasError) {
+                    TryRefreshToken (newToken => RequestCredentials (newToken, talsavikToken, onSuccess, onError, true), credentialsError => onError (credentialsError));
                 } else {
                     TalsavikCredentials.Parse (response.Data).Match ((error) => {
                         onError (error);

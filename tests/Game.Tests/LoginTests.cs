@@ -152,6 +152,23 @@ namespace Game.Tests
             }
         }
 
+        // The server down: the credentials fail again after the token's refresh, and the login reports it.
+        [SessionFact]
+        public void FacebookLoginReportsCredentialsThatKeepFailing()
+        {
+            using (var session = new GameSession())
+            {
+                bool failed = false;
+                Application.LogCallback onLog = (condition, stackTrace, type) => failed |= condition.Contains("Credentials failed for Facebook");
+                Application.logMessageReceived += onLog;
+                session.WaitFor(() => session.Player.Find("ButtonFbLogin") != null);
+                session.Server.Stop();
+                session.Tap("ButtonFbLogin");
+                session.WaitFor(() => failed);
+                Application.logMessageReceived -= onLog;
+            }
+        }
+
         [SessionFact]
         public void EmailSessionLogsInAgainOnTheNextStart()
         {

@@ -72,6 +72,7 @@ namespace TaldaRio.FacebookSDK
 
         #region Initializer
         string graphAPIVersion;
+        static Uri appLink;
 
         public void Init(System.Action onComplete, string appId, string authResponse = null)
         {
@@ -154,8 +155,9 @@ namespace TaldaRio.FacebookSDK
         {
             FBWrapper.GetAppLink(delegate(Uri deepLink) 
             {
-                if (deepLink != default(Uri) && !deepLink.Equals(default(Uri)) && !deepLink.Equals(DeepLink))
+                if (deepLink != default(Uri) && !deepLink.Equals(default(Uri)) && !deepLink.Equals(appLink))
                 {
+                    appLink = deepLink;
                     HTTPClient.ResolveUrl(deepLink.AbsoluteUri, (string redirectLocation)=>
                     {
                         try
@@ -308,7 +310,7 @@ namespace TaldaRio.FacebookSDK
             bool shouldAsk = false;
 
             foreach (var s in scopes) {
-                if (!PlayerPrefs.HasKey(string.Format("facebook.reminder.permissions.{0}", s))) {
+                if (!PlayerPrefs.HasKey(string.Format("facebook.permissions.{0}", s))) {
                     shouldAsk = true;
                     break;
                 }
@@ -689,8 +691,8 @@ namespace TaldaRio.FacebookSDK
                     }, new Dictionary<string, string>()
                     {
                         { "link", appLink },
-                        { "caption", description },
-                        { "description", title },
+                        { "caption", title },
+                        { "description", description },
                         { "picture", graphicLink }
                     });
                 });
