@@ -1,11 +1,19 @@
+using System;
+using System.IO;
+using System.Reflection;
 using Sfs2X.Entities.Data;
 using Sfs2X.Util;
 using TaldaRio;
+using TaldaRio.DeltaDNA;
+using TaldaRio.FacebookSDK;
+using TaldaRio.Model.Twitter;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    // The server's data as the client's wrappers read it, built as the server sends it (SmartFox objects).
+    // The server's data as the client's wrappers read it, built as the server sends it (SmartFox objects), and other plain
+    // parts of the client.
     public class WrapperTests
     {
         static SFSObject Player(int id, int points)
@@ -141,6 +149,54 @@ namespace Game.Tests
             Assert.True(benefit.IsMultiplicatorCoins());
             Assert.False(benefit.IsCoins());
             Assert.Equal(2.0, benefit.DoubleValue);
+        }
+
+        [Fact]
+        public void TweetTextKeepsItsWordsWhenAnEntityHasNoText()
+        {
+            var link = new SFSObject();
+            link.PutUtfString("text", "https://t.co/x");
+            link.PutUtfString("expandedURL", "https://example.com/a.png");
+            link.PutUtfString("displayURL", "example.com/a.png");
+            var links = new SFSArray();
+            links.AddSFSObject(link);
+            links.AddSFSObject(new SFSObject());
+            var media = new SFSArray();
+            media.AddSFSObject(new SFSObject());
+            var tweet = new SFSObject();
+            tweet.PutUtfString("text", "Look https://t.co/x");
+            tweet.PutSFSArray("urlEntities", links);
+            tweet.PutSFSArray("mediaEntities", media);
+
+            Assert.Equal("Look example.com/a.png", new TwitterStatus(tweet).GetText());
+        }
+
+        [Fact]
+        public void DeltaDNAEventsTellTheDevicePlatform()
+        {
+            var builder = new deltaDNA.EventBuilder();
+            Application.platform = RuntimePlatform.IPhonePlayer;
+            try
+            {
+                typeof(DeltaDNAProvider).GetMethod("AddPlatformParameter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new DeltaDNAProvider(), new object[] { builder });
+            }
+            finally
+            {
+                Application.platform = RuntimePlatform.Android;
+            }
+            Assert.Equal("IOS", builder.Params["platform"]);
+        }
+
+        [Fact]
+        public void RememberedFacebookScopeIsNotAskedForAgain()
+        {
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            var facebook = new GameObject("Facebook").AddComponent<FacebookController>();
+            Assert.True(facebook.ShouldAskForPermission("user_friends,email"));
+
+            facebook.RememberScopePermission("user_friends,email");
+            Assert.False(facebook.ShouldAskForPermission("user_friends,email"));
+            Directory.Delete(Application.persistentDataPath, true);
         }
     }
 }

@@ -165,7 +165,7 @@ namespace TaldaRio.DeltaDNA {
 		}
 
 		void AddPlatformParameter(EventBuilder eventBuilder) {
-			eventBuilder.AddParam(ARGUMENT_PLATFORM, "ANDROID");
+			eventBuilder.AddParam(ARGUMENT_PLATFORM, proxy.Platform.ToString().ToUpperInvariant());
 		}
 
 		void TriggerDefaultEvents() {

@@ -23,7 +23,7 @@ namespace TaldaRio.Model.Twitter
 
         public virtual string Replace(string original)
         {
-            return original.Replace(Text, string.Empty);
+            return string.IsNullOrEmpty(Text) ? original : original.Replace(Text, string.Empty);
         }
 
         public virtual bool IsValid()

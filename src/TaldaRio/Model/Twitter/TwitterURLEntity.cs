@@ -28,13 +28,13 @@ namespace TaldaRio.Model.Twitter
                 Type = URLEntityType.Unknown;
 
             var display = GetString("displayURL", string.Empty);
-            DisplayUrl = display != Url ? string.Format("{0}...", display) : display;
+            DisplayUrl = !Url.EndsWith(display, System.StringComparison.Ordinal) ? string.Format("{0}...", display) : display;
         }
 
 
         public override string Replace(string original)
         {
-            return original.Replace(Text, DisplayUrl);
+            return string.IsNullOrEmpty(Text) ? original : original.Replace(Text, DisplayUrl);
         }
 
 
