@@ -410,7 +410,8 @@ namespace TaldaRio
 			e =>
 			{
 				PSLog.W(CommonLogCategories.Friends).Invoke(PSLog.Format("Failed to handle friend request {0}", e));
-                PopUpLimitFriends();
+                if (accept)
+                    PopUpLimitFriends();
 			}, friendId, accept);
 
 			Instance.ReceivedRequestList.RemoveWithId(friendId);

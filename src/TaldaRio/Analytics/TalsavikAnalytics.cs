@@ -156,7 +156,7 @@ namespace TaldaRio.Analytics {
 			return url.ContainsIgnoreCase("bit.ly") ||
 				url.ContainsIgnoreCase("goo.gl") ||
 				url.ContainsIgnoreCase("tinyurl.com") ||
-				url.ContainsIgnoreCase("t.co") ||
+				url.ContainsIgnoreCase("//t.co/") ||
 				url.ContainsIgnoreCase("youtu.be") ||
 				url.ContainsIgnoreCase("ow.ly");
 		}
