@@ -1311,9 +1311,9 @@ namespace TaldaRio
             sfs.AddEventListener(SFSEvent.ROOM_VARIABLES_UPDATE, OnRoomVariablesUpdate);
             sfs.AddEventListener(SFSEvent.ROOM_GROUP_SUBSCRIBE, OnSubscribeRoomGroup);
             sfs.AddEventListener(SFSEvent.ROOM_GROUP_UNSUBSCRIBE, OnUnsubscribeRoomGroup);
-            sfs.AddEventListener(SFSEvent.ROOM_GROUP_SUBSCRIBE_ERROR, OnSubscribeRoomGroup);
-            sfs.AddEventListener(SFSEvent.ROOM_GROUP_UNSUBSCRIBE_ERROR, OnUnsubscribeRoomGroup);
-            sfs.AddLogListener(IsSFSLogEnabled() ? LogLevel.WARN : LogLevel.DEBUG, OnLogMessage);
+            sfs.AddEventListener(SFSEvent.ROOM_GROUP_SUBSCRIBE_ERROR, OnSubscribeRoomGroupError);
+            sfs.AddEventListener(SFSEvent.ROOM_GROUP_UNSUBSCRIBE_ERROR, OnUnsubscribeRoomGroupError);
+            sfs.AddLogListener(IsSFSLogEnabled() ? LogLevel.DEBUG : LogLevel.WARN, OnLogMessage);
         }
 
         private void RemoveEventListeners(SmartFox sfs)
@@ -1448,7 +1448,6 @@ namespace TaldaRio
                     {
                         showTutorial = FeaturesTutorial();
                         InitialCoins = sfsData.GetInt("new");
-                        showTutorial = true;
                     }
 
                     if (sfsData.ContainsKey("freePairsGame"))
@@ -1534,11 +1533,10 @@ namespace TaldaRio
         private void OnSocketError(BaseEvent evt)
         {
             LogSFSEvent(evt);
-            var cmd = (string)evt.Params["cmd"];
             var err = (string)evt.Params["errorMessage"];
             PSLog.E(CommonLogCategories.SmartFox).Invoke(PSLog.Format("Socket error: {0}", err));
             
-            ServerCommand command = new ServerCommand(cmd, evt);
+            ServerCommand command = new ServerCommand(SFSEvent.SOCKET_ERROR, evt);
             serverCommands.Add(command);
             
         }

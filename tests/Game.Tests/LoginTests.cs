@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Reflection;
 using Sfs2X;
 using Sfs2X.Core;
 using Sfs2X.Requests;
@@ -131,8 +133,22 @@ namespace Game.Tests
                 session.Tap("PopupSignUp(Clone)/ButtonCreate");
                 WaitForLobby(session);
                 Assert.Equal("newbie", Text(session, "LabelPlayerName"));
+                Assert.False(GameClient.Instance.showTutorial); // the game does not feature the tutorial
                 var account = session.Server.Data.Users.Find(a => a.Nickname == "newbie");
                 Assert.Equal("MALE", account.Gender);
+            }
+        }
+
+        [SessionFact]
+        public void SocketErrorLeavesTheServerCommandsRunning()
+        {
+            using (var session = new GameSession())
+            {
+                session.WaitFor(() => session.Player.Find("ButtonFbLogin") != null);
+                // as the SmartFox client raises it: no command name in its parameters
+                typeof(GameClient).GetMethod("OnSocketError", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameClient.Instance,
+                    new object[] { new BaseEvent(SFSEvent.SOCKET_ERROR, new Hashtable { { "errorMessage", "Connection reset" } }) });
+                session.LogIn("player1");
             }
         }
 
