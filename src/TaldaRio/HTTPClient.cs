@@ -119,7 +119,7 @@ namespace TaldaRio {
                 return newWWW;
             } catch (Exception ex) {
                 lock (activeRequests) {
-                    if (activeRequests.ContainsKey(newWWW)) {
+                    if (newWWW != null && activeRequests.ContainsKey(newWWW)) {
                         if (activeRequests.Remove(newWWW)) {
                             PersistentSingleton<HTTPClient, ReuseGameObject>.Instance.DisposeSafe(newWWW);
                         }
@@ -163,7 +163,7 @@ namespace TaldaRio {
                 return newWWW;
             } catch (Exception ex) {
                 lock (activeRequests) {
-                    if (activeRequests.ContainsKey(newWWW)) {
+                    if (newWWW != null && activeRequests.ContainsKey(newWWW)) {
                         if (activeRequests.Remove(newWWW)) {
                             PersistentSingleton<HTTPClient, ReuseGameObject>.Instance.DisposeSafe(newWWW);
                         }
@@ -218,7 +218,7 @@ namespace TaldaRio {
                 return newWWW;
             } catch (Exception ex) {
                 lock (activeRequests) {
-                    if (activeRequests.ContainsKey(newWWW)) {
+                    if (newWWW != null && activeRequests.ContainsKey(newWWW)) {
                         if (activeRequests.Remove(newWWW)) {
                             PersistentSingleton<HTTPClient, ReuseGameObject>.Instance.DisposeSafe(newWWW);
                         }
@@ -246,7 +246,7 @@ namespace TaldaRio {
                         urlParams = new Dictionary<string, string>();
                     }
 
-                    urlParams.Add("bundle_version", version.ToString());
+                    urlParams = new Dictionary<string, string>(urlParams) { ["bundle_version"] = version.ToString() };
 
                     url = url.BuildURL(urlParams);
                 } else {
@@ -323,7 +323,7 @@ namespace TaldaRio {
             lock (activeRequests) {
                 if (activeRequests.Remove(www)) {
                     if (www.error == null && onFinished != null) {
-                        onFinished(ResponseData.CreateSuccess(www.texture != null ? www.text : "texture", www.responseHeaders, www.url));
+                        onFinished(ResponseData.CreateSuccess(www.text, www.responseHeaders, www.url));
                     } else if (onFinished != null) {
                         PSLog.E(CommonLogCategories.HTTP).Invoke(PSLog.Format(
                             "Request failed error:{0}, url:{1}",

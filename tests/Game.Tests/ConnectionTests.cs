@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using TaldaRio;
 using Xunit;
 
@@ -47,6 +48,26 @@ namespace Game.Tests
         {
             Assert.Equal(TalsavikCredentials.ErrorCode.ParseError, ErrorOf("<html>Bad gateway</html>").ErrorCode);
             Assert.Equal(TalsavikCredentials.ErrorCode.ParseError, ErrorOf("{\"username\":\"ana\"}").ErrorCode);
+        }
+
+        [Fact]
+        public void RequestToABadUrlAnswersWithAnError()
+        {
+            var errors = new List<string>();
+            Assert.Null(HTTPClient.Instance.Get("http://[", r => errors.Add(r.Error)));
+            Assert.Null(HTTPClient.Instance.Post("http://[", r => errors.Add(r.Error), "a=b", null));
+            Assert.Null(HTTPClient.Instance.SendForm("http://[", new Dictionary<string, string>(), null, r => errors.Add(r.Error)));
+            Assert.Equal(3, errors.Count);
+            Assert.All(errors, error => Assert.Contains("UriFormatException", error));
+        }
+
+        [Fact]
+        public void BundleDownloadLeavesTheCallersParameters()
+        {
+            var parameters = new Dictionary<string, string> { { "platform", "android" } };
+            HTTPClient.Instance.DownloadAssetBundle("http://127.0.0.1:1/bundle", 1, parameters);
+            Assert.NotNull(HTTPClient.Instance.DownloadAssetBundle("http://127.0.0.1:1/bundle", 2, parameters));
+            Assert.Equal(new[] { "platform" }, parameters.Keys);
         }
     }
 }
