@@ -297,9 +297,9 @@ namespace TaldaRio
 			public int Compare(Item x, Item y)
 			{
 				Comparison compare = ~Comparison.Of(x.CostCoins.HasValue, y.CostCoins.HasValue) |
-										~Comparison.Of(x.CostCoins.Value, y.CostCoins.Value) |
+										~Comparison.Of(x.CostCoins.GetValueOrDefault(), y.CostCoins.GetValueOrDefault()) |
 										~Comparison.Of(x.CostCredits.HasValue, y.CostCredits.HasValue) |
-										~Comparison.Of(x.CostCredits.Value, y.CostCredits.Value);
+										~Comparison.Of(x.CostCredits.GetValueOrDefault(), y.CostCredits.GetValueOrDefault());
 				
 				return compare.Ord;
 			}

@@ -58,7 +58,7 @@ namespace TaldaRio
 
 		static DebugLogger noop = logNoop;
 		static Dictionary<ELogType, DebugLogger> loggermap = new Dictionary<ELogType, DebugLogger> { 
-			{ELogType.Log, UnityEngine.Debug.Log}, {ELogType.Warn, UnityEngine.Debug.LogWarning}, {ELogType.Error, UnityEngine.Debug.LogError}, {ELogType.Fatal, UnityEngine.Debug.LogError}
+			{ELogType.Debug, UnityEngine.Debug.Log}, {ELogType.Log, UnityEngine.Debug.Log}, {ELogType.Warn, UnityEngine.Debug.LogWarning}, {ELogType.Error, UnityEngine.Debug.LogError}, {ELogType.Fatal, UnityEngine.Debug.LogError}
 		};
 
 		static Dictionary<string, bool> logCategories = new Dictionary<string, bool>();

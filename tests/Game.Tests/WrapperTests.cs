@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
 using Sfs2X.Entities.Data;
 using Sfs2X.Util;
 using TaldaRio;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -101,6 +104,39 @@ namespace Game.Tests
             Assert.Equal(CurrencyType.Credits, item.GetLowestCurrency());
             Assert.Equal(ItemScope.Game, item.Scope);
             Assert.Null(new Item(coinsOnly).GetCost(CurrencyType.Credits));
+        }
+
+        static Item Priced(int? coins, int? credits)
+        {
+            var data = new SFSObject();
+            if (coins.HasValue)
+                data.PutInt("costCoins", coins.Value);
+            if (credits.HasValue)
+                data.PutInt("costCredits", credits.Value);
+            return new Item(data);
+        }
+
+        [Fact]
+        public void PowerUpsSortCoinPricesFirstThenTheDearest()
+        {
+            var creditsOnly = Priced(null, 2);
+            var cheap = Priced(300, null);
+            var dear = Priced(500, 1);
+
+            Assert.Equal(new[] { dear, cheap, creditsOnly }, new[] { creditsOnly, cheap, dear }.OrderBy(item => item, Item.PowerUpPreferedSort()));
+        }
+
+        [Fact]
+        public void DebugLinesPrintForEnabledCategoriesOnly()
+        {
+            var lines = new List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) => lines.Add(condition);
+            Application.logMessageReceived += onLog;
+            PSLog.EnableLogCat(CommonLogCategories.Traveler);
+            PSLog.D(CommonLogCategories.Traveler)(PSLog.Format("shown"));
+            PSLog.D(CommonLogCategories.Campaigns)(PSLog.Format("hidden"));
+            Application.logMessageReceived -= onLog;
+            Assert.Equal(new[] { ":Traveler: shown" }, lines);
         }
 
         static Gift Gift(string reason, int amount, bool petition)
