@@ -363,9 +363,9 @@ namespace TaldaRio
 
                     // Set refresh flags 
                     controller.refreshLateUpdateHandlersPriorityList |= priorityHandlerChange;
-                    controller.sortLateUpdateHandlersPriorityList = (controller.refreshLateUpdateHandlersPriorityList ? sort : false);
+                    controller.sortLateUpdateHandlersPriorityList |= (controller.refreshLateUpdateHandlersPriorityList ? sort : false);
                     controller.refreshLateUpdateHandlersList |= regularHandlerChange;
-                    controller.sortLateUpdateHandlersList = (controller.refreshLateUpdateHandlersList ? sort : false);
+                    controller.sortLateUpdateHandlersList |= (controller.refreshLateUpdateHandlersList ? sort : false);
                 }
                 else
                 {
@@ -384,9 +384,9 @@ namespace TaldaRio
 
                     // Set refresh flags 
                     controller.refreshUpdateHandlersPriorityList |= priorityHandlerChange;
-                    controller.sortUpdateHandlersPriorityList = (controller.refreshUpdateHandlersPriorityList ? sort : false);
+                    controller.sortUpdateHandlersPriorityList |= (controller.refreshUpdateHandlersPriorityList ? sort : false);
                     controller.refreshUpdateHandlersList |= regularHandlerChange;
-                    controller.sortUpdateHandlersList = (controller.refreshUpdateHandlersList ? sort : false);
+                    controller.sortUpdateHandlersList |= (controller.refreshUpdateHandlersList ? sort : false);
                 }
            }
         }
@@ -699,6 +699,7 @@ namespace TaldaRio
             // all necessary cfg is ready - now init other sevices with cfg
             InitGlobalServices();
                 
+            hostRoutingTable.Clear();
             var hostRoutes = GetGlobalDict(HOST_ROUTES_PROP, new Hashtable());
             if (hostRoutes != null && hostRoutes.Count > 0)
             {

@@ -1,10 +1,13 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using Sfs2X;
 using Sfs2X.Core;
 using Sfs2X.Requests;
 using TaldaRio;
+using TaldaRio.Jobs;
+using TaldaRio.UI.UITypes;
 using UnityEngine;
 using Xunit;
 
@@ -149,6 +152,36 @@ namespace Game.Tests
                 typeof(GameClient).GetMethod("OnSocketError", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameClient.Instance,
                     new object[] { new BaseEvent(SFSEvent.SOCKET_ERROR, new Hashtable { { "errorMessage", "Connection reset" } }) });
                 session.LogIn("player1");
+            }
+        }
+
+        sealed class OrderedHandler : IUpdateHandler
+        {
+            public int Order;
+            public List<int> Runs;
+            public void HandleUpdate() => Runs.Add(Order);
+            public void HandleLateUpdate() { }
+            public int GetUpdateOrder() => Order;
+            public bool CanUpdate() => true;
+        }
+
+        [SessionFact]
+        public void FrameLoopKeepsASortRequestAndRunsANamedDelayedActionOnce()
+        {
+            using (var session = new GameSession())
+            {
+                session.WaitFor(() => session.Player.Find("ButtonFbLogin") != null);
+                var runs = new List<int>();
+                GameController.RegisterUpdateCallback(new OrderedHandler { Order = 1, Runs = runs }, false, true);
+                GameController.RegisterUpdateCallback(new OrderedHandler { Order = 2, Runs = runs });
+                session.Player.Frame();
+                Assert.Equal(new[] { 2, 1 }, runs);
+
+                int named = 0;
+                TaskRunner.QueueOnMainThread(() => named++, 0.1f, "named");
+                TaskRunner.QueueOnMainThread(() => named++, 0.1f, "named");
+                session.Player.Wait(0.5f);
+                Assert.Equal(1, named);
             }
         }
 

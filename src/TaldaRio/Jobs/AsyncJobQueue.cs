@@ -27,17 +27,23 @@ namespace TaldaRio.Jobs
 		{
 			get
 			{
-				if(!activeQueues.ContainsKey(queue))
-					activeQueues.Add(queue, false);
+				lock (activeQueues)
+				{
+					if(!activeQueues.ContainsKey(queue))
+						activeQueues.Add(queue, false);
 
-				return activeQueues[queue];
+					return activeQueues[queue];
+				}
 			}
 			set
 			{
-				if(!activeQueues.ContainsKey(queue))
-					activeQueues.Add(queue, false);
+				lock (activeQueues)
+				{
+					if(!activeQueues.ContainsKey(queue))
+						activeQueues.Add(queue, false);
 
-				activeQueues[queue] = value;
+					activeQueues[queue] = value;
+				}
 			}
 		}
 
@@ -99,15 +105,13 @@ namespace TaldaRio.Jobs
 			{
 				if (this.queue.Count > 0)
 					task = this.queue.Dequeue();
+				else
+					this.Busy = false;
 			}
 
 			if (task != null)
 			{
 				this.TriggerTask(task);
-			}
-			else
-			{
-				this.Busy = false;
 			}
 		}
 

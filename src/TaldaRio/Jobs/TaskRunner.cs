@@ -25,12 +25,18 @@ namespace TaldaRio.Jobs
 
 		private DelayedQueueItem[] toBeDelayed = new DelayedQueueItem[1000];
 
+		// Time.time as the main thread last read it: the engine's time may only be read on the main thread.
+		private float mainThreadTime;
+
 		public static void  QueueOnMainThread (Action action, float time, string name)
 		{
 			lock (Instance._delayed) {
 				if (Instance._delayed.Any (d => d.name == name))
 					return;
-				QueueOnMainThread (action, time);
+				Instance._delayed.Add (new DelayedQueueItem
+				{
+					time = Instance.mainThreadTime + time, action = action, name = name
+				});
 			}
 		}
 
@@ -48,7 +54,7 @@ namespace TaldaRio.Jobs
 				{
 					Instance._delayed.Add (new DelayedQueueItem
 					{
-						time = Time.time + time, action = action
+						time = Instance.mainThreadTime + time, action = action
 					});
 				}
 			} else {
@@ -71,6 +77,11 @@ namespace TaldaRio.Jobs
 			}
 		}
 		
+		protected override void Initialize()
+		{
+			mainThreadTime = Time.time;
+		}
+
 		public override void HandleUpdate()
 		{
 			this.Update();
@@ -95,7 +106,7 @@ namespace TaldaRio.Jobs
 		{
 			try
 			{
-
+				mainThreadTime = Time.time;
 				float time = 0.0f;
 				
 				lock (this._actions) {
