@@ -8,7 +8,7 @@ namespace TaldaRio {
         public static bool IsReconnectPending { get; private set; }
 
         public const string RECONNECTING_POPUP_TAG = "ConnectionUI.PopupReconnecting";
-        public const string LOADING_POPUP_TAG = "ConnectionUI.PopupReconnecting";
+        public const string LOADING_POPUP_TAG = "ConnectionUI.PopupLoading";
 
         private static void ShowReconnectPopup (Action retry = null) {
             if (Traveler.IsTraveling) {

@@ -113,7 +113,7 @@ namespace TaldaRio
 				else if (audio)
 				{
 					ResourceInfo = string.Format("l:{0} c:{1}", audio.length, audio.channels);
-					Size = audio.samples * 16 / 8;
+					Size = audio.samples * audio.channels * 16 / 8;
 					Type = ResourceType.AudioClip;
 				}
 				else
