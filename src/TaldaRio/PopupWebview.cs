@@ -12,6 +12,7 @@ namespace TaldaRio
         public const CommonLogCategories LOG_CATEGORY_VERBOSE = CommonLogCategories.WebViewVerbose;
         protected Transform boundsBox;
         private readonly List<Popup> covering = new List<Popup>();
+        private bool loadFailed;
 
         public string CurrentUrl
         {
@@ -86,7 +87,8 @@ namespace TaldaRio
             widgetWebview.AutoShowWhenLoadComplete = false;
             widgetWebview.OnWebViewLoadComplete += (_, success, __) =>
             {
-                ChangeVisibility(success);
+                loadFailed = !success;
+                ChangeVisibility(success && covering.IsEmpty());
             };
             if (widgetWebview.BackButtonEnable)
             {
@@ -138,7 +140,7 @@ namespace TaldaRio
             }
             else if (covering.Remove(popup) && covering.IsEmpty())
             {
-                ChangeVisibility(true);
+                ChangeVisibility(!loadFailed);
             }
         }
 
@@ -184,7 +186,7 @@ namespace TaldaRio
             }
             else
             {
-                ChangeVisibility(true);
+                ChangeVisibility(!loadFailed && covering.IsEmpty());
             }
         }
         #endregion

@@ -563,6 +563,13 @@ namespace Game.Tests
 
                 Node.CurrentScene.ShowErrorMessage("covering", PopupError.FeedbackType.Neutral);
                 session.WaitFor(() => PopupIs(session, "PopupError") && !webview.widgetWebview.Visible);
+                webview.CurrentUrl = url; // loads again under the error
+                session.Player.Wait(1);
+                Assert.False(webview.widgetWebview.Visible);
+                webview.OnApplicationPause(true);
+                webview.OnApplicationPause(false);
+                session.Player.Wait(1);
+                Assert.False(webview.widgetWebview.Visible);
                 session.Tap("PopupError(Clone)/ButtonClose");
                 session.WaitFor(() => PopupIs(session, "PopupWebview") && webview.widgetWebview.Visible);
 
