@@ -123,7 +123,7 @@ namespace TaldaRio
         {
             if (Instance != null)
             {
-                if(travelData.Interrupt)
+                if(travelData.Interrupt && Instance.pendingTravels.Count > 0)
                     interrupt = true;
                 PSLog.D(CommonLogCategories.Traveler, true)(PSLog.Format("TravelToScene: {0}", travelData.SceneName));
                 Instance.TravelTo(travelData);
@@ -239,7 +239,7 @@ namespace TaldaRio
                     go.NotifyTravelNewSceneLoaded(prevScene, travelData.SceneName);
                 // this is where the magic happens
                 bool  sceneSetupFinished = false;
-                go.CurrentScene.StartTravelCompleteTasks(() =>
+                go.CurrentScene.Map(scene => scene.StartTravelCompleteTasks(() =>
                 {
                     try
                     {
@@ -254,7 +254,7 @@ namespace TaldaRio
                         PSLog.F(CommonLogCategories.Traveler, true, e)(PSLog.Format("Scene travel finished with errors: {0}", e));
                     }
                     sceneSetupFinished = true;
-                });
+                }));
 
                 while (!sceneSetupFinished && !interrupt)
                     yield return null;

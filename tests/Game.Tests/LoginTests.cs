@@ -59,6 +59,19 @@ namespace Game.Tests
         }
 
         [SessionFact]
+        public void ForcedTravelWithNoOtherTravelFinishes()
+        {
+            using (var session = new GameSession())
+            {
+                session.WaitFor(() => session.Player.Find("ButtonFbLogin") != null && !Traveler.IsTraveling);
+                bool finished = false;
+                Traveler.TravelToScene(Traveler.TravelConfig.Force("LoginScene", () => finished = true));
+                session.WaitFor(() => finished && !Traveler.IsTraveling);
+                Assert.Equal("LoginScene", session.Scene);
+            }
+        }
+
+        [SessionFact]
         public void EmailLoginRefusesABadEntryThenReachesTheLobbyWithTheAccount()
         {
             using (var session = new GameSession())
