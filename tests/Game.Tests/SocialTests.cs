@@ -330,8 +330,10 @@ namespace Game.Tests
         {
             using (var session = LobbyOf("player1"))
             {
+                session.Server.Data.Tournament.RoundMinutes[0] = 30 * 60; // the first round ends in a day and 6 hours
                 TapOption(session, "Tournament");
                 session.WaitFor(() => PopupIs(session, "PopupTournamentInfo") && Text(session).Contains("LabelState: Join for free"));
+                Assert.Contains("LabelTime: Ends in 1.05:", Text(session));
             }
         }
 

@@ -30,7 +30,7 @@ namespace TaldaRio.Tournaments
 			if (round != null)
 			{
 				var left = TimeSpan.FromMilliseconds(Math.Max(0L, (round.Active ? round.End : round.Start) - gameClient.AdjustedServerTime));
-				labelTime.text = locales.Get(round.Active ? "PopupTournamentInfo.EndsIn" : "PopupTournamentInfo.StartsIn", left.ToString(@"hh\:mm\:ss"));
+				labelTime.text = locales.Get(round.Active ? "PopupTournamentInfo.EndsIn" : "PopupTournamentInfo.StartsIn", left.ToString(left.Days > 0 ? @"d\.hh\:mm\:ss" : @"hh\:mm\:ss"));
 			}
 
 			var buttonJoin = GetChildButton("ButtonJoin");
