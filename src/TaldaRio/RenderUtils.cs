@@ -16,7 +16,13 @@ namespace TaldaRio
                 if (sprite != null)
                     Object.DestroyImmediate(sprite);
             }
-            holder.GetOrAddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f)) };
+            holder.GetOrAddComponent<MeshFilter>().sharedMesh = new Mesh
+            {
+                vertices = new[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f) },
+                uv = new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f) },
+                triangles = new[] { 0, 2, 1, 2, 3, 1 },
+                bounds = new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f))
+            };
             holder.GetOrAddComponent<MeshRenderer>();
         }
 

@@ -32,6 +32,9 @@ namespace UnityEngine
 
 	public class Mesh : Object
 	{
+		public Vector3[] vertices { get; set; }
+		public Vector2[] uv { get; set; }
+		public int[] triangles { get; set; }
 		public Bounds bounds { get; set; }
 	}
 

@@ -305,6 +305,7 @@ namespace Game.Tests
                 Assert.Equal("Player1", session.Player.Find("Position1/LabelName").GetComponent<tk2dTextMesh>().text);
                 Assert.Equal("300 XP", session.Player.Find("Position1/LabelWeekExp").GetComponent<tk2dTextMesh>().text);
                 Assert.Equal("Player2", session.Player.Find("Position2/LabelName").GetComponent<tk2dTextMesh>().text);
+                Assert.Equal(4, session.Player.Find("AvatarImage").GetComponent<MeshFilter>().sharedMesh.vertices.Length);
             }
         }
 
