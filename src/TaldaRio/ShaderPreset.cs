@@ -3,7 +3,7 @@ using UnityEngine;
 namespace TaldaRio
 {
 	/// A shader set-up kept as an asset (Resources), applied to a renderer through CustomShader
-	public class ShaderPreset : Object
+	public class ShaderPreset : ScriptableObject
 	{
 		public static ShaderPreset LoadOrNull(string resourcePath)
 		{
