@@ -228,9 +228,9 @@ namespace TaldaRio
                         !this.bgSource.clip.name.Equals(audioSource.clip.name))))
                 {
                     playNew = true;
-
-                    fadeOutSource = this.bgSource;
                 }
+
+                fadeOutSource = this.bgSource;
             }
 
             if (playNew && audioSource && audioSource.clip)
@@ -258,6 +258,7 @@ namespace TaldaRio
                 {
                     audioSource.volume = 0f;
                     audioSource.Play();
+                    fadeOutSource.DestroySafe();
                 }
 
                 this.backgroundVolume = desiredVolume;
