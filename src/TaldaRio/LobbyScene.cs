@@ -101,7 +101,7 @@ namespace TaldaRio
 
         public override void OnQuizzUpdated()
         {
-            newLobbyWidget.UpdateButtonQuizz();
+            newLobbyWidget.Map(widget => widget.UpdateButtonQuizz());
         }
 
         public virtual void OpenPopupCreateGame()
