@@ -282,13 +282,14 @@ namespace TaldaRio
                                         GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.TalsaVik);
                                     }, delegate(TalsavikCredentials.Error error)
                                     {
+                                        PSLog.L(CommonLogCategories.Connection, true).Invoke(PSLog.Format("Login ERROR: {0}", error.DebugText()));
                                         SetLoading(false);
                                     });
                             }
                             else
                             {
                                 string cts = Utils.GetCurrentUnixTimestampMillis().ToString();
-                                cts = cts.Substring(cts.Length - 4); //only last 4
+                                cts = cts.Substring(cts.Length - 4) + CreateGuestPassword().Substring(0, 8); //last 4 and 8 random
                                 //create account with this data
                                 string guestEmail = "guest." + cts + "@yopmail.com";
                                 string guestUsername = "guest" + cts;
