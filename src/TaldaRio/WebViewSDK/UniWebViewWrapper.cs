@@ -103,10 +103,10 @@ namespace TaldaRio.WebViewSDK
 			{
 				var parts = pair.Split(new[] { '=' }, 2);
 				return string.Format("<input type=\"hidden\" name=\"{0}\" value=\"{1}\"/>",
-					System.Uri.UnescapeDataString(parts[0]), parts.Length > 1 ? System.Uri.UnescapeDataString(parts[1]) : string.Empty);
+					System.Net.WebUtility.HtmlEncode(System.Uri.UnescapeDataString(parts[0])), parts.Length > 1 ? System.Net.WebUtility.HtmlEncode(System.Uri.UnescapeDataString(parts[1])) : string.Empty);
 			});
 			var html = string.Format("<html><body onload=\"document.forms[0].submit()\"><form method=\"post\" action=\"{0}\">{1}</form></body></html>",
-				url, string.Concat(fields.ToArray()));
+				System.Net.WebUtility.HtmlEncode(url), string.Concat(fields.ToArray()));
 			view.LoadHTMLString(html, url);
 		}
 
