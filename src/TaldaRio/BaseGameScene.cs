@@ -200,7 +200,7 @@ namespace TaldaRio {
 				OnReceivedPalomasTips(amount);
 				return true;
 			}
-			return false;
+			return processed;
 		}
 
 		protected virtual void UpdatePalomasMessages() {

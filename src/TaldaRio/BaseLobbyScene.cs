@@ -55,7 +55,7 @@ namespace TaldaRio {
 				yield return null;
 				timer += Time.deltaTime;
 			}
-			if (campaignList == null && timer < 4.0f) {
+			if (campaignList == null && timer >= 4.0f) {
 				campaignList = new List<ISFSObject>();
 			}
 		}

@@ -146,6 +146,7 @@ namespace TaldaRio
                 }
                 else
                 {
+                    tutorialTrys++;
                     CancelInvoke("ShowLobbyTutorial");
                     OpenPopupUnique<PopupLobbyTutorial>(PopupLobbyTutorialPath,
                         delegate(PopupLobbyTutorial p) { p.Init(); });

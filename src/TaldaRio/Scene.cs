@@ -1555,9 +1555,10 @@ namespace TaldaRio {
 
 		#region Camera Helpers
 		Vector3 initialCameraPos;
+		Coroutine shakeCoroutine;
 		
 		public void PlayCameraShake(float duration=1f, float magnitude=2f) {
-			StartCoroutine(Shake(duration, magnitude));
+			shakeCoroutine = StartCoroutine(Shake(duration, magnitude));
 		}
 		
 		public void StopCameraShake() {
@@ -1565,7 +1566,9 @@ namespace TaldaRio {
 				MainCamera.transform.position = initialCameraPos;
 				ResetSceneAnchorOffsets();
 			}
-			StopCoroutine(Shake(1f, 2f));
+			if (shakeCoroutine != null) {
+				StopCoroutine(shakeCoroutine);
+			}
 		}
 		
 		float GetRandDamp(float baseDamp) {
@@ -1578,7 +1581,7 @@ namespace TaldaRio {
 			float elapsed = 0f;
 			while (elapsed < duration) {
 				elapsed += Time.unscaledDeltaTime;
-				float baseDamp = 1f - Mathf.Clamp(4f * (elapsed / duration) - 3f, 0f, 1f) * magnitude;
+				float baseDamp = (1f - Mathf.Clamp(4f * (elapsed / duration) - 3f, 0f, 1f)) * magnitude;
 				Vector2 offset = new Vector2(GetRandDamp(baseDamp), GetRandDamp(baseDamp));
 				Camera.main.transform.position = initialCameraPos - (Vector3)offset;
 				IncrementSceneAnchorOffsets(offset);

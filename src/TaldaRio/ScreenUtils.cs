@@ -39,7 +39,7 @@ namespace TaldaRio
         {
             float widthInches = Screen.width / Screen.dpi;
             float heightInches = Screen.height / Screen.dpi;
-            return Mathf.Sqrt(widthInches * widthInches + heightInches * heightInches) >= TABLET_MIN_DIAGONAL_INCHES;
+            return Screen.dpi > 0 && Mathf.Sqrt(widthInches * widthInches + heightInches * heightInches) >= TABLET_MIN_DIAGONAL_INCHES;
         }
 
         /// <summary>
