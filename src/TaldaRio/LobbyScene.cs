@@ -101,7 +101,7 @@ namespace TaldaRio
 
         public override void OnQuizzUpdated()
         {
-            newLobbyWidget.UpdateButtonQuizz();
+            newLobbyWidget.Map(widget => widget.UpdateButtonQuizz());
         }
 
         public virtual void OpenPopupCreateGame()
@@ -146,6 +146,7 @@ namespace TaldaRio
                 }
                 else
                 {
+                    tutorialTrys++;
                     CancelInvoke("ShowLobbyTutorial");
                     OpenPopupUnique<PopupLobbyTutorial>(PopupLobbyTutorialPath,
                         delegate(PopupLobbyTutorial p) { p.Init(); });

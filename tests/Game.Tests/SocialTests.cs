@@ -306,6 +306,7 @@ namespace Game.Tests
                 Assert.Equal("Player1", session.Player.Find("Position1/LabelName").GetComponent<tk2dTextMesh>().text);
                 Assert.Equal("300 XP", session.Player.Find("Position1/LabelWeekExp").GetComponent<tk2dTextMesh>().text);
                 Assert.Equal("Player2", session.Player.Find("Position2/LabelName").GetComponent<tk2dTextMesh>().text);
+                Assert.Equal(4, session.Player.Find("AvatarImage").GetComponent<MeshFilter>().sharedMesh.vertices.Length);
             }
         }
 
@@ -331,8 +332,10 @@ namespace Game.Tests
         {
             using (var session = LobbyOf("player1"))
             {
+                session.Server.Data.Tournament.RoundMinutes[0] = 30 * 60; // the first round ends in a day and 6 hours
                 TapOption(session, "Tournament");
                 session.WaitFor(() => PopupIs(session, "PopupTournamentInfo") && Text(session).Contains("LabelState: Join for free"));
+                Assert.Contains("LabelTime: Ends in 1.05:", Text(session));
             }
         }
 
@@ -570,6 +573,13 @@ namespace Game.Tests
 
                 Node.CurrentScene.ShowErrorMessage("covering", PopupError.FeedbackType.Neutral);
                 session.WaitFor(() => PopupIs(session, "PopupError") && !webview.widgetWebview.Visible);
+                webview.CurrentUrl = url; // loads again under the error
+                session.Player.Wait(1);
+                Assert.False(webview.widgetWebview.Visible);
+                webview.OnApplicationPause(true);
+                webview.OnApplicationPause(false);
+                session.Player.Wait(1);
+                Assert.False(webview.widgetWebview.Visible);
                 session.Tap("PopupError(Clone)/ButtonClose");
                 session.WaitFor(() => PopupIs(session, "PopupWebview") && webview.widgetWebview.Visible);
 
