@@ -265,6 +265,8 @@ public class PopupCreateGame : Popup
         int slice = GetFirstSliceWithMoreCoinsThan(floorValue);
 
         sliderBar.SetValue(sliderSlicesCoins[slice]);
+        betCoins = Math.Max(floorValue, Mathf.FloorToInt(sliderSlicesCoins[slice]));
+        labelBetPrice.text = betCoins.ToStringLocale();
     }
 
     private int GetFirstSliceWithMoreCoinsThan(long coins) {
@@ -276,7 +278,7 @@ public class PopupCreateGame : Popup
             }
         }
 
-        throw new Exception("No slice found with more coins than desired!");
+        return sliderSlicesCoins.Length - 1;
     }
 
     private long GetFirstBetWithMoreCoinsThan(long bet) {
@@ -417,6 +419,7 @@ public class PopupCreateGame : Popup
         }
         else
         {
+            buttonLabel.SetActive(true);
             buttonLabel.text = Locales.Instance.Get(localeKey);
         }
     }
@@ -640,6 +643,10 @@ public class PopupCreateGame : Popup
     }
 
     private void RequestInventory(Item sample, int requestId) {
+
+        if (sample == null) {
+            return;
+        }
 
         ItemScope? scope = sample.Scope;
         string[] equipmentTypes = sample.EquipmentTypes;

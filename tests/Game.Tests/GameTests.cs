@@ -72,6 +72,21 @@ namespace Game.Tests
         }
 
         [SessionFact]
+        public void StoreWithoutPrivateGameAndVowelItemsStillCreatesAndPlaysTheGame()
+        {
+            // The create-game popup opens without the private game's item, and the turn's vowel button without the vowel's.
+            using var t = new Table(seat: false, setUp: s => s.Server.Data.Items = JsonSerializer.SerializeToElement(s.Server.Data.Items.EnumerateArray()
+                .Where(item => !new[] { "lobby.private.game", "wof.vowel" }.Contains(item.GetProperty("equipmentTypes")[0].GetString()))));
+            t.Create("ImageFastGame/CheckBox");
+            int boardExceptions = 0;
+            Application.LogCallback onLog = (condition, stackTrace, type) => boardExceptions += type == LogType.Exception && stackTrace.Contains("WOFBoard") ? 1 : 0;
+            Application.logMessageReceived += onLog;
+            t.Play();
+            Application.logMessageReceived -= onLog;
+            Assert.Equal(0, boardExceptions);
+        }
+
+        [SessionFact]
         public void RivalsTurnPlaysOnThePlayersTable()
         {
             using var t = new Table();
