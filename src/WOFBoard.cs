@@ -36,6 +36,8 @@ public class WOFBoard : Node
     int solutionIndex;
     public WOFRoulette Roulette { get; private set; }
     public WOFSlice LastSlice { get; private set; }
+    Coroutine blinkCoroutine;
+    Coroutine selectCoroutine;
     public WOFPowerBar PowerBar { get; private set; }
     WOFGameStatus lastStatus;
     Button buttonPlay;
@@ -542,7 +544,7 @@ public class WOFBoard : Node
                             for(int j = 0; j < tileLine.Count; j++)
                             {
                                 WOFBoardTile tile = tileLine[j];
-                                string character = element[j];
+                                string character = j < element.Length ? element[j] : "¬";
                                 tile.UpdatePosition(j, row);
                                 tile.SetPrize(MysteryPrizeWidget);
                                 tile.SetFake(false);
@@ -956,14 +958,14 @@ public class WOFBoard : Node
     {
         LastSlice = slice as WOFSlice;
 
-        StartCoroutine(PlayBlink());
+        blinkCoroutine = StartCoroutine(PlayBlink());
     }
 
     private void OnSliceSelected(RouletteSlice slice)
     {
         LastSlice = slice as WOFSlice;
 
-        StartCoroutine(PlaySelect());
+        selectCoroutine = StartCoroutine(PlaySelect());
 
         Roulette.OnSliceSelected -= OnSliceSelected;
     }
@@ -975,8 +977,10 @@ public class WOFBoard : Node
 
     void StopAnimations()
     {
-        StopCoroutine(PlaySelect());
-        StopCoroutine(PlayBlink());
+        if(selectCoroutine != null)
+            StopCoroutine(selectCoroutine);
+        if(blinkCoroutine != null)
+            StopCoroutine(blinkCoroutine);
     }
 
     IEnumerator PlayBlink()
@@ -1101,8 +1105,8 @@ public class WOFBoard : Node
         }
         else
         {
-            buttonBuyVowel.SetPrice(gameScene.HasVowelItem ? null : gameScene.VowelItem.GetBestCurrency(CurrencyType.Coins));
-            buttonBuyVowelEnd.SetPrice(gameScene.HasVowelItem ? null : gameScene.VowelItem.GetBestCurrency(CurrencyType.Coins));
+            buttonBuyVowel.SetPrice(gameScene.HasVowelItem ? null : gameScene.VowelItem?.GetBestCurrency(CurrencyType.Coins));
+            buttonBuyVowelEnd.SetPrice(gameScene.HasVowelItem ? null : gameScene.VowelItem?.GetBestCurrency(CurrencyType.Coins));
         }
 
         buttonBuyVowel.SetLabel(!buttonBuyVowel.HasPrice ?  Singleton<Locales>.Instance.Get("WOFGame.UseVowelButton") : Singleton<Locales>.Instance.Get("WOFGame.BuyVowelButton"));
