@@ -79,8 +79,8 @@ public class WOFRoulette : Node
 		spinMaxAngle = angle + power * 360f;
 	}
 
-	/// Slows down onto the slice of the prize (or the slice under the pointer when there is none), at least one turn away;
-	/// a wheel without slices just slows down to rest
+	/// Slows down onto the slice of the prize (or the slice under the pointer when there is none), at least one turn away and
+	/// past the spin's full turns; a wheel without slices just slows down to rest
 	public void StopAtPrize(WOFPrize prize)
 	{
 		if (!Playing || stopping)
@@ -89,7 +89,7 @@ public class WOFRoulette : Node
 		}
 		stopSlice = SliceList.Count == 0 ? -1 : prize == null ? SliceAt(angle) : SliceIndexOf(prize);
 		var target = stopSlice < 0 ? angle : stopSlice * 360f / SliceList.Count;
-		var distance = Wrap(target - angle, 360f) + 360f;
+		var distance = Wrap(target - angle, 360f) + Mathf.Max(360f, Mathf.CeilToInt((spinMaxAngle - angle) / 360f) * 360f);
 		stopping = true;
 		stopFrom = angle;
 		stopDistance = distance;

@@ -103,9 +103,12 @@ namespace Game.Tests
         public void SpinningStopsTheWheelOnTheServersPrize()
         {
             using var t = new Table();
-            t.Spin();
+            // A strong spin (3 turns and more) makes all its turns though the prize comes at once.
+            bool spinMax = false;
+            t.Find("Roulette").GetComponent<WOFRoulette>().OnSpinMax += () => spinMax = true;
+            t.Spin(knob: 0.6f);
             Assert.Equal(500, t.Rival.Status.GetSFSObject("lastSpin").GetInt("amount"));
-            t.Until(() => t.Find("LetterChooser/LetterS") != null && t.Shows(Say("WOFSpeaker.ChooseConsonant", Say("WOFSpeaker.Prize.Points", 500))));
+            t.Until(() => t.Find("LetterChooser/LetterS") != null && t.Shows(Say("WOFSpeaker.ChooseConsonant", Say("WOFSpeaker.Prize.Points", 500))) && spinMax);
         }
 
         [SessionFact]
@@ -507,10 +510,11 @@ namespace Game.Tests
                 Until(() => Enabled("PowerBar/ButtonAction") && At("PowerBar", "PowerBarSpline/P1") && At("ButtonsPanel", "ButtonsPanelSpline/P1"));
             }
 
-            // The power bar's knob: the spin goes to the server and the wheel stops on its prize.
-            public void Spin()
+            // The power bar's knob (once past the knob fraction of the gauge): the spin goes to the server and the wheel stops on its prize.
+            public void Spin(float knob = 0)
             {
                 Play();
+                Until(() => Find("PowerBar/Knob").transform.localPosition.x >= knob);
                 int step = Rival.Step;
                 Tap("PowerBar/ButtonAction");
                 Until(() => Rival.Step > step && Rival.State != Choose);
