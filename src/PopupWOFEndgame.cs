@@ -88,6 +88,8 @@ public class PopupWOFEndgame : PopupEndGameBase
         podiumsData[i] = new PodiumData
         {
           totalPoints = totalPointsPerPlayer[i],
+          bet = bet,
+          numPlayers = numPlayers,
           UserVars = userVars[i],
           Winner = w == null ? results.Last().PlayerResults[i].Winner : w.Contains(i)
         };
@@ -252,7 +254,7 @@ public class PopupWOFEndgame : PopupEndGameBase
   public void InitAsEndRound(EndRoundData endRoundData)
   {
     isRoundsGame = true;
-    remainingTime = endRoundData.timeTilNextRound / 1000;
+    remainingTime = endRoundData.timeTilNextRound / 1000f;
     numPlayers = endRoundData.userVars.Length;
     InitLayoutCommon(numPlayers);
     ShowSpeaker(endRoundData.finalAnswer);

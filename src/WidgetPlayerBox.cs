@@ -36,7 +36,7 @@ public class WidgetPlayerBox : WidgetContainer
 	
 	protected int GetRemainingTurnTime()
 	{
-        return gameScene != null ? System.TimeSpan.FromMilliseconds(gameScene.turnTimeProgressLeft).Seconds : -1;
+        return gameScene != null ? (int)System.TimeSpan.FromMilliseconds(gameScene.turnTimeProgressLeft).TotalSeconds : -1;
 	}
 
 	public virtual void UpdateUserVariables(UserVariables userVariables, bool pairs, int order = -1)
