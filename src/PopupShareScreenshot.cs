@@ -8,9 +8,11 @@ using UnityEngine;
 /// </summary>
 public class PopupShareScreenshot : Popup
 {
+	private Texture2D texture;
+
 	public void Init(string screenshotPath)
 	{
-		var texture = new Texture2D(2, 2);
+		texture = new Texture2D(2, 2);
 		texture.LoadImage(File.ReadAllBytes(screenshotPath));
 		var screenshot = GetChildGameObject("SpriteScreenshot");
 		RenderUtils.ConvertToQuadMesh(screenshot, true);
@@ -27,5 +29,11 @@ public class PopupShareScreenshot : Popup
 				Close();
 			}
 		};
+	}
+
+	protected override void OnDie()
+	{
+		base.OnDie();
+		Destroy(texture);
 	}
 }

@@ -142,7 +142,7 @@ public class WOFGameScene : GameScene
     {
         get
         {
-            return GameStatus.PlayerStatus.Wilds == 0;
+            return GameStatus.PlayerStatus.Wilds > 0;
         }
     }
     public bool HasSuperWild
@@ -1145,7 +1145,7 @@ public class WOFGameScene : GameScene
     private void OnResolve()
     {
         Board.OnResolve(PrevGameState);
-        if (cheatIsSolvingPanel && cheatSolution.Length > 0)
+        if (cheatIsSolvingPanel && !string.IsNullOrEmpty(cheatSolution))
         {
             wofGameClient.BoardResolve(cheatSolution.ToCharArray(), Step);
         }

@@ -21,10 +21,10 @@ public class WaitingUsersPlayerBoxWidget : Node {
         
         ShowSelect(false);
         
+        hasAwoken = true;
+        
         user = new UserVariables();
         SetEmptyUser();
-        
-        hasAwoken = true;
     }
     
     protected override void OnStart()
