@@ -72,6 +72,21 @@ namespace Game.Tests
         }
 
         [SessionFact]
+        public void StoreWithoutPrivateGameAndVowelItemsStillCreatesAndPlaysTheGame()
+        {
+            // The create-game popup opens without the private game's item, and the turn's vowel button without the vowel's.
+            using var t = new Table(seat: false, setUp: s => s.Server.Data.Items = JsonSerializer.SerializeToElement(s.Server.Data.Items.EnumerateArray()
+                .Where(item => !new[] { "lobby.private.game", "wof.vowel" }.Contains(item.GetProperty("equipmentTypes")[0].GetString()))));
+            t.Create("ImageFastGame/CheckBox");
+            int boardExceptions = 0;
+            Application.LogCallback onLog = (condition, stackTrace, type) => boardExceptions += type == LogType.Exception && stackTrace.Contains("WOFBoard") ? 1 : 0;
+            Application.logMessageReceived += onLog;
+            t.Play();
+            Application.logMessageReceived -= onLog;
+            Assert.Equal(0, boardExceptions);
+        }
+
+        [SessionFact]
         public void RivalsTurnPlaysOnThePlayersTable()
         {
             using var t = new Table();
@@ -88,9 +103,12 @@ namespace Game.Tests
         public void SpinningStopsTheWheelOnTheServersPrize()
         {
             using var t = new Table();
-            t.Spin();
+            // A strong spin (3 turns and more) makes all its turns though the prize comes at once.
+            bool spinMax = false;
+            t.Find("Roulette").GetComponent<WOFRoulette>().OnSpinMax += () => spinMax = true;
+            t.Spin(knob: 0.6f);
             Assert.Equal(500, t.Rival.Status.GetSFSObject("lastSpin").GetInt("amount"));
-            t.Until(() => t.Find("LetterChooser/LetterS") != null && t.Shows(Say("WOFSpeaker.ChooseConsonant", Say("WOFSpeaker.Prize.Points", 500))));
+            t.Until(() => t.Find("LetterChooser/LetterS") != null && t.Shows(Say("WOFSpeaker.ChooseConsonant", Say("WOFSpeaker.Prize.Points", 500))) && spinMax);
         }
 
         [SessionFact]
@@ -492,10 +510,11 @@ namespace Game.Tests
                 Until(() => Enabled("PowerBar/ButtonAction") && At("PowerBar", "PowerBarSpline/P1") && At("ButtonsPanel", "ButtonsPanelSpline/P1"));
             }
 
-            // The power bar's knob: the spin goes to the server and the wheel stops on its prize.
-            public void Spin()
+            // The power bar's knob (once past the knob fraction of the gauge): the spin goes to the server and the wheel stops on its prize.
+            public void Spin(float knob = 0)
             {
                 Play();
+                Until(() => Find("PowerBar/Knob").transform.localPosition.x >= knob);
                 int step = Rival.Step;
                 Tap("PowerBar/ButtonAction");
                 Until(() => Rival.Step > step && Rival.State != Choose);
