@@ -64,7 +64,7 @@ public class PopupLogin : Popup
 
     private bool LooksLikePhone()
     {
-        return emailOrPhone.All(char.IsDigit);
+        return IsNotEmpty() && emailOrPhone.All(char.IsDigit);
     }
 
     private void BeforeLoginPlayer()
@@ -77,7 +77,8 @@ public class PopupLogin : Popup
             {
                 if (!string.IsNullOrEmpty(error))
                 {
-                    OpenErrorPopup(Locales.GetInstance().Get("PopupLoading.connecting"));
+                    CloseLoadingPopup();
+                    OpenErrorPopup(Locales.GetInstance().Get("PSLoginError.error"));
                     return;
                 }
                 emailOrPhone = $"{countryCode}-{emailOrPhone}";
@@ -101,7 +102,7 @@ public class PopupLogin : Popup
 
     private bool ValidateMail()
     {
-        var regEx = new Regex(@"[A-Z0-9a-z._%+-]+@[A-Za-z0-9.-]+\.[A-Za-z]{2,4}");
+        var regEx = new Regex(@"^[A-Z0-9a-z._%+-]+@[A-Za-z0-9.-]+\.[A-Za-z]{2,}$");
         return regEx.IsMatch(emailOrPhone);
     }
 

@@ -86,7 +86,7 @@ public class PopupSignUp : TaldaRio.Popup {
 
 	private bool LooksLikePhone()
 	{
-		return this.emailOrPhone.ToCharArray().All((char c) => char.IsDigit(c));
+		return this.emailOrPhone.Length > 0 && this.emailOrPhone.ToCharArray().All((char c) => char.IsDigit(c));
 	}
 
 	private void BeforeRegisterPlayer()
@@ -99,7 +99,8 @@ public class PopupSignUp : TaldaRio.Popup {
 			{
 				if (!string.IsNullOrEmpty(error))
 				{
-					this.OpenErrorPopup(TaldaRio.Singleton<TaldaRio.Locales, TaldaRio.SingletonNoFeatures>.GetInstance().Get("PopupLoading.connecting", new object[0]));
+					this.CloseLoadingPopup();
+					this.OpenErrorPopup(TaldaRio.Singleton<TaldaRio.Locales, TaldaRio.SingletonNoFeatures>.GetInstance().Get("PSLoginError.error5", new object[0]));
 					return;
 				}
 				TaldaRio.PSLog.L(TaldaRio.CommonLogCategories.AccountKitAuth, true).Invoke(TaldaRio.PSLog.Format("################## emailOrPhone: " + this.emailOrPhone, new object[0]));
@@ -132,7 +133,7 @@ public class PopupSignUp : TaldaRio.Popup {
 
 	private bool ValidateMail()
 	{
-		return new System.Text.RegularExpressions.Regex("[A-Z0-9a-z._%+-]+@[A-Za-z0-9.-]+\\.[A-Za-z]{2,4}").IsMatch(this.emailOrPhone);
+		return new System.Text.RegularExpressions.Regex("^[A-Z0-9a-z._%+-]+@[A-Za-z0-9.-]+\\.[A-Za-z]{2,}$").IsMatch(this.emailOrPhone);
 	}
 
 	private bool ValidateUsername()

@@ -63,11 +63,14 @@ namespace Game.Tests
         {
             using (var session = new GameSession())
             {
-                EnterLogin(session, "nobody");
-                WaitForPopup(session, "PopupError");
-                Assert.Equal(Locale("SignUpErrors.badLogin"), Text(session, "PopupError(Clone)/LabelText"));
-                CloseError(session);
-                session.Tap("PopupLogin(Clone)/ButtonClose");
+                foreach (var entry in new[] { string.Empty, "nobody" })
+                {
+                    EnterLogin(session, entry);
+                    WaitForPopup(session, "PopupError");
+                    Assert.Equal(Locale("SignUpErrors.badLogin"), Text(session, "PopupError(Clone)/LabelText"));
+                    CloseError(session);
+                    session.Tap("PopupLogin(Clone)/ButtonClose");
+                }
 
                 session.LogIn("player1");
                 Assert.Equal("LobbyScene", session.Scene);
@@ -111,12 +114,15 @@ namespace Game.Tests
             using (var session = new GameSession())
             {
                 session.Tap("LoginButtons/EmailGroup/ButtonSignUp");
-                session.Tap("PopupSignUp(Clone)/TextFieldMail");
-                session.Player.Type("not-a-mail");
-                session.Tap("PopupSignUp(Clone)/ButtonCreate");
-                WaitForPopup(session, "PopupError");
-                Assert.Equal(Locale("SignUpErrors.mail"), Text(session, "PopupError(Clone)/LabelText"));
-                CloseError(session);
+                foreach (var mail in new[] { string.Empty, "not-a-mail" })
+                {
+                    session.Tap("PopupSignUp(Clone)/TextFieldMail");
+                    session.Player.Type(mail);
+                    session.Tap("PopupSignUp(Clone)/ButtonCreate");
+                    WaitForPopup(session, "PopupError");
+                    Assert.Equal(Locale("SignUpErrors.mail"), Text(session, "PopupError(Clone)/LabelText"));
+                    CloseError(session);
+                }
 
                 session.Tap("PopupSignUp(Clone)/TextFieldMail");
                 session.Player.Type(new string('\b', 10) + "x@example.com\n"); // done: the name comes from the mail, "x"
