@@ -51,7 +51,7 @@ public class StoreBandWidget : WidgetContainer
 			if (bonus >= 1000)
 			{
 				int roundTo = Convert.ToInt32(Mathf.Pow(10, (Mathf.RoundToInt(Mathf.Log10(bonus)) -1)));
-				bonus = Mathf.RoundToInt(bonus / roundTo) * roundTo;
+				bonus = Mathf.RoundToInt((float)bonus / roundTo) * roundTo;
 			}
 			
 			int total = amount - bonus;
@@ -236,13 +236,12 @@ public class StoreBandWidget : WidgetContainer
 		return new Cont.ContT<ISFSArray>((callback) => {
 			SubscribeToServerExtension("currency.packs", (parameters) => {
 				
-				GameController.Instance.Client.UnregisterServerListener(this, "currency.packs");
-				
 				if (!parameters.ContainsKey("zone") || parameters.GetString("zone", string.Empty) != @boacompraRequestZone)
 				{
-					callback(null);
 					return;
 				}
+				
+				GameController.Instance.Client.UnregisterServerListener(this, "currency.packs");
 				
 				if (parameters.GetString("pm", string.Empty) == "BOACOMPRA")
 				{
@@ -276,6 +275,9 @@ public class StoreBandWidget : WidgetContainer
 		var requestPacks = RequestBoaCompraPacks(country, packCurrencyType.Value);
 		
 		var result = requestPacks.MapCont(packs => {
+			
+			if (packs == null)
+				return null;
 			
 			// Find pack with the closest amount or return null if there are none
 			return packs.Cast<ISFSObject>()
