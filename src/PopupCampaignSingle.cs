@@ -34,7 +34,7 @@ public class PopupCampaignSingle : PopupCampaign
 		long dateEnd = campaign.GetLong("df", 0L);
 		var labelTimeLeft = GetChildLabel("LabelTimeLeft");
 		labelTimeLeft.SetActive(dateEnd > serverTime);
-		labelTimeLeft.text = TimeSpan.FromMilliseconds(Math.Max(0L, dateEnd - serverTime)).ToString(@"hh\:mm\:ss");
+		labelTimeLeft.text = TimeSpan.FromMilliseconds(Math.Max(0L, dateEnd - serverTime)).ToString(@"d\.hh\:mm\:ss");
 
 		var packs = campaign.GetArray("pk", null);
 		var band = GetChildWidget<StoreBandWidget>("StoreBandWidget");

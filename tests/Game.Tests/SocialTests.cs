@@ -422,11 +422,13 @@ namespace Game.Tests
         {
             using (var session = new GameSession())
             {
-                session.Server.Data.Campaigns = JsonDocument.Parse("{\"c\":[{\"id\":5,\"di\":0,\"title\":\"Big sale\",\"text\":\"Coins for less\"}],"
-                    + "\"a\":[{\"id\":50,\"c\":[5],\"ts\":1,\"z\":0}],\"pk\":[]}").RootElement;
+                long endsInTwoDaysAndThreeHours = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + (long)TimeSpan.FromHours(51).TotalMilliseconds;
+                session.Server.Data.Campaigns = JsonDocument.Parse("{\"c\":[{\"id\":5,\"di\":0,\"title\":\"Big sale\",\"text\":\"Coins for less\",\"df\":"
+                    + endsInTwoDaysAndThreeHours + "}],\"a\":[{\"id\":50,\"c\":[5],\"ts\":1,\"z\":0}],\"pk\":[]}").RootElement;
                 session.LogIn("player1");
                 session.WaitFor(() => PopupIs(session, "PopupCampaignSingle"));
                 Assert.Contains("Big sale", Text(session));
+                Assert.Contains("LabelTimeLeft: 2.02:5", Text(session));
                 session.Tap("PopupCampaignSingle(Clone)/ButtonAccept");
                 session.WaitFor(() => !PopupIs(session, "PopupCampaignSingle"));
 
