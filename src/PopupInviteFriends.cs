@@ -296,6 +296,7 @@ public class PopupInviteFriends : Popup
         int timesToSendInvitation = this.friendsToInvite.Count;
         
         List<string> auxiliaryList = new List<string>();
+        int timesAnswered = 0;
 
         for (int i = 0; i < timesToSendInvitation; i++) {
 
@@ -305,20 +306,33 @@ public class PopupInviteFriends : Popup
             }
             
             auxiliaryList = this.friendsToInvite[i];
+            string[] friendsOfRequest = auxiliaryList.ToArray();
             
             
             PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.GetInstance().FBController.SendInvitation(
                 Locales.GetInstance().Get("Facebook.Invitation"),
-                auxiliaryList.ToArray(),
-                callback
+                friendsOfRequest,
+                (sent) => {
+                    if (!sent) {
+                        totalFriendsInvited.RemoveAll(friend => Array.IndexOf(friendsOfRequest, friend) >= 0);
+                    }
+                    timesAnswered++;
+                    callback(sent);
+                }
             );
             
 			auxiliaryList.Clear();
             
         }
         
+        while (timesAnswered < timesToSendInvitation) {
+            yield return null;
+        }
+        
         if (totalFriendsInvited.Count > 0) {
             this.OnInviteSuccess(string.Empty, totalFriendsInvited);
+        } else if (timesToSendInvitation > 0) {
+            this.OnInviteFailure(new Exception("The invitation was not sent"));
         } else {
             this.OnInviteCancel();
         }
