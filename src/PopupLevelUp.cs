@@ -104,7 +104,7 @@ public class PopupLevelUp : Popup
                 friendAfterObj.SetActive(true);
                 this.friendAfterText.text = friend.Nickname;
                 this.GetChildLabel("LabelUserAfterLevel").text = friend.Level.ToString();
-                avatarAfter.InitImage(friend.TalsavikId, 1.3f, 1.3f, 0f, Vector2.zero, "Game popups", avatarBefore.GetComponent<tk2dSprite>().SortingOrder - 1);
+                avatarAfter.InitImage(friend.TalsavikId, 1.3f, 1.3f, 0f, Vector2.zero, "Game popups", avatarAfter.GetComponent<tk2dSprite>().SortingOrder - 1);
             }
             
             if ((found_level_before) && (found_level_after)) {

@@ -143,8 +143,6 @@ public class RankingPlayerWidget : Node
 	
 	void OnFriendsUpdated()
 	{
-		gameClient.Player.OnFriendsUpdated -= OnFriendsUpdated;
-		
 		for (int i = 0; i < gameClient.Player.Friends.Count; i++)
 		{
 			Friend f = gameClient.Player.Friends[i];

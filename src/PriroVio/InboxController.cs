@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System;
+using System.Linq;
 using XUPorterJSON;
 using TaldaRio.UI.UITypes;
 using TaldaRio.UI;
@@ -201,6 +202,10 @@ namespace PriroVio
                 clearMemCache = clearMessages;
                 Invoke("SaveMessageList", 5f);
             }
+            else if (clearMessages)
+            {
+                clearMemCache = true;
+            }
         }
 
         private UnityEngine.Object lockObj = new UnityEngine.Object();
@@ -227,7 +232,7 @@ namespace PriroVio
                                     Hashtable messages = hash["messages"] as Hashtable;
 
                                     MessageList.Clear();
-                                    foreach (DictionaryEntry entry in messages)
+                                    foreach (DictionaryEntry entry in messages.Cast<DictionaryEntry>().OrderBy(saved => Convert.ToInt32(saved.Key)))
                                     {
                                         InboxMessage message = new InboxMessage(entry.Value as Hashtable);
 
@@ -441,7 +446,7 @@ namespace PriroVio
             lock (lockObj)
             {
 
-                int beginIndex = MessageList.Count <= 0 ? 0 : MessageList.Count - 1;
+                int beginIndex = MessageList.Count;
                 int startingSize = MessageList.Count;
                 for (int i = pendingMessageList.Count - 1; i >= 0; --i)
                 {
@@ -498,7 +503,7 @@ namespace PriroVio
                     UpdateUnreadCountNoLock();
                     if (OnNewMessages != null)
                     {
-                        OnNewMessages(beginIndex, MessageList.Count);
+                        OnNewMessages(beginIndex, MessageList.Count - beginIndex);
                     }
                 }
             }

@@ -239,7 +239,7 @@ namespace PriroVio
         if (pendingMessages.Count > 0)
         {
           // Spawn more messages.
-          for(int i = Mathf.Max(0, pendingMessages.Count - 1 - SPAWN_RATE), n = pendingMessages.Count - 1; n >= i; n--)
+          for(int i = Mathf.Max(0, pendingMessages.Count - SPAWN_RATE), n = pendingMessages.Count - 1; n >= i; n--)
           {
             // Spawn a message!
             if (pendingMessages[n] != null)
