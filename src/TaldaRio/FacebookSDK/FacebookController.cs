@@ -72,7 +72,7 @@ namespace TaldaRio.FacebookSDK
 
         #region Initializer
         string graphAPIVersion;
-        static Uri appLink;
+        static Uri lastAppLink;
 
         public void Init(System.Action onComplete, string appId, string authResponse = null)
         {
@@ -155,9 +155,9 @@ namespace TaldaRio.FacebookSDK
         {
             FBWrapper.GetAppLink(delegate(Uri deepLink) 
             {
-                if (deepLink != default(Uri) && !deepLink.Equals(default(Uri)) && !deepLink.Equals(appLink))
+                if (deepLink != default(Uri) && !deepLink.Equals(default(Uri)) && !deepLink.Equals(lastAppLink))
                 {
-                    appLink = deepLink;
+                    lastAppLink = deepLink;
                     HTTPClient.ResolveUrl(deepLink.AbsoluteUri, (string redirectLocation)=>
                     {
                         try
