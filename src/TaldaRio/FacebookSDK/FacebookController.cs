@@ -166,7 +166,7 @@ namespace TaldaRio.FacebookSDK
 
                             string json = DeepLink.NullChain((link) => UriUtils.TryParseQueryArgs(link, true)).NullChain((args) => args.GetOrDefault("al_applink_data",null));
                             var jsonAsList = json.NullChain(MiscExt.FromJSONString);
-                            DeepLinkArgs = (Dictionary<string, string>) jsonAsList.NullChain(MiscExt.ToDictionary<string, string>);
+                            DeepLinkArgs = jsonAsList.NullChain(MiscExt.ToDictionary<string, string>);
                             DeepLinkArgs = DeepLinkArgs ?? DeepLink.NullChain((link) => UriUtils.TryParseQueryArgs(link, true));
                             DeepLinkArgs = DeepLinkArgs ?? new Dictionary<string, string>();
 
@@ -654,7 +654,7 @@ namespace TaldaRio.FacebookSDK
             string title = Locales.Instance.Get("FacebookFeed.placeholder1-title", gameName_Beautified);
             string description = Locales.Instance.Get("FacebookFeed.placeholder1-body", gameName_Beautified);
 
-            PostFeed(title, description, (FacebookDelegate<IShareResult>)((IShareResult r) => {
+            PostFeed(title, description, (IShareResult r) => {
                 if (fDelegate != null) {
                     fDelegate(r);
                 }
@@ -662,7 +662,7 @@ namespace TaldaRio.FacebookSDK
                     // NOTE: Validation should not be handles like this.
                     PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.RequestLobbyAction("social.share", 1, -1);
                 }
-            }));
+            });
         }
 
         public static void PostFeedWithPermission(string title, string description, Action<bool> Callback = null)
