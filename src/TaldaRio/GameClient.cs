@@ -151,7 +151,7 @@ namespace TaldaRio
         /// <summary>
         /// Minimum coins required to enter a coins game
         /// </summary>
-        public int MinCoinsGame = (int)5000;
+        public int MinCoinsGame = 5000;
 
         /// <summary>
         /// Profile level ranges
