@@ -2418,8 +2418,6 @@ namespace TaldaRio
             GameClient gc = GameClient.Instance;
             if (tournament != null && tournament.Rounds != null && tournament.Rounds.Count > 0)
             {
-                long adjustedNow = gc.AdjustedServerTime;
-
                 nextRound = 0;
                 for (int j = 0; j < tournament.Rounds.Count; j++)
                 {

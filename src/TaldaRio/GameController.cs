@@ -192,7 +192,6 @@ namespace TaldaRio
         void Update(){
             if (Application.isPlaying)
             {
-                var controller = Application.isPlaying ? GameController.Instance : null;
                 if (refreshUpdateHandlersList)
                 {
                     refreshUpdateHandlersList = false;
