@@ -90,8 +90,7 @@ namespace TaldaRio {
             }
 
             public static string AddToUrl (string url) {
-                string result = url.BuildURL (Dict);
-                return result;
+                return url.BuildURL (Dict);
             }
 
             public static Dictionary<string, string> AddToFormData (Dictionary<string, string> formData) {

@@ -431,7 +431,6 @@ namespace TaldaRio {
 
 		/// Sets the price of this item in a given currency
 		public void SetPrice(CurrencyType currency, int? amount) {
-			CurrencyType currencyType = currency; 
 			long? val;
 
 			if ( amount.HasValue )
@@ -439,7 +438,7 @@ namespace TaldaRio {
 			else
 				val = default ( long? );
 
-			SetPrice (currencyType, val);
+			SetPrice (currency, val);
 		}
 		
 		/// Sets the price of this item in a given currency

@@ -619,14 +619,12 @@ namespace TaldaRio
         public long GetGoalTime(float turnTimeInSeconds)
         {
             long currentMilliSeconds = TimeUtils.CurrentTimeMillis();
-            long goalTime = currentMilliSeconds + Convert.ToInt64(Mathf.Floor(turnTimeInSeconds)) * 1000;
-            return goalTime;
+            return currentMilliSeconds + Convert.ToInt64(Mathf.Floor(turnTimeInSeconds)) * 1000;
         }
 
         public long GetOffsetedTimeSpanInMiliSeconds(long timeSpan)
         {
-            long modifiedTimeSpan = TimeOffset + timeSpan;
-            return modifiedTimeSpan;
+            return TimeOffset + timeSpan;
         }
         
         /// <summary>
@@ -634,15 +632,13 @@ namespace TaldaRio
         /// </summary>
         public int GetOffsetedTimeSpanInSeconds(float timeSpan)
         {
-            int modifiedTimeSpan = Convert.ToInt32(TimeSpan.FromMilliseconds(TimeOffset).TotalSeconds + timeSpan);
-            return modifiedTimeSpan;
+            return Convert.ToInt32(TimeSpan.FromMilliseconds(TimeOffset).TotalSeconds + timeSpan);
         }
 
         public long GetOffsetedGoalTime(float turnTimeInSeconds)
         {
             long currentMilliSeconds = TimeUtils.CurrentTimeMillis();
-            long goalTime = currentMilliSeconds + Convert.ToInt64(Mathf.Floor(turnTimeInSeconds)) * 1000 + TimeOffset;
-            return goalTime;
+            return currentMilliSeconds + Convert.ToInt64(Mathf.Floor(turnTimeInSeconds)) * 1000 + TimeOffset;
         }
 
         public void DumpServerTime()
@@ -957,8 +953,7 @@ namespace TaldaRio
         {
             Room room = smartfox.LastJoinedRoom;
             RoomVariable gameStartedVar = (room == null ? null : room.GetVariable("$GS"));
-            string gameStarted = (gameStartedVar == null ? null : gameStartedVar.GetStringValue());
-            return gameStarted;
+            return (gameStartedVar == null ? null : gameStartedVar.GetStringValue());
         }
 
         public int GetMaxPlayersInRoom()
@@ -1282,8 +1277,7 @@ namespace TaldaRio
 
         private SmartFox CreateSmartFoxInstance()
         {
-            SmartFox sfs = null;
-            sfs = new SmartFox();
+            SmartFox sfs = new SmartFox();
             AddEventListeners(sfs);
             PSLog.L(CommonLogCategories.SmartFox).Invoke(PSLog.Format("instance created v{0}", sfs.Version));
 
