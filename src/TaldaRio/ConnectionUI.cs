@@ -95,8 +95,8 @@ namespace TaldaRio {
         }
 
         private static string GetLoginSceneName () {
-            var o = ProjectSettings.GetInstance ().SceneSettings.LoginSceneName;
-            return string.IsNullOrEmpty (o) ? "LoginScene" : o;
+            var loginSceneName = ProjectSettings.GetInstance ().SceneSettings.LoginSceneName;
+            return string.IsNullOrEmpty (loginSceneName) ? "LoginScene" : loginSceneName;
         }
 
         static void GoToLoginAndError (string key) {

@@ -253,7 +253,7 @@ namespace TaldaRio
 
                 if (data != null)
                 {
-                    cachedSender = data.GetArray(0, null).NullChain(data1 => new RankExtract(data1));
+                    cachedSender = data.GetArray(0, null).NullChain(senderData => new RankExtract(senderData));
                 }
             }
 
