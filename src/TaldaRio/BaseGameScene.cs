@@ -95,7 +95,7 @@ namespace TaldaRio {
 					return true;
 				}
 			}
-			return base.OnCheckValidMessage(msg, chatLocale);;
+			return base.OnCheckValidMessage(msg, chatLocale);
 		}
 
 		public override Scene.SceneType GetSceneType() {
