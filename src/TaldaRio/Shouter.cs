@@ -138,11 +138,11 @@ namespace TaldaRio
             {
                 ShouterBank bank = shouterBanks[i];
                 String[] keys = bank.GetKeys();
-                for (int flag = 0; flag < keys.Length; flag++)
+                for (int index = 0; index < keys.Length; index++)
                 {
-                    if (bank.HasShout(keys[flag]))
+                    if (bank.HasShout(keys[index]))
                     {
-                        bankLUT[keys[flag]] = bank;
+                        bankLUT[keys[index]] = bank;
 
                         clipReferenceMap.AddRange(bank.GetClips());
                     }
