@@ -173,11 +173,11 @@ namespace TaldaRio {
 
 			if (LoadingScreenTemplate)
 			{
-				GameObject loadingsrento = Instantiate(LoadingScreenTemplate) as GameObject;
-				LoadingSreen = loadingsrento.GetComponent<LoadingSreenManager>();
+				GameObject loadingScreen = Instantiate(LoadingScreenTemplate) as GameObject;
+				LoadingSreen = loadingScreen.GetComponent<LoadingSreenManager>();
 				if (!LoadingSreen)
 				{
-					Utils.Destroy(loadingsrento);
+					Utils.Destroy(loadingScreen);
 				}
 			}
 
@@ -1399,10 +1399,10 @@ namespace TaldaRio {
 			
 			if (room != null && changedVars != null) {
 				foreach (string varName in changedVars) {
-					RoomVariable uservar = room.GetVariable(varName);
+					RoomVariable roomVar = room.GetVariable(varName);
 					
-					if (uservar != null)
-						OnRoomChangedVariable(uservar, varName);
+					if (roomVar != null)
+						OnRoomChangedVariable(roomVar, varName);
 				}
 			}
 		}
