@@ -301,10 +301,10 @@ namespace TaldaRio
 
         private IEnumerator PerformOutro()
         {
-            var introTasks = 1;
-            HideLoadingPopup(() => { introTasks--; });
+            var outroTasks = 1;
+            HideLoadingPopup(() => { outroTasks--; });
             HideLoadingDim();
-            while (introTasks > 0)
+            while (outroTasks > 0)
                 yield return null;
         }
 
