@@ -270,9 +270,9 @@ namespace TaldaRio
                         buttonGuestLogin.OnTouched = delegate
                         {
                             //check if guest account exists
-                            var userAccounts = PlayerPrefs.HasKey("guest.email");
+                            var hasGuestAccount = PlayerPrefs.HasKey("guest.email");
                             SetLoading(true);
-                            if (userAccounts)
+                            if (hasGuestAccount)
                             {
                                 TalsavikAuthentication.Login(PlayerPrefs.GetString("guest.email"),
                                     PlayerPrefs.GetString("guest.pass"),
