@@ -185,12 +185,12 @@ namespace TaldaRio
 			return (other.transform.position - transform.position).sqrMagnitude < threshold * threshold;
 		}
 
-		public float SqrtDistTo(Vector2 point)
+		public float SqrDistTo(Vector2 point)
 		{
 			return (point - (Vector2)transform.position).sqrMagnitude;
 		}
 
-		public float SqrtDistTo(Widget other)
+		public float SqrDistTo(Widget other)
 		{
 			return ((Vector2)(other.transform.position - transform.position)).sqrMagnitude;
 		}
