@@ -1596,7 +1596,7 @@ namespace TaldaRio
                     serverCommands.Add(new ServerCommand("UserVariablesInitialized", null));
                 }
                 if (Player != null && evt.Params.Contains("changedVars"))
-                    Player.UpdateUservariables(user, ((ArrayList)evt.Params["changedVars"]).To<string>());
+                    Player.UpdateUserVariables(user, ((ArrayList)evt.Params["changedVars"]).To<string>());
             }
         }
 

@@ -52,7 +52,7 @@ namespace TaldaRio
             RaiseUserVariablesUpdated(true);
         }
 
-        public void UpdateUservariables(SFSUser user, List<string> changedVars)
+        public void UpdateUserVariables(SFSUser user, List<string> changedVars)
         {
             UserVariables.UpdateUser(user, changedVars);
             RaiseUserVariablesUpdated(true);
