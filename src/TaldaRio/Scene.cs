@@ -266,8 +266,7 @@ namespace TaldaRio {
 
 		protected virtual bool OnCheckValidMessage(WidgetChat.LoggedChatMessage msg, string chatLocale) {
 			var loc = msg.Locale;
-			var value = loc.ToLower().StartsWith(chatLocale) || loc.EqualsIgnoreCase(chatLocale);
-			return value;
+			return loc.ToLower().StartsWith(chatLocale) || loc.EqualsIgnoreCase(chatLocale);
 		}
 
 		protected override void OnStart() {
