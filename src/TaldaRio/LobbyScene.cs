@@ -128,8 +128,7 @@ namespace TaldaRio
         private void DownloadPlayerProfilePicture()
         {
             Avatar playerAvatar = GetAvatar("PlayerAvatar");
-            float width;
-            width = playerAvatar.GetComponent<Renderer>().bounds.size.x;
+            float width = playerAvatar.GetComponent<Renderer>().bounds.size.x;
             float height = playerAvatar.GetComponent<Renderer>().bounds.size.y;
             playerAvatar.InitImage(gameClient.GetPlayerTalsavikId(), 0.56f, 0.56f, 0.0f,
                 new Vector3(width * 0.05f, height * 0.055f, 0), "UI",

@@ -307,8 +307,7 @@ namespace TaldaRio {
 		/// </summary>
 		protected virtual IEnumerator OnLoadRequiredAssetBundles() {
 			if (PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.InitialMasterBundle != null) {
-				var requiredBundles = new List<AssetBundleManager.BundleConfig>();
-				requiredBundles = GetRequiredBundles();
+				var requiredBundles = GetRequiredBundles();
 
 				if (requiredBundles != null && requiredBundles.Count > 0) {
 					PSLog.L(CommonLogCategories.AssetBundles, true)(PSLog.Format("Loading required scene bundles"));

@@ -220,8 +220,7 @@ namespace TaldaRio
             playNew = (desiredVolume != currentVolume);
 
             AudioSource fadeOutSource = null;
-            AudioSource audioSource = null;
-            audioSource = LoadShout(shout, true);
+            AudioSource audioSource = LoadShout(shout, true);
             if (audioSource != null && audioSource.clip)
             {
                 if ((this.bgSource == null || this.bgSource.clip == null || (this.bgSource &&
