@@ -1590,7 +1590,7 @@ namespace TaldaRio
                     serverCommands.Add(new ServerCommand("UserVariablesInitialized", null));
                 }
                 if (Player != null && evt.Params.Contains("changedVars"))
-                    Player.UpdateUservariables(user, ((ArrayList)evt.Params["changedVars"]).To<string>());
+                    Player.UpdateUserVariables(user, ((ArrayList)evt.Params["changedVars"]).To<string>());
             }
         }
 

@@ -173,11 +173,11 @@ namespace TaldaRio {
 
 			if (LoadingScreenTemplate)
 			{
-				GameObject loadingsrento = Instantiate(LoadingScreenTemplate) as GameObject;
-				LoadingSreen = loadingsrento.GetComponent<LoadingSreenManager>();
+				GameObject loadingScreen = Instantiate(LoadingScreenTemplate) as GameObject;
+				LoadingSreen = loadingScreen.GetComponent<LoadingSreenManager>();
 				if (!LoadingSreen)
 				{
-					Utils.Destroy(loadingsrento);
+					Utils.Destroy(loadingScreen);
 				}
 			}
 
@@ -266,8 +266,7 @@ namespace TaldaRio {
 
 		protected virtual bool OnCheckValidMessage(WidgetChat.LoggedChatMessage msg, string chatLocale) {
 			var loc = msg.Locale;
-			var value = loc.ToLower().StartsWith(chatLocale) || loc.EqualsIgnoreCase(chatLocale);
-			return value;
+			return loc.ToLower().StartsWith(chatLocale) || loc.EqualsIgnoreCase(chatLocale);
 		}
 
 		protected override void OnStart() {
@@ -308,8 +307,7 @@ namespace TaldaRio {
 		/// </summary>
 		protected virtual IEnumerator OnLoadRequiredAssetBundles() {
 			if (PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.InitialMasterBundle != null) {
-				var requiredBundles = new List<AssetBundleManager.BundleConfig>();
-				requiredBundles = GetRequiredBundles();
+				var requiredBundles = GetRequiredBundles();
 
 				if (requiredBundles != null && requiredBundles.Count > 0) {
 					PSLog.L(CommonLogCategories.AssetBundles, true)(PSLog.Format("Loading required scene bundles"));
@@ -1399,10 +1397,10 @@ namespace TaldaRio {
 			
 			if (room != null && changedVars != null) {
 				foreach (string varName in changedVars) {
-					RoomVariable uservar = room.GetVariable(varName);
+					RoomVariable roomVar = room.GetVariable(varName);
 					
-					if (uservar != null)
-						OnRoomChangedVariable(uservar, varName);
+					if (roomVar != null)
+						OnRoomChangedVariable(roomVar, varName);
 				}
 			}
 		}

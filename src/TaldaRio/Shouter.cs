@@ -138,11 +138,11 @@ namespace TaldaRio
             {
                 ShouterBank bank = shouterBanks[i];
                 String[] keys = bank.GetKeys();
-                for (int flag = 0; flag < keys.Length; flag++)
+                for (int index = 0; index < keys.Length; index++)
                 {
-                    if (bank.HasShout(keys[flag]))
+                    if (bank.HasShout(keys[index]))
                     {
-                        bankLUT[keys[flag]] = bank;
+                        bankLUT[keys[index]] = bank;
 
                         clipReferenceMap.AddRange(bank.GetClips());
                     }
@@ -220,8 +220,7 @@ namespace TaldaRio
             playNew = (desiredVolume != currentVolume);
 
             AudioSource fadeOutSource = null;
-            AudioSource audioSource = null;
-            audioSource = LoadShout(shout, true);
+            AudioSource audioSource = LoadShout(shout, true);
             if (audioSource != null && audioSource.clip)
             {
                 if ((this.bgSource == null || this.bgSource.clip == null || (this.bgSource &&
