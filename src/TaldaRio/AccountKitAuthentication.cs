@@ -56,7 +56,7 @@ namespace TaldaRio {
                 });
             }
             BaseAuthentication.LogSecret (CommonLogCategories.AccountKitAuth, "Credentials", uri);
-            PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance ().Get (uri, response => TalsavikAuthentication.Answer (TOKEN_KEY, response, onSuccess, onError), 30.0f);
+            PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance ().Get (uri, response => TalsavikAuthentication.Answer (TOKEN_KEY, response, onSuccess, onError), GameController.PS_WWW_TIMEOUT);
         }
     }
 }

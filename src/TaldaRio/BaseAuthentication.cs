@@ -22,7 +22,7 @@ namespace TaldaRio {
                 } else {
                     TalsavikCredentials.Parse (response.Data).Match (onError, onSuccess);
                 }
-            }, 30.0f);
+            }, GameController.PS_WWW_TIMEOUT);
 
         }
 

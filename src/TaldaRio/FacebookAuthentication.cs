@@ -139,7 +139,7 @@ namespace TaldaRio {
                         onSuccess (credentials);
                     });
                 }
-            }, 30.0f);
+            }, GameController.PS_WWW_TIMEOUT);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace TaldaRio {
                 string uri = string.Format ("{0}/gplus/game/code/{1}/", uriBase, Uri.EscapeDataString (user.AuthCode));
                 uri = BaseAuthentication.ExtraParams.AddToUrl (uri);
                 BaseAuthentication.LogSecret (CommonLogCategories.Auth, "Credentials", uri);
-                PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance ().Get (uri, response => TalsavikAuthentication.Answer (TOKEN_KEY, response, onSuccess, onError), 30.0f);
+                PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance ().Get (uri, response => TalsavikAuthentication.Answer (TOKEN_KEY, response, onSuccess, onError), GameController.PS_WWW_TIMEOUT);
             });
         }
     }

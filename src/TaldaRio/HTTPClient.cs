@@ -426,7 +426,7 @@ namespace TaldaRio {
         }
 
 
-        public static void ResolveUrl(string url, Action<string> onResolve, float timeout = 30f) {
+        public static void ResolveUrl(string url, Action<string> onResolve, float timeout = GameController.PS_WWW_TIMEOUT) {
             var lowerUrl = url.ToLowerInvariant();
 
             if (!lowerUrl.StartsWith("http://") && !lowerUrl.StartsWith("https://")) {

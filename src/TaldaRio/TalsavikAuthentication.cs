@@ -64,7 +64,7 @@ namespace TaldaRio {
             string uriBase = PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.GameHost;
             string uri = string.Format ("{0}/api/platform/{1}/{2}/{3}", uriBase, action, BaseAuthentication.ExtraParams.GameName, BaseAuthentication.ExtraParams.Environment);
             PSLog.L (CommonLogCategories.Auth).Invoke (PSLog.Format ("Talsavik {0}: {1}", action, formData["email"]));
-            HTTPClient.SendFormStatic (uri, BaseAuthentication.ExtraParams.AddToFormData (formData), response => Answer (TOKEN_KEY, response, onSuccess, onError), null, 30.0f);
+            HTTPClient.SendFormStatic (uri, BaseAuthentication.ExtraParams.AddToFormData (formData), response => Answer (TOKEN_KEY, response, onSuccess, onError), null, GameController.PS_WWW_TIMEOUT);
         }
     }
 }
