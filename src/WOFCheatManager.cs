@@ -16,12 +16,11 @@ public class WOFCheatManager : Popup
   public static void SendNextPrize(int position)
   {
     var gc = GameClient.Instance;
-    var type = 2;
     var args = new Hashtable
     {
       { "position", position }
     };
-    gc.SendAdminCommand(new GameClient.AdminCommand((GameClient.AdminCommandType)type, args));
+    gc.SendAdminCommand(new GameClient.AdminCommand(GameClient.AdminCommandType.GameCommand1, args));
   }
 
   public static void SendSolution()
