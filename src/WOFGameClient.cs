@@ -74,7 +74,7 @@ public class WOFGameClient : GameClient
 	public override void OnGiftsReceived(List<TaldaRio.Gift> pendingGifts)
 	{
 		base.OnGiftsReceived(pendingGifts);
-		TaldaRio.Scene currentScene = !(GameController.Instance != null) ? (TaldaRio.Scene) null : GameController.Instance.CurrentScene;
+		TaldaRio.Scene currentScene = !(GameController.Instance != null) ? null : GameController.Instance.CurrentScene;
 		if (!currentScene || !currentScene.IsGame)
 			return;
 		for (int index = pendingGifts.Count - 1; index >= 0; --index)
@@ -97,7 +97,7 @@ public class WOFGameClient : GameClient
 	protected override void OnPlayerBenefitsUpdated()
 	{
 		base.OnPlayerBenefitsUpdated();
-		WOFGameScene currentScene = !(GameController.Instance != null) ? (WOFGameScene) null : GameController.Instance.CurrentScene as WOFGameScene;
+		WOFGameScene currentScene = !(GameController.Instance != null) ? null : GameController.Instance.CurrentScene as WOFGameScene;
 		if (!currentScene)
 			return;
 		currentScene.OnBenefitsUpdated();
@@ -237,7 +237,7 @@ public class WOFGameClient : GameClient
 	{
 		SFSObject parameters = SFSObject.NewInstance();
 		parameters.PutUtfString("message", "solution");
-		this.SendExtensionRequest(GameClient.CreateExtensionRequest("wheel.admin", (ISFSObject) parameters, this.GetLastJoinedRoom()));
+		this.SendExtensionRequest(GameClient.CreateExtensionRequest("wheel.admin", parameters, this.GetLastJoinedRoom()));
 	}
 
 	public void DumpAllRoomVariables()
@@ -309,26 +309,26 @@ public class WOFGameClient : GameClient
 
 	public static bool GetGameFlag(string key, bool defaultValue)
 	{
-		return GameController.GetGlobalFlag(key, defaultValue, "wof_properties", (Hashtable) null);
+		return GameController.GetGlobalFlag(key, defaultValue, "wof_properties", null);
 	}
 
 	public static int GetGameInt(string key, int defaultValue)
 	{
-		return GameController.GetGlobalInt(key, defaultValue, "wof_properties", (Hashtable) null);
+		return GameController.GetGlobalInt(key, defaultValue, "wof_properties", null);
 	}
 
 	public static float GetGameFloat(string key, float defaultValue)
 	{
-		return GameController.GetGlobalFloat(key, defaultValue, "wof_properties", (Hashtable) null);
+		return GameController.GetGlobalFloat(key, defaultValue, "wof_properties", null);
 	}
 
 	public static Hashtable GetGameDict(string key, Hashtable defaultValue = null)
 	{
-		return GameController.GetGlobalDict(key, defaultValue, "wof_properties", (Hashtable) null);
+		return GameController.GetGlobalDict(key, defaultValue, "wof_properties", null);
 	}
 
 	public static ArrayList GetGameArray(string key, ArrayList defaultValue)
 	{
-		return GameController.GetGlobalArray(key, defaultValue, "wof_properties", (Hashtable) null);
+		return GameController.GetGlobalArray(key, defaultValue, "wof_properties", null);
 	}
 }

@@ -630,10 +630,10 @@ public class WOFGameScene : GameScene
             if (!gameStarted || gameEnded) StartGame();
 
             byte st4 = sta[4];
-            PrevGameState = st4 == (byte) 128 ? State.None : (State) (st4 - 1);
+            PrevGameState = st4 == 128 ? State.None : (State) (st4 - 1);
 
             byte st5 = sta[5];
-            LastAction = st5 == (byte) 128 ? Action.None : (Action) (st5 - 1);
+            LastAction = st5 == 128 ? Action.None : (Action) (st5 - 1);
         }
 
         if (PrevGameState == State.Finish && GameState != State.Finish)

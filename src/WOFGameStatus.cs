@@ -27,7 +27,7 @@ public WOFPlayerStatus PlayerStatus
     get
     {
         var gameScene = TaldaRio.GameController.Instance.CurrentScene as WOFGameScene;
-        if ((bool)gameScene && gameScene.PlayerPosition >= 0 && gameScene.PlayerPosition < PlayerStatusList.Count)
+        if (gameScene && gameScene.PlayerPosition >= 0 && gameScene.PlayerPosition < PlayerStatusList.Count)
         {
             return PlayerStatusList[gameScene.PlayerPosition];
         }

@@ -95,7 +95,7 @@ public class WaitingUsersPlayerBoxWidget : Node {
     {
     	if (talsavikId != 0)
 		{
-			AvatarRemoteSprite avatar = GetChildSprite("RemoteAvatar").GetComponent<AvatarRemoteSprite>() as AvatarRemoteSprite;
+			AvatarRemoteSprite avatar = GetChildSprite("RemoteAvatar").GetComponent<AvatarRemoteSprite>();
 		    avatar.SetAvatarSprite(talsavikId, AvatarRemoteSprite.AvatarType.Auto);
 		}
     }

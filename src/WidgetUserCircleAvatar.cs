@@ -14,7 +14,7 @@ public class WidgetUserCircleAvatar : TaldaRio.Node
     public void Init(long userId)
     {
         UnityEngine.GameObject mySpriteRemoteUserAvatar = GetChildGameObject("SpriteRemoteUserAvatar");
-        if ((bool)mySpriteRemoteUserAvatar)
+        if (mySpriteRemoteUserAvatar)
         {
             TaldaRio.AvatarRemoteSprite myAvatarSprite = mySpriteRemoteUserAvatar.GetComponent<TaldaRio.AvatarRemoteSprite>();
             if (myAvatarSprite != null)
@@ -25,7 +25,7 @@ public class WidgetUserCircleAvatar : TaldaRio.Node
                         if (success == true)
                         {
                             UnityEngine.GameObject defaultAvatar = GetChildGameObject("DefaultUserAvatar");
-                            if ((bool)defaultAvatar)
+                            if (defaultAvatar)
                             {
                                 defaultAvatar.SetActive(false);
                             }
