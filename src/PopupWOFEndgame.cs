@@ -301,12 +301,10 @@ public class PopupWOFEndgame : PopupEndGameBase
     if (numPlayers <= 3) // do not show speaker if 4pl, as it will overlay podiums
     {
       var d = new NodeActionDelay(0.5f);
-      NodeActionScaleTo scaleTo;
-      var t = new NodeActionScaleTo(OutroAnimationDuration, 1f, false)
+      var scaleTo = new NodeActionScaleTo(OutroAnimationDuration, 1f, false)
       {
         Interpolator = new ElasticOut()
       };
-      scaleTo = t;
       var seq = new NodeActionSequence(d, scaleTo);
       speaker.RunAction(seq);
     }

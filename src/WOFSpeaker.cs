@@ -303,8 +303,7 @@ public class WOFSpeaker : Announcer<WOFSpeaker>
 
             if (!string.IsNullOrEmpty(prizeText))
             {
-                string text = prizeText;
-                WOFSpeaker.Speak(text, vPAlign: gameScene.VPSpeakerCenter);
+                WOFSpeaker.Speak(prizeText, vPAlign: gameScene.VPSpeakerCenter);
 
                 if (withSound && !string.IsNullOrEmpty(sound))
                 {

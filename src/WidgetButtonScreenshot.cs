@@ -86,8 +86,7 @@ public class WidgetButtonScreenshot : TaldaRio.Button
 			c.a = 1f;
 			spriteRenderer.color = c;
 
-			Vector3 pos = Vector3.zero;
-			screenshotDim.transform.position = pos;
+			screenshotDim.transform.position = Vector3.zero;
 			var gameCamera = GameObject.Find("GameCamera").GetComponent<tk2dCamera>();
 			screenshotDim.transform.localScale = new Vector3(gameCamera.ScreenExtents.width, gameCamera.ScreenExtents.height, 1);
 		}
