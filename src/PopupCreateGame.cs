@@ -807,9 +807,9 @@ public class PopupCreateGame : Popup
 
         for(int i=0; i < listFriends.Count; i++)
         {
-            CreateGameFriendWidget jogue = listFriends[i];
+            CreateGameFriendWidget friendWidget = listFriends[i];
             listFriends[i] = null;
-            Destroy(jogue.gameObject);
+            Destroy(friendWidget.gameObject);
         }
         listFriends.Clear();
 

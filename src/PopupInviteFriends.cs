@@ -344,14 +344,14 @@ public class PopupInviteFriends : Popup
 
     private int GetNumFriendsChecked()
     {
-        int num = 0;
+        int numChecked = 0;
         
         foreach (FacebookFriend friend in listFacebookFriends) {
             if (friend.selected) {
-                num ++;
+                numChecked ++;
             }
         }
-        return num;
+        return numChecked;
     }
     
     private void ButtonLeftPressed()
