@@ -433,15 +433,15 @@ namespace PriroVio
       var json = message.hashtableFromJson();
       if (json.ContainsKey("ps.push.msglog"))
       {
-        var ah = json["ps.push.msglog"] as ArrayList;
-        foreach(var msgData in ah)
+        var msgLog = json["ps.push.msglog"] as ArrayList;
+        foreach(var msgData in msgLog)
         {
           var table = msgData as Hashtable;
           if (table != null)
           {
             var pushMsg = new PushMessage(table);
-            var message2 = new InboxController.InboxMessage(pushMsg);
-            messageList.Add(message2);
+            var inboxMessage = new InboxController.InboxMessage(pushMsg);
+            messageList.Add(inboxMessage);
           }
         }
       }
