@@ -136,18 +136,18 @@ namespace PriroVio
 
       ClearSpawnedMessages();
 
-      var t1 = new NodeActionScaleTo(0.3f, 0.0f);
-      t1.Interpolator = new Interpolator.ElasticIn(1.0f);
+      var scale = new NodeActionScaleTo(0.3f, 0.0f);
+      scale.Interpolator = new Interpolator.ElasticIn(1.0f);
 
-      var t2 = new NodeActionInvoke(() => {
+      var callback = new NodeActionInvoke(() => {
         OnPreDestroy.Map<OnPopupDelegate>((act) => { act.Invoke(this); });
       });
 
-      var t3 = new NodeActionInvoke(() => {
+      var destroy = new NodeActionInvoke(() => {
         Utils.Destroy(this.gameObject);
       });
 
-      var outroSequence = new NodeActionSequence(t1, t2,  t3);
+      var outroSequence = new NodeActionSequence(scale, callback,  destroy);
       if (!RunAction(outroSequence))
       {
         OnPreDestroy.Map<OnPopupDelegate>((act) => { act.Invoke(this); });
