@@ -126,12 +126,12 @@ public class PopupLevelUp : Popup
             labelAfter.text = string.Empty + after;
         }
         
-        var array = parameters.GetSFSArray("ben");
-        if (array != null && array.Size() > 0) {
-            for (int i = 0; i < array.Size(); i++) {
-                var obj = array.GetSFSObject(i);
-                var reward = obj.GetUtfString("de");
-                var points = obj.GetInt("int");
+        var benefits = parameters.GetSFSArray("ben");
+        if (benefits != null && benefits.Size() > 0) {
+            for (int i = 0; i < benefits.Size(); i++) {
+                var benefit = benefits.GetSFSObject(i);
+                var reward = benefit.GetUtfString("de");
+                var points = benefit.GetInt("int");
                 
                 if (reward != null) {
                     if (reward.Equals("lobby.coins")) {
