@@ -141,11 +141,11 @@ public class WOFGameClient : GameClient
 
 	public void BoardResolve(char[] phrase, int sp)
 	{
-		string[] strArray = new string[phrase.Length];
+		string[] solution = new string[phrase.Length];
 		for (int index = 0; index < phrase.Length; ++index)
-			strArray[index] = phrase[index].ToString();
+			solution[index] = phrase[index].ToString();
 		ISFSObject parameters = SFSObject.NewInstance();
-		parameters.PutUtfStringArray("solution", strArray);
+		parameters.PutUtfStringArray("solution", solution);
 		this.SendExtension("wheel.resolve", parameters, sp);
 	}
 
