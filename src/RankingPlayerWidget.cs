@@ -20,12 +20,12 @@ public class RankingPlayerWidget : Node
 		
 		heightAvatar = GetComponent<Renderer>().bounds.size.y;
 		
-		GetChildButton("ButtonChallenge").OnTouched += delegate(Button ButtonScrollBar)
+		GetChildButton("ButtonChallenge").OnTouched += delegate(Button button)
 		{
 			RequestChallenge();
 		};
 		
-		GetChildButton("ButtonInvite").OnTouched += delegate(Button ButtonScrollBar)
+		GetChildButton("ButtonInvite").OnTouched += delegate(Button button)
 		{
 			RequestInvite();
 		};
