@@ -35,7 +35,7 @@ public class PopupStore : TaldaRio.Popup
                                .Instance.Client.ShowOfferwalls);
         var fortumoAvailable = this.ButtonBuyFortumo != null && FortumoPlugin.Initialized;
 
-        var bothApproachesAvailable = !fortumoAvailable || !tpAvailable;
+        var onlyOneApproachAvailable = !fortumoAvailable || !tpAvailable;
 
         if (buttonBuyTrialPay)
         {
@@ -59,7 +59,7 @@ public class PopupStore : TaldaRio.Popup
 
             };
 
-            if (bothApproachesAvailable)
+            if (onlyOneApproachAvailable)
             {
                 var trialPayPosition = this.GetChildTransform("VirtualPositionTrialPay");
                 if (trialPayPosition)
@@ -92,7 +92,7 @@ public class PopupStore : TaldaRio.Popup
                     });
             };
 
-            if (bothApproachesAvailable)
+            if (onlyOneApproachAvailable)
             {
                 var fortumoPosition = this.GetChildTransform("VirtualPositionTrialPay");
                 if (fortumoPosition)
