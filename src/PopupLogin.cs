@@ -33,8 +33,8 @@ public class PopupLogin : Popup
         emailOrPhone = PlayerPrefs.GetString("savedEmailOrPhone", string.Empty);
         if (IsNotEmpty() && emailOrPhone.Contains("-") && !ValidateMail())
         {
-            var emailArray = emailOrPhone.Split('-');
-            emailOrPhone = emailArray[1];
+            var phoneParts = emailOrPhone.Split('-');
+            emailOrPhone = phoneParts[1];
         }
     }
 
