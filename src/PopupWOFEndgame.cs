@@ -150,11 +150,11 @@ public class PopupWOFEndgame : PopupEndGameBase
 
     public void InitPodiumsInfo(TrueEndData data, long bet, bool showContinueButton, bool isPairs)
     {
-      var l = data.results.Last().PlayerResults.Count;
-      var podiumsData = Podium.BuildPodiumsData(data.userVars, data.results, bet, l, data.w, isPairs);
+      var playerCount = data.results.Last().PlayerResults.Count;
+      var podiumsData = Podium.BuildPodiumsData(data.userVars, data.results, bet, playerCount, data.w, isPairs);
       answer.text = data.finalAnswer;
-      gridAnswer.gameObject.SetActive(!showContinueButton && l >= 4);
-      for (var i = 0; i < l; i++)
+      gridAnswer.gameObject.SetActive(!showContinueButton && playerCount >= 4);
+      for (var i = 0; i < playerCount; i++)
       {
         podiums[i].InitInfo(podiumsData[i], false, data.cl, data.pl);
       }
@@ -182,10 +182,10 @@ public class PopupWOFEndgame : PopupEndGameBase
 
     public void InitPodiumsInfo(EndRoundData data, long bet)
     {
-      var l = data.results.Last().PlayerResults.Count;
-      var podiumsData = Podium.BuildPodiumsData(data.userVars, data.results, bet, l);
+      var playerCount = data.results.Last().PlayerResults.Count;
+      var podiumsData = Podium.BuildPodiumsData(data.userVars, data.results, bet, playerCount);
       labelRoundsCount.text = data.currentRound + "/" + data.maxRounds;
-      for (var i = 0; i < l; i++)
+      for (var i = 0; i < playerCount; i++)
       {
         podiums[i].InitInfo(podiumsData[i], true);
       }
@@ -233,18 +233,18 @@ public class PopupWOFEndgame : PopupEndGameBase
   {
     isRoundsGame = false;
     showContinue = !gameClient.GetRoomPairs() && !gameClient.GetRoomFast() && !gameClient.GetRoomPrivate();
-    var local = false;
+    var localWinner = false;
     foreach (var id in trueEndData.w)
     {
       if (trueEndData.userVars[id].IsLocalPlayer)
       {
-        local = true;
+        localWinner = true;
         break;
       }
     }
 
-    var multiWinner = local && trueEndData.w.Length > 1 && !gameClient.GetRoomPairs() || local && trueEndData.w.Length > 2 && gameClient.GetRoomPairs();
-    InitCommon(local, trueEndData.cl, gameClient.GetRoomBagCoins(), multiWinner);
+    var multiWinner = localWinner && trueEndData.w.Length > 1 && !gameClient.GetRoomPairs() || localWinner && trueEndData.w.Length > 2 && gameClient.GetRoomPairs();
+    InitCommon(localWinner, trueEndData.cl, gameClient.GetRoomBagCoins(), multiWinner);
     numPlayers = trueEndData.userVars.Length;
     InitLayoutCommon(numPlayers);
     ShowSpeaker(trueEndData.finalAnswer);
