@@ -366,7 +366,7 @@ namespace PriroVio
             }
           }
 
-        }, 30.0f);
+        }, GameController.PS_WWW_TIMEOUT);
 
         if (www != null)
         {
