@@ -138,12 +138,15 @@ namespace GameServer
                 {
                     var benefit = gift.GetSFSObject("b");
                     int amount = benefit.ContainsKey("int") ? benefit.GetInt("int") * gift.GetInt("ag") : 0;
+                    int level = user.Account.Level;
                     if (benefit.GetUtfString("de") == "lobby.coins")
                         user.Account.Coins += amount;
                     else if (benefit.GetUtfString("de") == "lobby.credits")
                         user.Account.Credits += amount;
                     else if (benefit.GetUtfString("de") == "lobby.points")
                         user.Account.Points += amount;
+                    if (user.Account.Level > level)
+                        SendLevel(user);
                     SendOwnVariables(user, "GIFT");
                 }
             };

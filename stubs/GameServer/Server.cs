@@ -325,6 +325,15 @@ namespace GameServer
             return vars;
         }
 
+        // The user variable up again, after the account's level changed, to the user and those in its room.
+        internal void SendLevel(User user)
+        {
+            var vars = new SFSObject();
+            vars.PutSFSObject("up", UserVariables(user).GetSFSObject("up"));
+            foreach (var receiver in (user.Room?.Users ?? new List<User>()).Union(new[] { user }))
+                receiver.Session.Send(Message("userVars", "user", user.Id, "vars", vars));
+        }
+
         // lobby.userVariables (or lobby.profile) of an account, with seat data when the receiver shares a game room with it.
         private void SendUserVariables(User receiver, Account account, Room room, string economicLogType = null, string command = "lobby.userVariables")
         {

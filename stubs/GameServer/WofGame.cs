@@ -568,6 +568,7 @@ namespace GameServer
                                 levelUp.PutInt("l", account.Level);
                                 levelUp.PutSFSArray("ben", new SFSArray());
                                 server.SendExtension(user, "lobby.levelUp", levelUp);
+                                server.SendLevel(user);
                             }
                         }
                         w.PutIntArray("w", winners);

@@ -357,6 +357,12 @@ namespace Game.Tests
             t.Until(() => t.State == Finish);
             t.Until(() => t.Session.Popup?.name == "PopupLevelUp(Clone)", 30);
             Assert.Contains("LabelLevel: 11", t.Screen);
+            // back in the lobby, the level star reads the new level
+            t.Tap("PopupLevelUp(Clone)/ButtonClose");
+            t.Until(() => t.Find("PopupWOFEndgame(Clone)/ButtonExit") != null);
+            t.Tap("PopupWOFEndgame(Clone)/ButtonExit");
+            t.Until(() => t.Session.Scene == "LobbyScene" && t.Shows("levelStarLabel: "));
+            Assert.Contains("levelStarLabel: 11", t.Screen);
         }
 
         [SessionFact]
