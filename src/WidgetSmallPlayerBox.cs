@@ -6,6 +6,8 @@ public class WidgetSmallPlayerBox : WidgetTimerPlayerBox
 {
 	protected Avatar avatar;
 	protected tk2dTextMesh labelPoints;
+	// The player whose avatar the box shows, until the game state is cleared
+	private long? avatarTalsavikId;
 
 	public override void Init(GameScene currentGameScene)
 	{
@@ -18,7 +20,11 @@ public class WidgetSmallPlayerBox : WidgetTimerPlayerBox
 	public override void UpdateUserVariables(UserVariables userVariables, bool pairs, int order = -1)
 	{
 		base.UpdateUserVariables(userVariables, pairs, order);
-		InitAvatar(userVariables.TalsavikId);
+		if (avatarTalsavikId != userVariables.TalsavikId)
+		{
+			avatarTalsavikId = userVariables.TalsavikId;
+			InitAvatar(userVariables.TalsavikId);
+		}
 	}
 
 	protected virtual void InitAvatar(long talsavikId)
@@ -35,6 +41,7 @@ public class WidgetSmallPlayerBox : WidgetTimerPlayerBox
 	public override void ClearGameState()
 	{
 		base.ClearGameState();
+		avatarTalsavikId = null;
 		UpdatePot(false);
 	}
 }

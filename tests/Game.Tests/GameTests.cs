@@ -245,8 +245,12 @@ namespace Game.Tests
         {
             using var t = new Table();
             Assert.DoesNotContain("LabelHint: Galaxy", t.Screen);
+            Assert.Contains("LabelTimer: ", t.Screen);
             t.Tap("ButtonUnlockHint");
             t.Until(() => t.Shows("LabelHint: Galaxy"));
+            // the purchase's new values leave the turn's countdown on screen
+            t.Session.Player.Wait(1);
+            Assert.Contains("LabelTimer: ", t.Screen);
         }
 
         [SessionFact]
