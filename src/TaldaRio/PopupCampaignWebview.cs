@@ -51,6 +51,19 @@ namespace TaldaRio
 			onResult(loaded.Value);
 		}
 
+		/// <summary>
+		/// Leaving the page rejects the decision it shows, once it shows one.
+		/// </summary>
+		public override bool OnBackButtonPressed()
+		{
+			if (pendingDecision != null)
+			{
+				pendingResult = null;
+				PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.DecisionWasMade(pendingDecision.Id, ActionDecisionType.REJECT);
+			}
+			return true;
+		}
+
 		private void HandleMessageReceived(string message, Dictionary<string, string> parameters)
 		{
 			if (message == "decision")

@@ -1,7 +1,10 @@
 // Stand-in for UniWebView 2 (onevcat), a Unity webview plugin: a plain webview that keeps its URL, insets (margins),
 // flags and visibility and loads nothing visible; a load completes, as a blank page, on the next frame.
-// Scripts the game evaluates answer empty; no page runs, so it raises no page messages, keys or close requests.
+// Scripts the game evaluates answer empty; no page runs, so it raises no keys or close requests, and a page message only
+// when the user follows one of the page's uniwebview:// links (FollowLink).
 using System.Collections.Generic;
+using System.Linq;
+using System.Web;
 using UnityEngine;
 
 public class UniWebViewEdgeInsets
@@ -89,6 +92,19 @@ public class UniWebView : MonoBehaviour
     public void EvaluatingJavaScript(string javaScript)
     {
         OnEvalJavaScriptFinished?.Invoke(this, string.Empty);
+    }
+
+    // The message of a uniwebview://PATH?KEY=VALUE&... link: its path and its query's arguments.
+    public void FollowLink(string link)
+    {
+        int start = link.IndexOf("://") + 3, query = link.IndexOf('?');
+        var args = HttpUtility.ParseQueryString(query < 0 ? string.Empty : link.Substring(query));
+        OnReceivedMessage?.Invoke(this, new UniWebViewMessage
+        {
+            rawMessage = link,
+            path = query < 0 ? link.Substring(start) : link.Substring(start, query - start),
+            args = args.AllKeys.ToDictionary(key => key, key => args[key])
+        });
     }
 
     // Nothing is drawn or stored: no cookies, background, spinner or viewport to keep.

@@ -1,5 +1,5 @@
-// Stand-in for the Unity player: loads the entry scene, runs frames and plays the user's hand and eyes (tap, type, back, show)
-// and the device's push plugin (push).
+// Stand-in for the Unity player: loads the entry scene, runs frames and plays the user's hand and eyes (tap, type, back, show,
+// link: a link followed in a webview's page) and the device's push plugin (push).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -128,6 +128,17 @@ namespace UnityPlayer
 		{
 			VelteVioController.Instance.PushController.NotifyPushMessage(new PSMessage<PushMessage>(json));
 			Frame();
+		}
+
+		// The user follows a uniwebview:// link in the webview on screen, the last opened; tells whether one was on screen.
+		public bool FollowLink(string link)
+		{
+			var webView = UnityEngine.Object.FindObjectsOfType(typeof(UniWebView)).Cast<UniWebView>().LastOrDefault(view => view.IsShowing);
+			if (webView == null)
+				return false;
+			webView.FollowLink(link);
+			Frame();
+			return true;
 		}
 
 		public static bool IsPopup(GameObject gameObject)

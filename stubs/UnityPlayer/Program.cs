@@ -10,7 +10,7 @@ namespace UnityPlayer
 {
 	public static class Program
 	{
-		const string Usage = "commands: tap NAME|A/B|NAME#N [X Y], type TEXT (\\n = return, \\b = backspace), back, wait SECONDS, show, push JSON, quit";
+		const string Usage = "commands: tap NAME|A/B|NAME#N [X Y], type TEXT (\\n = return, \\b = backspace), back, wait SECONDS, show, push JSON, link URL, quit";
 
 		public static int Main(string[] args)
 		{
@@ -78,6 +78,10 @@ namespace UnityPlayer
 				case "wait": player.Wait(float.Parse(argument, CultureInfo.InvariantCulture)); break;
 				case "show": Console.Write(player.Show()); break;
 				case "push": player.Push(argument); break;
+				case "link":
+					if (!player.FollowLink(argument))
+						Console.WriteLine("> no webview on screen");
+					break;
 				case "quit": return false;
 				default: Console.WriteLine("> " + Usage); break;
 			}

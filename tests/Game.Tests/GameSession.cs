@@ -89,11 +89,14 @@ namespace Game.Tests
         public void FinishTutorial()
         {
             WaitFor(() => Popup?.name == "PopupLobbyTutorial(Clone)");
-            while (Popup?.name == "PopupLobbyTutorial(Clone)")
+            WaitFor(() =>
             {
+                if (Popup?.name != "PopupLobbyTutorial(Clone)")
+                    return true;
                 Player.Tap("MessageLabel");
                 Player.Wait(0.3f);
-            }
+                return false;
+            });
         }
 
         public void Restart()

@@ -361,6 +361,8 @@ namespace Game.Tests
                 session.Tap("ButtonInbox");
                 session.WaitFor(() => Text(session).Contains("You have no messages."));
                 session.Player.Back();
+                session.Player.Wait(2);
+                System.IO.File.WriteAllText("/tmp/run/dbg.txt", session.Player.Show());
                 session.WaitFor(() => session.Popup == null);
 
                 // the device registered for pushes at login (createEndPoint); then a push arrives from the native side
@@ -518,6 +520,36 @@ namespace Game.Tests
 
                 session.Tap("Band0/StoreBandWidget(Clone)");
                 session.WaitFor(() => Text(session).Contains("LabelTitle: Coins"));
+            }
+        }
+
+        // An HTML campaign at login freezes the lobby until its page is decided through the page's message, or left with back.
+        [SessionFact]
+        public void HtmlCampaignAtLoginIsDecidedInItsPageOrLeftWithBack()
+        {
+            using (var session = new GameSession())
+            {
+                var globals = JsonNode.Parse(session.Server.Data.GlobalProperties["global_properties"].GetRawText());
+                globals["game"]["conf"]["uses_campaigns_v2"] = true;
+                session.Server.Data.GlobalProperties["global_properties"] = JsonSerializer.SerializeToElement(globals);
+                session.Server.Data.CampaignsV2["LOGIN"] = new List<JsonElement> { JsonDocument.Parse("{\"id\":5,\"decisions\":[{\"id\":5,"
+                    + "\"action\":{\"id\":5,\"type\":\"HTML\",\"content\":{\"url\":\"http://127.0.0.1:1/offer.html\"}}}]}").RootElement };
+                session.Restart();
+                session.LogIn("player1");
+                session.WaitFor(() => session.Player.FollowLink("uniwebview://decision?id=5&type=ACCEPT"));
+                session.WaitFor(() => session.Player.Find("PopupCampaignWebview(Clone)") == null);
+                session.FinishTutorial();
+                session.Tap("ButtonPlayNow");
+                session.WaitFor(() => PopupIs(session, "PopupPlayNow"));
+
+                session.Restart();
+                session.WaitFor(() => PopupIs(session, "PopupCampaignWebview"));
+                session.Player.Wait(1);
+                session.Player.Back();
+                session.WaitFor(() => session.Player.Find("PopupCampaignWebview(Clone)") == null);
+                session.FinishTutorial();
+                session.Tap("ButtonPlayNow");
+                session.WaitFor(() => PopupIs(session, "PopupPlayNow"));
             }
         }
 
