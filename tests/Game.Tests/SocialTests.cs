@@ -361,8 +361,6 @@ namespace Game.Tests
                 session.Tap("ButtonInbox");
                 session.WaitFor(() => Text(session).Contains("You have no messages."));
                 session.Player.Back();
-                session.Player.Wait(2);
-                System.IO.File.WriteAllText("/tmp/run/dbg.txt", session.Player.Show());
                 session.WaitFor(() => session.Popup == null);
 
                 // the device registered for pushes at login (createEndPoint); then a push arrives from the native side
@@ -533,7 +531,7 @@ namespace Game.Tests
                 globals["game"]["conf"]["uses_campaigns_v2"] = true;
                 session.Server.Data.GlobalProperties["global_properties"] = JsonSerializer.SerializeToElement(globals);
                 session.Server.Data.CampaignsV2["LOGIN"] = new List<JsonElement> { JsonDocument.Parse("{\"id\":5,\"decisions\":[{\"id\":5,"
-                    + "\"action\":{\"id\":5,\"type\":\"HTML\",\"content\":{\"url\":\"http://127.0.0.1:1/offer.html\"}}}]}").RootElement };
+                    + "\"action\":{\"id\":5,\"type\":\"HTML\",\"content\":{\"url\":\"http://127.0.0.1:" + session.Server.HttpPort + "/offer.html\"}}}]}").RootElement };
                 session.Restart();
                 session.LogIn("player1");
                 session.WaitFor(() => session.Player.FollowLink("uniwebview://decision?id=5&type=ACCEPT"));
