@@ -325,12 +325,12 @@ namespace GameServer
             return vars;
         }
 
-        // The user variable up again, after the account's level changed, to the user and those in its room.
+        // The user variable up again, after the account's level changed, to those in the user's room (the user among them).
         internal void SendLevel(User user)
         {
             var vars = new SFSObject();
             vars.PutSFSObject("up", UserVariables(user).GetSFSObject("up"));
-            foreach (var receiver in (user.Room?.Users ?? new List<User>()).Union(new[] { user }))
+            foreach (var receiver in user.Room.Users)
                 receiver.Session.Send(Message("userVars", "user", user.Id, "vars", vars));
         }
 
